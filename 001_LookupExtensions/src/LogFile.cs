@@ -1,0 +1,32 @@
+using System;
+using System.IO;
+using System.Runtime.InteropServices;
+
+namespace LookupExtensions
+{
+    [ComVisible(true)]
+    [Guid("850F9395-CC09-4925-937E-0D112CFDA13E")]
+    [ClassInterface(ClassInterfaceType.None)]
+    public class LogFile : ILogFile
+    {
+        private string path;
+
+        public void Init(string path)
+        {
+            this.path = path;
+        }
+
+        /// <summary>
+        /// Appends one line per call to path + short date + ".txt". Init must run first, and path
+        /// must end with its own separator if it names a folder.
+        /// </summary>
+        public void WriteLog(string text)
+        {
+            string s = DateTime.Now.ToShortDateString();
+            TextWriter logfile = new StreamWriter(path + s + ".txt", true);
+            string str = DateTime.Now.ToLongTimeString() + ": ";
+            logfile.WriteLine(str + text);
+            logfile.Close();
+        }
+    }
+}

@@ -1,0 +1,31 @@
+using System.Runtime.InteropServices;
+
+namespace VisualizationExtensions
+{
+  [ComVisible(false)]
+  public class SpeedFactorContainer
+  {
+    int currentIndex = 0;
+
+    public double[] SpeedFactorList { get; set; }
+
+    /// <summary>
+    /// Cycles through the list in order and wraps to the first entry after the last.
+    /// </summary>
+    public double GetNextSpeedFactor()
+    {
+      if (SpeedFactorList != null && SpeedFactorList.Length > 0)
+      {
+        double result = SpeedFactorList[currentIndex];
+
+        currentIndex++;
+        if (currentIndex >= SpeedFactorList.Length)
+          currentIndex = 0;
+
+        return result;
+      }
+      else
+        return 1.0;
+    }
+  }
+}
