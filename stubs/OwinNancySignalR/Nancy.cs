@@ -1,0 +1,270 @@
+// Stand-in for Nancy, Nancy.Owin and its Razor view engine. Written from 004's callers: a
+// bootstrapper that configures static-content and view-location conventions, modules whose
+// routes answer with a view, and UseNancy on the OWIN pipeline. Views are served as the files
+// the conventions name (plain HTML, nothing is rendered into them).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Microsoft.Owin;
+using Nancy;
+using Nancy.Bootstrapper;
+using Nancy.Conventions;
+using Nancy.Owin;
+using Nancy.TinyIoc;
+using Nancy.ViewEngines;
+using Nancy.ViewEngines.Razor;
+
+namespace Nancy
+{
+    public class NancyContext
+    {
+        public NancyContext(string path)
+        {
+            Path = path;
+        }
+
+        public string Path { get; }
+    }
+
+    public class Response
+    {
+        public int StatusCode { get; set; } = 200;
+        public string ContentType { get; set; } = "text/html; charset=utf-8";
+        public byte[] Contents { get; set; } = new byte[0];
+
+        internal static Response FromFile(string file)
+        {
+            string type;
+            switch (System.IO.Path.GetExtension(file).ToLowerInvariant())
+            {
+                case ".html": case ".htm": type = "text/html; charset=utf-8"; break;
+                case ".js": type = "application/javascript; charset=utf-8"; break;
+                case ".css": type = "text/css; charset=utf-8"; break;
+                case ".png": type = "image/png"; break;
+                case ".jpg": case ".jpeg": type = "image/jpeg"; break;
+                default: type = "application/octet-stream"; break;
+            }
+            return new Response { ContentType = type, Contents = File.ReadAllBytes(file) };
+        }
+    }
+
+    /// <summary>
+    /// Routes are literal paths; a handler returns a Response or a view from View[name].
+    /// </summary>
+    public abstract class NancyModule
+    {
+        internal readonly Dictionary<string, Func<object, object>> GetRoutes = new Dictionary<string, Func<object, object>>(StringComparer.OrdinalIgnoreCase);
+
+        protected NancyModule()
+        {
+            Get = new RouteBuilder(GetRoutes);
+            View = new ViewRenderer();
+        }
+
+        public RouteBuilder Get { get; }
+        public ViewRenderer View { get; }
+
+        public class RouteBuilder
+        {
+            private readonly Dictionary<string, Func<object, object>> routes;
+
+            internal RouteBuilder(Dictionary<string, Func<object, object>> routes)
+            {
+                this.routes = routes;
+            }
+
+            public Func<object, object> this[string path]
+            {
+                set { routes[path] = value; }
+            }
+        }
+
+        public class ViewRenderer
+        {
+            public object this[string viewName] => new View(viewName, null);
+            public object this[string viewName, object model] => new View(viewName, model);
+        }
+    }
+
+    internal class View
+    {
+        public View(string name, object model)
+        {
+            Name = name;
+            Model = model;
+        }
+
+        public string Name { get; }
+        public object Model { get; }
+    }
+
+    public class DefaultNancyBootstrapper
+    {
+        private readonly List<NancyModule> modules = new List<NancyModule>();
+
+        protected NancyConventions Conventions { get; } = new NancyConventions();
+
+        protected virtual void ConfigureConventions(NancyConventions nancyConventions)
+        {
+        }
+
+        protected virtual void ApplicationStartup(TinyIoCContainer container, IPipelines pipelines)
+        {
+        }
+
+        internal void Initialise()
+        {
+            ConfigureConventions(Conventions);
+            ApplicationStartup(new TinyIoCContainer(), new Pipelines());
+            modules.AddRange(AppDomain.CurrentDomain.GetAssemblies()
+                .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
+                .Where(t => typeof(NancyModule).IsAssignableFrom(t) && !t.IsAbstract)
+                .Select(t => (NancyModule)Activator.CreateInstance(t)));
+        }
+
+        /// <summary>
+        /// Static content first, then the modules' routes; null when nothing answers.
+        /// </summary>
+        internal Response Handle(NancyContext context)
+        {
+            var root = AppDomain.CurrentDomain.BaseDirectory;
+            foreach (var convention in Conventions.StaticContentsConventions)
+            {
+                var response = convention(context, root);
+                if (response != null)
+                    return response;
+            }
+            foreach (var module in modules)
+            {
+                if (!module.GetRoutes.TryGetValue(context.Path, out var route))
+                    continue;
+                var result = route(null);
+                if (result is View view)
+                    return RenderView(root, view, context);
+                return result as Response;
+            }
+            return null;
+        }
+
+        private Response RenderView(string root, View view, NancyContext context)
+        {
+            var locationContext = new ViewLocationContext { Context = context };
+            foreach (var convention in Conventions.ViewLocationConventions)
+            {
+                var location = Path.Combine(root, convention(view.Name, view.Model, locationContext));
+                foreach (var file in new[] { location, location + ".html", location + ".cshtml" })
+                    if (File.Exists(file))
+                        return Response.FromFile(file);
+            }
+            return new Response { StatusCode = 500, ContentType = "text/plain", Contents = System.Text.Encoding.UTF8.GetBytes("View " + view.Name + " not found.") };
+        }
+
+        private class Pipelines : IPipelines
+        {
+        }
+    }
+}
+
+namespace Nancy.Bootstrapper
+{
+    public interface IPipelines
+    {
+    }
+}
+
+namespace Nancy.Conventions
+{
+    public class NancyConventions
+    {
+        public IList<Func<NancyContext, string, Response>> StaticContentsConventions { get; } = new List<Func<NancyContext, string, Response>>();
+        public IList<Func<string, object, ViewLocationContext, string>> ViewLocationConventions { get; } = new List<Func<string, object, ViewLocationContext, string>>();
+    }
+
+    public static class StaticContentConventionBuilder
+    {
+        /// <summary>
+        /// Serves the files under contentPath (relative to the application folder) for request
+        /// paths starting with "/" + requestedPath + "/"; no path may climb out of that folder.
+        /// </summary>
+        public static Func<NancyContext, string, Response> AddDirectory(string requestedPath, string contentPath)
+        {
+            var prefix = "/" + requestedPath.Trim('/') + "/";
+            return (context, root) =>
+            {
+                if (!context.Path.StartsWith(prefix, StringComparison.OrdinalIgnoreCase))
+                    return null;
+                var folder = Path.GetFullPath(Path.Combine(root, contentPath)).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+                var file = Path.GetFullPath(Path.Combine(folder, context.Path.Substring(prefix.Length)));
+                return file.StartsWith(folder) && File.Exists(file) ? Response.FromFile(file) : null;
+            };
+        }
+    }
+}
+
+namespace Nancy.ViewEngines
+{
+    public class ViewLocationContext
+    {
+        public NancyContext Context { get; set; }
+    }
+}
+
+namespace Nancy.ViewEngines.Razor
+{
+    /// <summary>
+    /// Stands for the Razor engine; views here are plain HTML files served as they are.
+    /// </summary>
+    public class RazorViewEngine
+    {
+        public override string ToString()
+        {
+            return "Plain HTML view engine (extensions html, cshtml)";
+        }
+    }
+}
+
+namespace Nancy.TinyIoc
+{
+    public class TinyIoCContainer
+    {
+        public T Resolve<T>() where T : class, new()
+        {
+            return new T();
+        }
+    }
+}
+
+namespace Nancy.Owin
+{
+    public class NancyOptions
+    {
+        public DefaultNancyBootstrapper Bootstrapper { get; set; }
+    }
+}
+
+namespace Owin
+{
+    public static class NancyExtensions
+    {
+        /// <summary>
+        /// Lets the bootstrapper's static content and modules answer what earlier handlers left.
+        /// </summary>
+        public static IAppBuilder UseNancy(this IAppBuilder app, Action<NancyOptions> configure)
+        {
+            var options = new NancyOptions();
+            configure(options);
+            var bootstrapper = options.Bootstrapper ?? new DefaultNancyBootstrapper();
+            bootstrapper.Initialise();
+            return app.Use(context =>
+            {
+                var response = bootstrapper.Handle(new NancyContext(context.Path));
+                if (response == null)
+                    return false;
+                context.Write(response.StatusCode, response.ContentType, response.Contents);
+                return true;
+            });
+        }
+    }
+}
