@@ -5,6 +5,7 @@ using System.Runtime.InteropServices;
 using System.Linq;
 using System.Net.Sockets;
 using System.Globalization;
+using System.IO;
 
 namespace LookupExtensions
 {
@@ -78,6 +79,42 @@ namespace LookupExtensions
       name = name.Replace('*', ' ');
 
       return name.Trim(); // Remove the leading and trailing spaces after replacing
+    }
+
+    /// <summary>
+    /// Ends a folder path with a separator, the form the program keeps its folders in, e.g.
+    /// "C:\Promotions" becomes "C:\Promotions\".
+    /// </summary>
+    public static string MakeFullPath(string path)
+    {
+      if (path.EndsWith(Path.DirectorySeparatorChar.ToString()))
+        return path;
+      return path + Path.DirectorySeparatorChar;
+    }
+
+    /// <summary>
+    /// Makes a name usable as a file or folder name by replacing each character the file system
+    /// refuses with '_', e.g. "AC/DC" becomes "AC_DC".
+    /// </summary>
+    public static string ReplaceInvalidChars(string name)
+    {
+      return string.Join("_", name.Split(Path.GetInvalidFileNameChars()));
+    }
+
+    private static Random random = new Random();
+
+    /// <summary>
+    /// Puts the list in a random order, in place (Fisher-Yates).
+    /// </summary>
+    public static void Shuffle<T>(IList<T> list)
+    {
+      for (int i = list.Count - 1; i > 0; i--)
+      {
+        int j = random.Next(i + 1);
+        T item = list[i];
+        list[i] = list[j];
+        list[j] = item;
+      }
     }
 
     private string ToTitleCase(string s)

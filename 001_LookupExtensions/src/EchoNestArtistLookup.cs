@@ -23,6 +23,7 @@ namespace LookupExtensions
     int requestLimit = 0;
     int requestLimitRemaining = 0;
     string apiKey = null;
+    string sizeName = null;
 
     #endregion
 
@@ -46,9 +47,9 @@ namespace LookupExtensions
       try
       {
         this.apiKey = apiKey;
-        // A failure here is only logged, leaving httpRequestHelper null, which makes
+        // A failure here is only logged, leaving _httpRequestHelper null, which makes
         // AutoLookupArtistInfo return false.
-        httpRequestHelper = new HttpRequestHelper(host, port, username, password);
+        _httpRequestHelper = new HttpRequestHelper(host, port, username, password);
       }
       catch (Exception ex)
       {
@@ -62,17 +63,17 @@ namespace LookupExtensions
     /// </summary>
     public bool AutoLookupArtistInfo(string artist, string musicBrainzId, bool readArtistInfo, int maxImageCount, string imagePath, bool quietLookup)
     {
-      lastLookupFailure = string.Empty;
-      this.artist = artist;
-      this.musicBrainzId = musicBrainzId;
-      this.quietLookup = quietLookup;
-      this.imagePath = imagePath;
+      _lastLookupFailure = string.Empty;
+      _artist = artist;
+      _musicBrainzId = musicBrainzId;
+      _quietLookup = quietLookup;
+      _imagePath = imagePath;
       this.sizeName = "original";
 
       // Reset before the helper check so a failed call never leaves the previous artist's data
       // visible.
-      artistInfo = new ArtistInfo();
-      if (httpRequestHelper == null)
+      _artistInfo = new ArtistInfo();
+      if (_httpRequestHelper == null)
         return false;
 
       // get all info from the artist page
@@ -109,10 +110,10 @@ namespace LookupExtensions
         StringBuilder url = new StringBuilder();
         // The MusicBrainz id is preferred over the name when it is valid, since the name may be
         // ambiguous.
-        if (IsValidMusicBrainzId(musicBrainzId))
-          HttpHelper.AddToQueryString(url, "id", "musicbrainz:artist:" + musicBrainzId);
+        if (IsValidMusicBrainzId(_musicBrainzId))
+          HttpHelper.AddToQueryString(url, "id", "musicbrainz:artist:" + _musicBrainzId);
         else
-          HttpHelper.AddToQueryString(url, "name", artist);
+          HttpHelper.AddToQueryString(url, "name", _artist);
         HttpHelper.AddToQueryString(url, "bucket", "terms");
         HttpHelper.AddToQueryString(url, "bucket", "artist_location");
         HttpHelper.AddToQueryString(url, "bucket", "urls");
@@ -121,13 +122,13 @@ namespace LookupExtensions
         HttpHelper.AddToQueryString(url, "bucket", "id:musicbrainz");
         string urlQuery = url.ToString();
 
-        StreamReader reader = httpRequestHelper.GetEchoNestPage(apiKey, "artist", "profile", urlQuery, out requestLimit, out requestLimitRemaining);
+        StreamReader reader = _httpRequestHelper.GetEchoNestPage(apiKey, "artist", "profile", urlQuery, out requestLimit, out requestLimitRemaining);
 
         XmlDocument doc = new XmlDocument();
         doc.Load(reader);
         // Cleared again after the request so a lookup that throws or fails on status leaves an
         // empty ArtistInfo.
-        artistInfo = new ArtistInfo();
+        _artistInfo = new ArtistInfo();
 
         // check for error status
         XmlNodeList statusNodes = doc.GetElementsByTagName("status");
@@ -143,7 +144,7 @@ namespace LookupExtensions
                 if (node.InnerText.ToLower() != "success")
                 {
                   Logger.Log.ErrorFormat("Error in EchoNestArtistLookup.GetArtistInfo(). Return message is '{0}'", node.InnerText);
-                  lastLookupFailure = string.Format("GetArtistInfo returns: {0}", node.InnerText);
+                  _lastLookupFailure = string.Format("GetArtistInfo returns: {0}", node.InnerText);
                   return false;
                 }
                 break;
@@ -162,7 +163,7 @@ namespace LookupExtensions
             switch (node.Name)
             {
               case "name":
-                artistInfo.Artist = node.InnerText;
+                _artistInfo.Artist = node.InnerText;
                 break;
 
               case "foreign_ids":
@@ -172,7 +173,7 @@ namespace LookupExtensions
                 if (foreignIdNode != null)
                 {
                   if (foreignIdNode.InnerText.StartsWith("musicbrainz:artist:"))
-                    artistInfo.MusicBrainzId = foreignIdNode.InnerText.Substring("musicbrainz:artist:".Length);
+                    _artistInfo.MusicBrainzId = foreignIdNode.InnerText.Substring("musicbrainz:artist:".Length);
                 }
                 break;
 
@@ -185,16 +186,16 @@ namespace LookupExtensions
                     switch (nd.Name)
                     {
                       case "official_url":
-                        artistInfo.Homepage = nd.InnerText;
+                        _artistInfo.Homepage = nd.InnerText;
                         break;
                       case "lastfm_url":
-                        artistInfo.LastFmUrl = nd.InnerText;
+                        _artistInfo.LastFmUrl = nd.InnerText;
                         break;
                       case "myspace_url":
-                        artistInfo.MyspaceUrl = nd.InnerText;
+                        _artistInfo.MyspaceUrl = nd.InnerText;
                         break;
                       case "wikipedia_url":
-                        artistInfo.WikipediaUrl = nd.InnerText;
+                        _artistInfo.WikipediaUrl = nd.InnerText;
                         break;
                     }
                   }
@@ -203,11 +204,11 @@ namespace LookupExtensions
 
               case "terms":
                 //it is possible that terms and genre is already set through bio (wiki infobox) or through user edit
-                if (String.IsNullOrEmpty(artistInfo.Genre))
+                if (String.IsNullOrEmpty(_artistInfo.Genre))
                 {
                   XmlNode genreNode = node.SelectSingleNode("name");
                   if (genreNode != null)
-                    artistInfo.Genre = CyroTra.UppercaseFirst(genreNode.InnerText);
+                    _artistInfo.Genre = CyroTra.UppercaseFirst(genreNode.InnerText);
                 }
                 break;
 
@@ -221,7 +222,7 @@ namespace LookupExtensions
                   {
                     XmlNode txtNode = nd.SelectSingleNode("text");
                     if (txtNode != null)
-                      artistInfo.Biography = txtNode.InnerText;
+                      _artistInfo.Biography = txtNode.InnerText;
                   }
                 }
                 break;
@@ -229,17 +230,17 @@ namespace LookupExtensions
               case "artist_location":
                 XmlNode countryNode = node.SelectSingleNode("country");
                 if (countryNode != null)
-                  artistInfo.Country = countryNode.InnerText;
+                  _artistInfo.Country = countryNode.InnerText;
                 break;
 
               // Start and end are stored as the raw text the service returns, with no parsing.
               case "years_active":
                 XmlNode fromNode = node.SelectSingleNode("start");
                 if (fromNode != null)
-                  artistInfo.Formed = fromNode.InnerText;
+                  _artistInfo.Formed = fromNode.InnerText;
                 XmlNode toNode = node.SelectSingleNode("end");
                 if (toNode != null)
-                  artistInfo.Disbanded = toNode.InnerText;
+                  _artistInfo.Disbanded = toNode.InnerText;
                 break;
             }
           }
@@ -251,7 +252,7 @@ namespace LookupExtensions
       catch (Exception ex)
       {
         Logger.Log.ErrorFormat("Exception in EchoNestArtistLookup.GetArtistInfo(). Exception: {0}", ex);
-        lastLookupFailure = ex.Message;
+        _lastLookupFailure = ex.Message;
       }
       return false;
     }
@@ -274,7 +275,7 @@ namespace LookupExtensions
 
         // The MusicBrainz id query is tried first; when it returns a non-success status the name
         // query is used instead.
-        if (IsValidMusicBrainzId(musicBrainzId))
+        if (IsValidMusicBrainzId(_musicBrainzId))
           doc = GetEchoNestPage(page, limit, true);
         if (doc == null)
           doc = GetEchoNestPage(page, limit, false);
@@ -321,10 +322,10 @@ namespace LookupExtensions
               imageData.OrgWidth = origWidth;
               imageData.OrgHeight = origHeight;
 
-              imageData.Use = quietLookup;
+              imageData.Use = _quietLookup;
               // With dontAddKnownPics set, pictures on the ignore list are dropped; otherwise they
               // are returned flagged as known.
-              imageData.KnownPic = ignoreList.Contains(thumbUrl);
+              imageData.KnownPic = _ignoreList.Contains(thumbUrl);
               if (!imageData.KnownPic || !dontAddKnownPics)
                 imageDataList.Add(imageData);
             }
@@ -337,19 +338,19 @@ namespace LookupExtensions
       catch (Exception ex)
       {
         Logger.Log.ErrorFormat("Exception in EchoNestArtistLookup.GetArtistImagesList(). Exception: {0}", ex);
-        lastLookupFailure = ex.Message;
+        _lastLookupFailure = ex.Message;
       }
       return -1;
     }
 
     private XmlDocument GetEchoNestPage(int page, int limit, bool useBrainzId)
     {
-      lastLookupFailure = string.Empty;
+      _lastLookupFailure = string.Empty;
       StringBuilder url = new StringBuilder();
       if (useBrainzId)
-        HttpHelper.AddToQueryString(url, "id", "musicbrainz:artist:" + musicBrainzId);
+        HttpHelper.AddToQueryString(url, "id", "musicbrainz:artist:" + _musicBrainzId);
       else
-        HttpHelper.AddToQueryString(url, "name", artist);
+        HttpHelper.AddToQueryString(url, "name", _artist);
       HttpHelper.AddToQueryString(url, "results", limit.ToString());
       // Start is a result offset, not a page number, e.g. page 2 with limit 20 gives start 40, so
       // page counts from 0.
@@ -357,7 +358,7 @@ namespace LookupExtensions
 
       string theUrl = url.ToString();
 
-      StreamReader reader = httpRequestHelper.GetEchoNestPage(apiKey, "artist", "images", theUrl, out requestLimit, out requestLimitRemaining);
+      StreamReader reader = _httpRequestHelper.GetEchoNestPage(apiKey, "artist", "images", theUrl, out requestLimit, out requestLimitRemaining);
 
       XmlDocument doc = new XmlDocument();
       doc.Load(reader);
@@ -374,9 +375,9 @@ namespace LookupExtensions
               if (node.InnerText.ToLower() != "success")
               {
                 Logger.Log.ErrorFormat("Error in EchoNestArtistLookup.GetArtistInfo(). Return message is '{0}'", node.InnerText);
-                lastLookupFailure = string.Format("GetArtistImages returns: {0}", node.InnerText);
+                _lastLookupFailure = string.Format("GetArtistImages returns: {0}", node.InnerText);
                 // Null tells the caller to retry by name, or to report the failure stored in
-                // lastLookupFailure.
+                // _lastLookupFailure.
                 return null;
               }
               break;

@@ -86,6 +86,21 @@ namespace LookupExtensions
       return GetPage(url);
     }
 
+    /// <summary>
+    /// The query must start with "?"; the key and format=xml are added after it. The two limits
+    /// come from the response's rate-limit headers and are 0 when a header is missing.
+    /// </summary>
+    public StreamReader GetEchoNestPage(string apiKey, string category, string method, string query, out int requestLimit, out int requestLimitRemaining)
+    {
+      var url = $"http://developer.echonest.com/api/v4/{category}/{method}{query}&format=xml";
+      Log.Info("HttpRequestHelper.GetEchoNestPage(). Url: " + url);
+
+      var reader = GetPage(url + "&api_key=" + apiKey, out WebHeaderCollection headers);
+      int.TryParse(headers["X-RateLimit-Limit"], out requestLimit);
+      int.TryParse(headers["X-RateLimit-Remaining"], out requestLimitRemaining);
+      return reader;
+    }
+
     public StreamReader GetGooglePage(string artist)
     {
       //Specify The URL From Which You Need The HTML
@@ -99,6 +114,11 @@ namespace LookupExtensions
 
     public StreamReader GetPage(String url)
     {
+      return GetPage(url, out _);
+    }
+
+    private StreamReader GetPage(String url, out WebHeaderCollection headers)
+    {
       Stream responseStream = null;
       try
       {
@@ -107,6 +127,7 @@ namespace LookupExtensions
         httpWebRequest.UserAgent = cUserAgent;
         httpWebRequest.Timeout = 20 * 1000;
         var httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
+        headers = httpWebResponse.Headers;
         responseStream = httpWebResponse.GetResponseStream();
       }
       catch (WebException ex)
@@ -114,6 +135,7 @@ namespace LookupExtensions
         // Error responses such as 404 are still read and returned as text; a WebException with no
         // response, like a timeout, leaves ex.Response null and throws here.
         responseStream = ex.Response.GetResponseStream();
+        headers = ex.Response.Headers;
       }
       catch (Exception)
       {

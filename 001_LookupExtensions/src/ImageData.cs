@@ -63,9 +63,8 @@ namespace LookupExtensions
 
     public byte[] Image
     {
-      // GetBuffer returns the whole internal buffer, which can be longer than the written data,
-      // and throws when no stream was set.
-      get { return imageStream.GetBuffer(); }
+      // Throws when no stream was set.
+      get { return imageStream.ToArray(); }
     }
 
     public int OrgWidth

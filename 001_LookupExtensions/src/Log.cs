@@ -144,6 +144,8 @@ namespace LookupExtensions
 
             Trace.Listeners.Add(new ConsoleTraceListener());
             SetFileListener();
+            // The log4net log (Logger.Log) then writes through Trace into the same file.
+            Logger.Instance.Init(string.Empty);
         }
         private static void SetFileListener()
         {

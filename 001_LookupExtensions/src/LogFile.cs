@@ -17,12 +17,12 @@ namespace LookupExtensions
         }
 
         /// <summary>
-        /// Appends one line per call to path + short date + ".txt". Init must run first, and path
+        /// Appends one line per call to path + yyyy-MM-dd + ".txt". Init must run first, and path
         /// must end with its own separator if it names a folder.
         /// </summary>
         public void WriteLog(string text)
         {
-            string s = DateTime.Now.ToShortDateString();
+            string s = DateTime.Now.ToString("yyyy-MM-dd");
             TextWriter logfile = new StreamWriter(path + s + ".txt", true);
             string str = DateTime.Now.ToLongTimeString() + ": ";
             logfile.WriteLine(str + text);

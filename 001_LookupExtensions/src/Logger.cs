@@ -11,7 +11,7 @@ namespace LookupExtensions
     /// COM clients see only the ILogger members, because no class interface is generated.
     /// </summary>
     [ClassInterface(ClassInterfaceType.None)]
-    [Guid("E8734A71-14AA-4860-9B0B-3C33421623C6")]
+    [Guid("62B2F093-0D8C-4105-A493-8490003F00BD")]
     [ComVisible(true)]
     public class Logger : ILogger
     {
@@ -114,6 +114,14 @@ namespace LookupExtensions
 
             // Returning this lets callers chain Init with a logging call.
             return this;
+        }
+
+        /// <summary>
+        /// Sets up the dated log of LookupExtensions.Log, which this log4net log writes into.
+        /// </summary>
+        public void SetupLogging(string _logDirectory, string _baseName)
+        {
+            LookupExtensions.Log.Instance.SetupLogging(_logDirectory, _baseName);
         }
 
         public void LogInfo(string logText)

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Text;
-using Model;
 using Newtonsoft.Json.Linq;
 using System.Runtime.InteropServices;
 using System.IO;
@@ -165,7 +164,7 @@ namespace LookupExtensions
                 img => new
                 {
                   Title = img["title"]?.Value<string>(),
-                  Duration = img["duration"]?.Value<string>(),
+                  Duration = img["length"]?.Value<string>(),
                 }).ToArray();
 
             foreach (var item in trackData)

@@ -1,9 +1,6 @@
 using System;
 using System.Data.OleDb;
 using System.Threading;
-using LookupExtensions.Interfaces.Dto;
-using LookupExtensions.Interfaces.Logging;
-using LookupExtensions.Interfaces.Misc;
 
 namespace LookupExtensions.DbAccess
 {

@@ -12,6 +12,16 @@ namespace LookupExtensions.DbAccess
 	[ClassInterface(ClassInterfaceType.None)]
 	public class ImageDto : IImageDto
   {
+    /// <summary>
+    /// The kind of item an image row belongs to, stored in ItemType.
+    /// </summary>
+    public enum ImageItemType
+    {
+      Album = 0,
+      Artist = 1,
+      Category = 2
+    }
+
     public int ImageId { get; set; }
     public int ItemType { get; set; }
     public int ItemId { get; set; }
