@@ -1,0 +1,58 @@
+// Stand-in for System.Data.OleDb.OleDbParameter, OleDbParameterCollection and OleDbType on the
+// Jet 4.0 provider. Names are kept but play no part in binding, which goes by position.
+using System.Collections.Generic;
+using Mono.Data.Sqlite;
+
+namespace System.Data.OleDb
+{
+  public enum OleDbType
+  {
+    Date = 7
+  }
+
+  public sealed class OleDbParameter
+  {
+    private readonly OleDbType? _oleDbType;
+
+    public string ParameterName { get; }
+
+    public object Value { get; set; }
+
+    public OleDbParameter(string name, OleDbType dataType)
+    {
+      ParameterName = name;
+      _oleDbType = dataType;
+    }
+
+    internal OleDbParameter(string name, object value)
+    {
+      ParameterName = name;
+      Value = value;
+    }
+
+    internal SqliteParameter ToSqlite()
+    {
+      var tParameter = new SqliteParameter { Value = Value };
+      if (_oleDbType == OleDbType.Date) {
+        tParameter.DbType = DbType.DateTime;
+      }
+      return tParameter;
+    }
+  }
+
+  public sealed class OleDbParameterCollection
+  {
+    internal List<OleDbParameter> Items { get; } = new List<OleDbParameter>();
+
+    public OleDbParameter AddWithValue(string parameterName, object value)
+    {
+      return Add(new OleDbParameter(parameterName, value));
+    }
+
+    public OleDbParameter Add(OleDbParameter value)
+    {
+      Items.Add(value);
+      return value;
+    }
+  }
+}
