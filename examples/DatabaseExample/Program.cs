@@ -81,7 +81,7 @@ namespace DatabaseExample
       if (!File.Exists(tTemplate))
       {
         Directory.CreateDirectory(folder);
-        string tSchema = File.ReadAllText(Path.Combine(Path.GetDirectoryName(typeof(Program).Assembly.Location), "ValneVelDb.sql"));
+        string tSchema = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ValneVelDb.sql"));
         using (var tConnection = new SqliteConnection("Data Source=" + tTemplate))
         using (var tCommand = new SqliteCommand(tSchema, tConnection))
         {

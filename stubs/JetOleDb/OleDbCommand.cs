@@ -7,7 +7,7 @@ using Mono.Data.Sqlite;
 
 namespace System.Data.OleDb
 {
-  public sealed class OleDbCommand
+  internal sealed class OleDbCommand
   {
     private static readonly Regex NamedMarker = new Regex(@"@\w+");
 

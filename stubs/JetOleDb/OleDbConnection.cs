@@ -6,7 +6,7 @@ using Mono.Data.Sqlite;
 
 namespace System.Data.OleDb
 {
-  public sealed class OleDbConnection : IDisposable
+  internal sealed class OleDbConnection : IDisposable
   {
     internal SqliteConnection Sqlite { get; }
 

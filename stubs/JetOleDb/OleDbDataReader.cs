@@ -5,7 +5,7 @@ using Mono.Data.Sqlite;
 
 namespace System.Data.OleDb
 {
-  public sealed class OleDbDataReader
+  internal sealed class OleDbDataReader
   {
     private readonly SqliteCommand _command;
 

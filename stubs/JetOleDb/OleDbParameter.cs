@@ -1,16 +1,17 @@
 // Stand-in for System.Data.OleDb.OleDbParameter, OleDbParameterCollection and OleDbType on the
 // Jet 4.0 provider. Names are kept but play no part in binding, which goes by position.
+// All stand-in types are internal: they serve only DbAccess and hide nothing from other assemblies.
 using System.Collections.Generic;
 using Mono.Data.Sqlite;
 
 namespace System.Data.OleDb
 {
-  public enum OleDbType
+  internal enum OleDbType
   {
     Date = 7
   }
 
-  public sealed class OleDbParameter
+  internal sealed class OleDbParameter
   {
     private readonly OleDbType? _oleDbType;
 
@@ -40,7 +41,7 @@ namespace System.Data.OleDb
     }
   }
 
-  public sealed class OleDbParameterCollection
+  internal sealed class OleDbParameterCollection
   {
     internal List<OleDbParameter> Items { get; } = new List<OleDbParameter>();
 
