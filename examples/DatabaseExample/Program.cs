@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using LookupExtensions;
@@ -95,40 +96,22 @@ namespace DatabaseExample
     private static void Print(IDbReaderWriter db)
     {
       Console.WriteLine($"Read back: {db.AlbumCount} albums, {db.ArtistCount} artists, {db.CategoryCount} categories, {db.CollectionCount} collections, {db.PlaylistCount} playlists");
-      for (int i = 0; i < db.AlbumCount; i++)
+      foreach (IAlbumDto tAlbum in Enumerable.Range(0, db.AlbumCount).Select(db.GetAlbum))
       {
-        IAlbumDto tAlbum = db.GetAlbum(i);
-        Console.WriteLine($"  Album {tAlbum.AlbumId}: {tAlbum.Artist} - {tAlbum.Title} ({tAlbum.ReleaseDate:yyyy}, {tAlbum.Genre}), ReplayGain {tAlbum.ReplayGain}, {tAlbum.TrackCount} tracks, {tAlbum.ImageCount} images");
-        for (int t = 0; t < tAlbum.TrackCount; t++)
-        {
-          TrackDto tTrack = tAlbum.GetTrack(t);
+        Console.WriteLine($"  Album {tAlbum.AlbumId}: {tAlbum.Artist} - {tAlbum.Title} ({tAlbum.ReleaseDate:yyyy}, {tAlbum.Genre}), ReplayGain {tAlbum.ReplayGain}, images: {Files(tAlbum.Images)}");
+        foreach (TrackDto tTrack in tAlbum.Tracks)
           Console.WriteLine($"    {tTrack.CdNr}.{tTrack.TrackIndex} [{tTrack.TrackId}] {tTrack.Title} ({tTrack.Length} s)");
-        }
-        for (int m = 0; m < tAlbum.ImageCount; m++)
-        {
-          Console.WriteLine($"    image [{tAlbum.GetImage(m).ImageId}] {tAlbum.GetImage(m).FileRef}");
-        }
       }
-      for (int i = 0; i < db.ArtistCount; i++)
-      {
-        IArtistDto tArtist = db.GetArtist(i);
-        Console.WriteLine($"  Artist {tArtist.ArtistId}: {tArtist.Name} ({tArtist.SortName}, {tArtist.Country}, born {tArtist.BornFormed:yyyy-MM-dd}), {tArtist.ImageCount} images" + (tArtist.ImageCount > 0 ? ": " + tArtist.GetImage(0).FileRef : ""));
-      }
-      for (int i = 0; i < db.CategoryCount; i++)
-      {
-        ICategoryDto tCategory = db.GetCategory(i);
-        Console.WriteLine($"  Category {tCategory.CategoryId}: {tCategory.Name} (order {tCategory.Order}), {tCategory.ImageCount} images");
-      }
-      for (int i = 0; i < db.CollectionCount; i++)
-      {
-        ICollectionDto tCollection = db.GetCollection(i);
+      foreach (IArtistDto tArtist in Enumerable.Range(0, db.ArtistCount).Select(db.GetArtist))
+        Console.WriteLine($"  Artist {tArtist.ArtistId}: {tArtist.Name} ({tArtist.SortName}, {tArtist.Country}, born {tArtist.BornFormed:yyyy-MM-dd}), images: {Files(tArtist.Images)}");
+      foreach (ICategoryDto tCategory in Enumerable.Range(0, db.CategoryCount).Select(db.GetCategory))
+        Console.WriteLine($"  Category {tCategory.CategoryId}: {tCategory.Name} (order {tCategory.Order}), images: {Files(tCategory.Images)}");
+      foreach (ICollectionDto tCollection in Enumerable.Range(0, db.CollectionCount).Select(db.GetCollection))
         Console.WriteLine($"  Collection {tCollection.CollectionId}: {tCollection.Name} = {tCollection.Collection}");
-      }
-      for (int i = 0; i < db.PlaylistCount; i++)
-      {
-        IPlaylistDto tPlaylist = db.GetPlaylist(i);
+      foreach (IPlaylistDto tPlaylist in Enumerable.Range(0, db.PlaylistCount).Select(db.GetPlaylist))
         Console.WriteLine($"  Playlist {tPlaylist.PlaylistId}: {tPlaylist.Name} = {tPlaylist.Tracks}");
-      }
     }
+
+    private static string Files(List<ImageDto> images) => string.Join(", ", images.Select(x => $"[{x.ImageId}] {x.FileRef}"));
   }
 }
