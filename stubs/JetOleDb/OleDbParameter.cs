@@ -1,5 +1,5 @@
 // Stand-in for System.Data.OleDb.OleDbParameter, OleDbParameterCollection and OleDbType on the
-// Jet 4.0 provider. Names are kept but play no part in binding, which goes by position.
+// Jet 4.0 provider. Names play no part in binding, which goes by position, so none is kept.
 // All stand-in types are internal: they serve only DbAccess and hide nothing from other assemblies.
 using System.Collections.Generic;
 using Mono.Data.Sqlite;
@@ -15,19 +15,15 @@ namespace System.Data.OleDb
   {
     private readonly OleDbType? _oleDbType;
 
-    public string ParameterName { get; }
-
     public object Value { get; set; }
 
     public OleDbParameter(string name, OleDbType dataType)
     {
-      ParameterName = name;
       _oleDbType = dataType;
     }
 
-    internal OleDbParameter(string name, object value)
+    internal OleDbParameter(object value)
     {
-      ParameterName = name;
       Value = value;
     }
 
@@ -47,7 +43,7 @@ namespace System.Data.OleDb
 
     public OleDbParameter AddWithValue(string parameterName, object value)
     {
-      return Add(new OleDbParameter(parameterName, value));
+      return Add(new OleDbParameter(value));
     }
 
     public OleDbParameter Add(OleDbParameter value)
