@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Microsoft.Owin;
 using Nancy;
 using Nancy.Bootstrapper;
@@ -118,10 +117,7 @@ namespace Nancy
         {
             ConfigureConventions(Conventions);
             ApplicationStartup(new TinyIoCContainer(), new Pipelines());
-            modules.AddRange(AppDomain.CurrentDomain.GetAssemblies()
-                .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
-                .Where(t => typeof(NancyModule).IsAssignableFrom(t) && !t.IsAbstract)
-                .Select(t => (NancyModule)Activator.CreateInstance(t)));
+            modules.AddRange(LoadedTypes.Deriving(typeof(NancyModule)).Select(t => (NancyModule)Activator.CreateInstance(t)));
         }
 
         /// <summary>

@@ -5,6 +5,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Net;
 using System.Text;
 using System.Threading;
@@ -61,6 +63,21 @@ namespace Microsoft.Owin
         {
             using (var reader = new StreamReader(Request.InputStream, Encoding.UTF8))
                 return reader.ReadToEnd();
+        }
+    }
+
+    internal static class LoadedTypes
+    {
+        /// <summary>
+        /// The concrete types of the loaded assemblies that derive from baseType. Types that cannot
+        /// load (e.g. deriving from a library missing here) are left out.
+        /// </summary>
+        internal static IEnumerable<Type> Deriving(Type baseType)
+        {
+            return AppDomain.CurrentDomain.GetAssemblies()
+                .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
+                .Where(t => { try { return baseType.IsAssignableFrom(t) && !t.IsAbstract; } catch (Exception) { return false; } })
+                .ToArray();
         }
     }
 }

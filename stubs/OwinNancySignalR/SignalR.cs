@@ -183,10 +183,7 @@ namespace Microsoft.AspNet.SignalR.Hubs
         {
             if (hubs == null)
             {
-                hubs = AppDomain.CurrentDomain.GetAssemblies()
-                    .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
-                    .Where(t => typeof(IHub).IsAssignableFrom(t) && !t.IsAbstract)
-                    .ToDictionary(HubName, StringComparer.OrdinalIgnoreCase);
+                hubs = LoadedTypes.Deriving(typeof(IHub)).ToDictionary(HubName, StringComparer.OrdinalIgnoreCase);
             }
             return hubs;
         }
