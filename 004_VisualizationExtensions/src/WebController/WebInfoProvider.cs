@@ -96,8 +96,16 @@ namespace VisualizationExtensions.WebController
             StopWebServer();
             wHandle = playerHandle;
             playerContext = SynchronizationContext.Current;
-            webServer = WebApp.Start<Startup>($"http://+:{port}/");
-            Log.Info($"Web remote started on port {port}");
+            try
+            {
+                webServer = WebApp.Start<Startup>($"http://+:{port}/");
+                Log.Info($"Web remote started on port {port}");
+            }
+            catch (Exception e)
+            {
+                // The player runs on without its web remote (e.g. the port is taken).
+                Log.Error($"Web remote could not start on port {port}: {e.Message}");
+            }
         }
 
         public void StopWebServer()
