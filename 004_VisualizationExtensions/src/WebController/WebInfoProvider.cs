@@ -33,7 +33,7 @@ namespace VisualizationExtensions.WebController
 
         private const string RequestsOnlyText = "Only requests are possible.";
 
-        private static readonly WebInfoProvider instance = new WebInfoProvider();
+        private static WebInfoProvider instance;
 
         /// <summary>
         /// The player's window; zero until the web server starts, and then no command is sent.
@@ -80,9 +80,17 @@ namespace VisualizationExtensions.WebController
 
         #endregion
 
+        /// <summary>
+        /// The object the host creates through COM becomes Instance.
+        /// </summary>
+        public WebInfoProvider()
+        {
+            instance = this;
+        }
+
         public static WebInfoProvider Instance
         {
-            get { return instance; }
+            get { return instance ?? new WebInfoProvider(); }
         }
 
         #region web server
