@@ -143,9 +143,15 @@ namespace LookupExtensions
       }
       if (responseStream != null)
       {
-        // The body is always decoded as UTF-8 whatever the server declares.
+        // The body is always decoded as UTF-8 whatever the server declares. It is read whole and
+        // the response closed, since callers never close the reader and Mono keeps the connection
+        // (two per host) until then.
+        var body = new MemoryStream();
+        responseStream.CopyTo(body);
+        responseStream.Close();
+        body.Position = 0;
         Encoding enc = Encoding.GetEncoding("utf-8");
-        var tr = new StreamReader(responseStream, enc);
+        var tr = new StreamReader(body, enc);
         return tr;
       }
       else

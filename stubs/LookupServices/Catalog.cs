@@ -47,7 +47,7 @@ namespace LookupServices
     public string Name, SortName, Mbid, Country, Formed, Disbanded, Homepage, Bio;
     public int DiscogsId;
     public bool Person;
-    public string[] Genres, Similar;
+    public string[] Genres, Similar, Members = new string[0];
     public Picture[] Pictures;
     public List<Album> Albums = new List<Album>();
     public string EchoNestId => "AR" + Mbid.Replace("-", "").Substring(0, 16).ToUpperInvariant();
@@ -104,6 +104,7 @@ namespace LookupServices
         Name = "Marble Harbour", SortName = "Marble Harbour", Mbid = "6b2f1c3a-4d5e-4f60-8a71-92b3c4d5e6f1", DiscogsId = 214501,
         Country = "Netherlands", Formed = "1994", Disbanded = "2009", Homepage = "http://www.marbleharbour.example",
         Bio = "<p>Marble Harbour was a dream pop band from Vlissingen.</p> Their records were made in a harbour shed &amp; a church.",
+        Members = new[] { "Joost Verhage", "Lieke de Wit", "Bram Kosters" },
         Genres = new[] { "dream pop", "shoegaze" }, Similar = new[] { "Ada Quill", "Glass Orchard", "The Velvet Static", "Harbour Lights" },
         Pictures = new[]
         {
@@ -159,6 +160,7 @@ namespace LookupServices
         Name = "The Velvet Static", SortName = "Velvet Static, The", Mbid = "8d4e3f5c-6a7b-4182-ac93-b4d5e6f7a813", DiscogsId = 450033,
         Country = "United States", Formed = "1987", Disbanded = "1996", Homepage = "http://www.velvetstatic.example",
         Bio = "The Velvet Static were a noise rock band from Cleveland.",
+        Members = new[] { "Ray Kowalski", "Dee Morrow" },
         Genres = new[] { "noise rock", "alternative" }, Similar = new[] { "Marble Harbour", "Sonic Drift" },
         Pictures = new[] { new Picture(121, "velvet-static-club.jpg", 640, 400, Color.DarkRed) }
       });

@@ -173,6 +173,7 @@ namespace LookupServices
         ["data_quality"] = "Correct"
       };
       if (artist.Person) artistJson["realname"] = artist.Name;
+      else artistJson["members"] = new JArray(artist.Members.Select(m => new JObject { ["name"] = m, ["active"] = true }));
       return Json(200, artistJson);
     }
 

@@ -81,37 +81,49 @@ namespace LookupServices
 
     private void Serve(TcpClient client)
     {
+      client.NoDelay = true;
       using (client)
       using (var stream = client.GetStream())
       {
-        var head = ReadHead(stream);
-        if (head == null) return;
-        var lines = head.Split(new[] { "\r\n" }, StringSplitOptions.None);
-        var parts = lines[0].Split(' ');
-        Answer answer;
-        Uri uri = null;
+        // The connection stays open for further requests (HTTP/1.1 keep-alive) until the client
+        // closes it: clients that leave responses unclosed still get each one complete.
+        string head;
         try
         {
-          // A proxy request names the whole URL; a direct one names the path, with the host in Host.
-          var host = lines.Where(l => l.StartsWith("Host:", StringComparison.OrdinalIgnoreCase)).Select(l => l.Substring(5).Trim()).FirstOrDefault();
-          uri = parts[1].StartsWith("http://") ? new Uri(parts[1]) : new Uri("http://" + host + parts[1]);
-          answer = parts[0] == "GET" ? Route(uri) : Text(405, "Only GET is served here.");
+          while ((head = ReadHead(stream)) != null)
+            Reply(stream, head);
         }
-        catch (Exception ex)
-        {
-          answer = Text(500, ex.Message);
-        }
-        Trace?.Invoke($"{parts[0]} {uri?.ToString() ?? parts.ElementAtOrDefault(1)} -> {answer.Status}");
-        var sb = new StringBuilder();
-        sb.Append($"HTTP/1.1 {answer.Status} {HttpWorkerRequest.GetStatusDescription(answer.Status)}\r\n");
-        sb.Append($"Content-Type: {answer.Type}\r\nContent-Length: {answer.Body.Length}\r\nConnection: close\r\n");
-        foreach (var header in answer.Headers)
-          sb.Append($"{header.Key}: {header.Value}\r\n");
-        sb.Append("\r\n");
-        var bytes = Encoding.ASCII.GetBytes(sb.ToString());
-        stream.Write(bytes, 0, bytes.Length);
-        stream.Write(answer.Body, 0, answer.Body.Length);
+        catch (IOException) { } // closed by the client
       }
+    }
+
+    private void Reply(Stream stream, string head)
+    {
+      var lines = head.Split(new[] { "\r\n" }, StringSplitOptions.None);
+      var parts = lines[0].Split(' ');
+      Answer answer;
+      Uri uri = null;
+      try
+      {
+        // A proxy request names the whole URL; a direct one names the path, with the host in Host.
+        var host = lines.Where(l => l.StartsWith("Host:", StringComparison.OrdinalIgnoreCase)).Select(l => l.Substring(5).Trim()).FirstOrDefault();
+        uri = parts[1].StartsWith("http://") ? new Uri(parts[1]) : new Uri("http://" + host + parts[1]);
+        answer = parts[0] == "GET" ? Route(uri) : Text(405, "Only GET is served here.");
+      }
+      catch (Exception ex)
+      {
+        answer = Text(500, ex.Message);
+      }
+      Trace?.Invoke($"{parts[0]} {uri?.ToString() ?? parts.ElementAtOrDefault(1)} -> {answer.Status}");
+      var sb = new StringBuilder();
+      sb.Append($"HTTP/1.1 {answer.Status} {HttpWorkerRequest.GetStatusDescription(answer.Status)}\r\n");
+      sb.Append($"Content-Type: {answer.Type}\r\nContent-Length: {answer.Body.Length}\r\n");
+      foreach (var header in answer.Headers)
+        sb.Append($"{header.Key}: {header.Value}\r\n");
+      sb.Append("\r\n");
+      var bytes = Encoding.ASCII.GetBytes(sb.ToString());
+      stream.Write(bytes, 0, bytes.Length);
+      stream.Write(answer.Body, 0, answer.Body.Length);
     }
 
     private static string ReadHead(Stream stream)
