@@ -182,7 +182,7 @@ namespace LookupExample
 
   /// <summary>
   /// Plays the user of ImageSelectionForm: once the dialog has loaded its images, checks those
-  /// whose position the rule picks and presses OK.
+  /// whose position the rule picks and presses OK (Cancel when it picks none).
   /// </summary>
   public static class ImageSelectionUser
   {
@@ -200,7 +200,9 @@ namespace LookupExample
         Console.WriteLine($"Dialog '{form.Text}' shows {list.Items.Count} images: {string.Join(", ", list.Items.Cast<ListViewItem>().Select(item => item.Text))}");
         for (int i = 0; i < list.Items.Count; i++)
           list.Items[i].Checked = pick(i);
-        controls.OfType<Button>().First(button => button.Text == "OK").PerformClick();
+        // With nothing to choose the user cancels (OK would ask to confirm adding no images).
+        bool chosen = list.Items.Cast<ListViewItem>().Any(item => item.Checked);
+        controls.OfType<Button>().First(button => button.Text == (chosen ? "OK" : "Cancel")).PerformClick();
       };
       timer.Start();
     }
