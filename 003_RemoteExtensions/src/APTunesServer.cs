@@ -980,6 +980,7 @@ namespace RemoteExtensions
                                 XmlHelper.AddChildNode(trackNode, "Rating",
                                     newRating.ToString());
                                 lastRequestedAlbumsTracksString = String.Empty;
+                                lastRequestedQueryTracksString = String.Empty;
                                 apTunesInterface.ExecuteCommand(cmdDoc);
                             }
 
@@ -1396,7 +1397,7 @@ namespace RemoteExtensions
                     int count = 0;
                     foreach (XmlNode pageNode in pageNodes)
                     {
-                        composers.AddGenre(pageNode.InnerText);
+                        composers.AddComposer(pageNode.InnerText);
                         count++;
 
                         if ((limitedUse) && (count >= 5))
@@ -2254,10 +2255,10 @@ namespace RemoteExtensions
             XmlDocument rplDoc;
             if (albumIdList != null)
             {
-                // Returns the cached result when the same album id list is asked for again.
+                // Returns the cached result when the same album id list is asked for again in the same sort.
                 // Setting lastRequestedAlbumsTracksString to empty, as the rating setter does,
                 // forces a fresh fetch so changed ratings show up.
-                if (lastRequestedAlbumsTracksString == albumIdList)
+                if (lastRequestedAlbumsTracksString == albumIdList + "|" + tracksResponse.GetQuerySort())
                     return lastRequestedAlbumsTracks;
 
                 cmdDoc = new XmlDocument();
@@ -2317,7 +2318,7 @@ namespace RemoteExtensions
                         }
                     }
                 }
-                lastRequestedAlbumsTracksString = albumIdList;
+                lastRequestedAlbumsTracksString = albumIdList + "|" + tracksResponse.GetQuerySort();
                 lastRequestedAlbumsTracks = sortList;
                 return sortList;
             }
@@ -2394,9 +2395,9 @@ namespace RemoteExtensions
                 }
                 if (type != null)
                 {
-                    // The cache key joins query, type and album type with '|'. If any of them is
+                    // The cache key joins query, type, album type and sort with '|'. If any of them is
                     // left out, a request that differs only in that part would get a stale result.
-                    if (lastRequestedQueryTracksString == query + "|" + type + "|" + itunesMediaAlbumType)
+                    if (lastRequestedQueryTracksString == query + "|" + type + "|" + itunesMediaAlbumType + "|" + tracksResponse.GetQuerySort())
                         return lastRequestedQueryTracks;
                     cmdDoc = new XmlDocument();
                     cmdDoc.LoadXml("<ValneVelCommand id=\"QueryDatabase\" />");
@@ -2474,7 +2475,7 @@ namespace RemoteExtensions
                             }
                         }
                     }
-                    lastRequestedQueryTracksString = query + "|" + type + "|" + itunesMediaAlbumType;
+                    lastRequestedQueryTracksString = query + "|" + type + "|" + itunesMediaAlbumType + "|" + tracksResponse.GetQuerySort();
                     lastRequestedQueryTracks = sortList;
                 }
                 return sortList;
