@@ -239,23 +239,21 @@ namespace Tests.Remote {
         }
 
         [Fact]
-        public void LongPollsWaitForAChange() {
+        public async Task LongPollsWaitForAChange() {
             PlayAlbum(5, 0);
             var status = Get("/ctrl-int/1/playstatusupdate?revision-number=1");
             Assert.Equal(4, Dmap.Numbers(status, "caps").Single());
             Assert.Equal("Paper Boats", Dmap.Strings(status, "cann").Single());
             var waiting = Task.Run(() => Get("/ctrl-int/1/playstatusupdate?revision-number=" + Dmap.Numbers(status, "cmsr").Single()));
-            Assert.False(waiting.Wait(500));
+            Assert.NotSame(waiting, await Task.WhenAny(waiting, Task.Delay(500)));
             Control("/ctrl-int/1/pause");
-            Assert.True(waiting.Wait(10000));
-            Assert.Equal(3, Dmap.Numbers(waiting.Result, "caps").Single());
+            Assert.Equal(3, Dmap.Numbers(await waiting, "caps").Single());
 
             long revision = Dmap.Numbers(Get("/update?revision-number=1"), "musr").Single();
             var update = Task.Run(() => Get("/update?revision-number=" + revision));
-            Assert.False(update.Wait(500));
+            Assert.NotSame(update, await Task.WhenAny(update, Task.Delay(500)));
             Control("/ctrl-int/1/cue?command=add&query='dmap.itemid:1001'");
-            Assert.True(update.Wait(10000));
-            Assert.True(Dmap.Numbers(update.Result, "musr").Single() > revision);
+            Assert.True(Dmap.Numbers(await update, "musr").Single() > revision);
         }
 
         [Fact]
