@@ -19,9 +19,6 @@ namespace Melloware.DACP
         public DACPBonjourException(string message, Exception inner) : base(message, inner) { }
     }
 
-    /// <summary>A reply sent as 204 No Content.</summary>
-    public interface INoContentResponse { }
-
     /// <summary>A reply sent as 500.</summary>
     public interface IErrorResponse { }
 

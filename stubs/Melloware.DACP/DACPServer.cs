@@ -158,7 +158,7 @@ namespace Melloware.DACP
                 {
                     reply = Route(context.Request);
                     if (reply != null) body = reply.GetBytes();
-                    response.StatusCode = reply is IErrorResponse ? 500 : body == null || reply is INoContentResponse ? 204 : 200;
+                    response.StatusCode = reply is IErrorResponse ? 500 : body == null ? 204 : 200;
                 }
                 catch (Exception e)
                 {

@@ -123,7 +123,6 @@ namespace Melloware.DACP
         public DACPPairingServer(DACPServer server)
         {
             this.server = server;
-            browser.AllowMultithreadedCallbacks = true;
             browser.DidFindService += (b, service, moreComing) =>
             {
                 service.DidResolveService += Resolved;

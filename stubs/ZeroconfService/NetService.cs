@@ -19,7 +19,7 @@ namespace ZeroconfService
         public DNSServiceException(string message) : base(message) { }
     }
 
-    public class NetService : IDisposable
+    public class NetService
     {
         internal static readonly List<NetService> Published = new List<NetService>();
 
@@ -36,11 +36,8 @@ namespace ZeroconfService
         public string Type { get; private set; }
         public string Name { get; private set; }
         public int Port { get; private set; }
-        public string HostName { get { return Dns.GetHostName(); } }
         public IList Addresses { get; private set; }
         public byte[] TXTRecordData { get; set; }
-        public bool AllowMultithreadedCallbacks { get; set; }
-
         public event NetServiceEventHandler DidResolveService;
 
         /// <summary>Bonjour daemon version; the stand-in is always present.</summary>
@@ -83,11 +80,6 @@ namespace ZeroconfService
             DidResolveService?.Invoke(this);
         }
 
-        public void Dispose()
-        {
-            Stop();
-        }
-
         public static IDictionary DictionaryFromTXTRecordData(byte[] txtRecordData)
         {
             Hashtable dictionary = new Hashtable();
@@ -127,8 +119,6 @@ namespace ZeroconfService
     {
         internal static readonly List<NetServiceBrowser> Browsers = new List<NetServiceBrowser>();
         private string type;
-
-        public bool AllowMultithreadedCallbacks { get; set; }
 
         public event NetServiceBrowserServiceEventHandler DidFindService;
         public event NetServiceBrowserServiceEventHandler DidRemoveService;
