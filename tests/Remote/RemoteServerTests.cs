@@ -119,6 +119,9 @@ namespace Tests.Remote {
                 .SelectMany(i => Dmap.Items(i.Value, "abcp")).Select(i => System.Text.Encoding.UTF8.GetString(i.Value)));
             Assert.Equal(new[] { "Northern Wires", "Night Shift", "Iron Garden", "Glass Canyon", "River Songs" },
                 Dmap.Strings(Get("/databases/10/groups?type=music&group-type=albums&query='daap.songcomposer:Road'"), "minm"));
+            // Audiobooks (media kind 8) are the host's albums of type AudioBooksReplacer ("Bootleg").
+            Assert.Equal(new[] { "Live at the Dock" },
+                Dmap.Strings(Get("/databases/10/groups?type=music&group-type=albums&query='com.apple.itunes.mediakind:8'"), "minm"));
 
             Assert.Equal(new[] { "Blue Harbour", "Live at the Dock" }, Dmap.Strings(
                 Get("/databases/10/groups?type=music&group-type=albums&sort=album&query='daap.songartist:The Lanterns'"), "minm"));
@@ -194,7 +197,7 @@ namespace Tests.Remote {
             Assert.Equal("Tide", Dmap.Strings(state, "cann").Single());
             Assert.Equal(180000 - 12500, Dmap.Numbers(state, "cant").Single());
 
-            Dmap.Strings(Get("/databases/10/items?type=music&sort=name&query=('dmap.itemname:*tide*')"), "minm");
+            Assert.Equal(0, Dmap.Numbers(Get("/databases/10/items?type=music&sort=name&query=('dmap.itemname:*tide*')"), "asur").Single());
             Control("/ctrl-int/1/setproperty?dacp.userrating=80&item-spec='dmap.itemid:0x3e9'");
             Assert.Equal(8, Host.Albums[0].Tracks[0].Rating);
             Assert.Equal(80, Dmap.Numbers(Get("/databases/10/items?type=music&sort=name&query=('dmap.itemname:*tide*')"), "asur").Single());
