@@ -1,6 +1,11 @@
+using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
 using LookupExtensions;
 using Xunit;
 
@@ -25,9 +30,9 @@ namespace Tests.Lookups {
                 return imageDataList.Count;
             }
 
-            public bool GetImagesQuietly(int maxImageCount, string imagePath) {
+            public bool GetImages(bool quietLookup, int maxImageCount, string imagePath) {
                 _artistInfo = new ArtistInfo();
-                _quietLookup = true;
+                _quietLookup = quietLookup;
                 _imagePath = imagePath;
                 return GetArtistImages(maxImageCount);
             }
@@ -99,7 +104,7 @@ namespace Tests.Lookups {
                 var lookup = Lookup(server);
                 var dir = LookupTestSupport.NewTempDir();
 
-                Assert.True(lookup.GetImagesQuietly(4, dir));
+                Assert.True(lookup.GetImages(true, 4, dir));
                 // The image that fails to download is dropped from the four taken.
                 Assert.Equal(new[] { "ignored.jpg", "small.jpg", "portrait.jpg" }, lookup.ArtistInfo.ImageDataList.Select(i => i.Origin));
                 foreach (var image in lookup.ArtistInfo.ImageDataList) {
@@ -110,8 +115,45 @@ namespace Tests.Lookups {
 
                 // A negative maximum takes them all.
                 lookup = Lookup(server);
-                Assert.True(lookup.GetImagesQuietly(-1, dir));
+                Assert.True(lookup.GetImages(true, -1, dir));
                 Assert.Equal(5, lookup.ArtistInfo.ImageCount);
+            }
+        }
+
+        [Fact]
+        public void NotQuietTheUserChoosesTheImagesToSave() {
+            var png = new MemoryStream();
+            using (var bitmap = new Bitmap(60, 40)) bitmap.Save(png, ImageFormat.Png);
+            var bodies = new Dictionary<string, byte[]> { ["a.png"] = png.ToArray(), ["b.png"] = png.ToArray() };
+            using (var server = new LoopbackServer(bodies)) {
+                var lookup = new ListedArtistLookup();
+                lookup.Init("", 0, "", "");
+                foreach (var name in bodies.Keys) lookup.Images.Add(new ImageData(server.BaseUrl + name, "", name) { Use = false });
+
+                // Plays the user: once both thumbnails show, checks the second and presses OK.
+                int ticks = 0;
+                var timer = new System.Windows.Forms.Timer { Interval = 100 };
+                timer.Tick += (s, e) => {
+                    var form = Application.OpenForms.OfType<ImageSelectionForm>().FirstOrDefault();
+                    var list = form?.Controls.OfType<ListView>().First();
+                    if (list == null || (list.Items.Count < 2 && ++ticks < 300)) return;
+                    timer.Stop();
+                    if (list.Items.Count == 2) list.Items[1].Checked = true;
+                    form.DialogResult = DialogResult.OK;
+                };
+                // Xvfb's default 8-bit screen makes some background paints fail; they do not touch the choice.
+                ThreadExceptionEventHandler ignorePaintErrors = (s, e) => { };
+                Application.ThreadException += ignorePaintErrors;
+                try {
+                    timer.Start();
+                    var dir = LookupTestSupport.NewTempDir();
+                    Assert.True(lookup.GetImages(false, 5, dir));
+                    Assert.Equal(new[] { "b.png" }, lookup.ArtistInfo.ImageDataList.Select(i => i.Origin));
+                    Assert.Equal(new[] { Path.Combine(dir, "b.png") }, Directory.GetFiles(dir));
+                } finally {
+                    Application.ThreadException -= ignorePaintErrors;
+                    timer.Dispose();
+                }
             }
         }
 
