@@ -227,9 +227,11 @@ namespace Tests.LookupServices {
             preferences.FormSettingWidth = 660;
             preferences.FormSettingHeight = 480;
             // The dialog shows the three images of at least 400 x 400; the user checks the second.
-            ImageSelectionUser.ChooseWhenLoaded(i => i == 1);
             var lookup = EchoNest();
-            Assert.True(lookup.AutoLookupArtistInfo("Marble Harbour", HarbourMbid, false, 10, LookupTestSupport.NewTempDir(), false));
+            Assert.True(UiThread.Run(() => {
+                ImageSelectionUser.ChooseWhenLoaded(i => i == 1);
+                return lookup.AutoLookupArtistInfo("Marble Harbour", HarbourMbid, false, 10, LookupTestSupport.NewTempDir(), false);
+            }).Result);
             Assert.Equal(new[] { "marble-harbour-pier.png" }, FileNames(lookup.ArtistInfo));
             Assert.True(lookup.ArtistInfo.GetImageData(0).Use);
         }

@@ -34,8 +34,7 @@ namespace Tests.Remote {
             // The login waits for the pairing that follows.
             var login = Task.Run(() => Get("/login?pairing-guid=0x" + guid.ToString("X16"), false));
             Device = new RemoteDevice("Test phone", guid, "4321");
-            var pairing = new Thread(() => Remote.StartPairing(Device.Service.Name));
-            pairing.Start();
+            var pairing = UiThread.Run(() => { Remote.StartPairing(Device.Service.Name); return true; });
             DACPPairingForm dialog = null;
             for (int i = 0; i < 500 && dialog == null; i++, Thread.Sleep(20))
                 dialog = Application.OpenForms.OfType<DACPPairingForm>().FirstOrDefault();
@@ -43,7 +42,7 @@ namespace Tests.Remote {
                 dialog.Controls.OfType<TextBox>().Single().Text = Device.PassCode;
                 dialog.DialogResult = DialogResult.OK;
             }));
-            pairing.Join();
+            pairing.Wait();
             Session = Dmap.Numbers(login.Result.Body, "mlid").Single();
         }
 
