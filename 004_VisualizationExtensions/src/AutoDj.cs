@@ -166,7 +166,7 @@ namespace VisualizationExtensions
             int numberOfArtistFound = 0;
 
             LastFmArtistLookup artistLookup = new LastFmArtistLookup();
-            LastFmArtistLookupResult lookupResult = LastFmArtistLookupResult.UnknownError;
+            LastFmArtistLookupResult lookupResult = LastFmArtistLookupResult.Error;
             ViewStateManager.Instance.StartBusyView();
             try
             {
@@ -183,9 +183,9 @@ namespace VisualizationExtensions
             ViewStateManager.Instance.EndBusyView();
 
             string similarArtists = artistLookup.SimilarArtists;
-            // A thrown lookup leaves lookupResult at UnknownError, so this message follows the
+            // A thrown lookup leaves lookupResult at Error, so this message follows the
             // error message.
-            if (lookupResult != LastFmArtistLookupResult.Ok || string.IsNullOrEmpty(similarArtists))
+            if (lookupResult != LastFmArtistLookupResult.Success || string.IsNullOrEmpty(similarArtists))
             {
                 ShowMessage("No similar artists found at last.fm");
                 return;

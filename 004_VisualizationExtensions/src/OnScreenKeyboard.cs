@@ -30,9 +30,9 @@ namespace VisualizationExtensions
 
       string key;
 
-      // Fills 27 consecutive action types starting at Key_A from one character-set line. Example:
+      // Fills 27 consecutive action types starting at Key_C1 from one character-set line. Example:
       // with "abc", the first three keys show A, B and C, and the other 24 are blank.
-      int actionIndex = (int)PlayerActionType.Key_A;
+      int actionIndex = (int)PlayerActionType.Key_C1;
       for (int keyIndex=0; keyIndex < 27; keyIndex++)
       {
         if (keyIndex < charSet.Length)

@@ -5,10 +5,8 @@ using System.Runtime.InteropServices;
 using System.Windows.Threading;
 using System.Windows;
 using System.Windows.Controls;
-using VisualizationBaseClasses;
 using VisualizationExtensions.Properties;
 using LookupExtensions;
-using TagFormats;
 
 
 
@@ -113,7 +111,7 @@ namespace VisualizationExtensions
 
             // When splash is disabled, splashScreen stays null. The progress text and close calls
             // below then do nothing.
-            if (splashType != SplashType.Disabled)
+            if (splashType != SplashType.None)
             {
                 splashScreen = new SplashScreen();
                 if (splashType == SplashType.FullScreen)
@@ -607,10 +605,10 @@ namespace VisualizationExtensions
 
         public PlayerAction GetAction(PlayerActionType actionType)
         {
-            // Default maps to null. Any other type must already be registered, because the indexer
+            // None maps to null. Any other type must already be registered, because the indexer
             // throws KeyNotFoundException for a missing key. That includes every call made before
             // Init.
-            if (actionType != PlayerActionType.Default)
+            if (actionType != PlayerActionType.None)
                 return playerActions[actionType];
             else
                 return null;

@@ -12,6 +12,7 @@ using Microsoft.Win32;
 using System.Text.RegularExpressions;
 using System.Windows.Forms.Integration;
 using Xceed.Wpf.Toolkit;
+using LookupExtensions;
 namespace VisualizationExtensions
 {
 	/// <summary>

@@ -125,7 +125,7 @@ namespace VisualizationExtensions
 
         this.backgroundManager = new BackgroundManager();
 
-        PlayerInfo.Updated += new LookupExtensions.UpdateHandler(this.NowPlayingInfo_Updated);
+        PlayerInfo.Updated += new UpdateHandler(this.NowPlayingInfo_Updated);
 
         this.updateTimer = new DispatcherTimer();
         this.updateTimer.Tick += new System.EventHandler(this.UpdateTimer_Tick);

@@ -20,6 +20,8 @@ namespace VisualizationExtensions
 
     private bool readOnLine = false;
 
+    private static readonly Random shuffleRandom = new Random();
+
     #region Construction
 
     public VisualCategory(bool isHeader) : base(isHeader)
@@ -87,7 +89,7 @@ namespace VisualizationExtensions
 
         // Shuffled after any lookup so delivery order starts fresh; deliveryIndex is reset because
         // the list order changed under it.
-        CyroTra.Shuffle(imageInfoList);
+        imageInfoList = imageInfoList?.OrderBy(image => shuffleRandom.Next()).ToList();
         deliveryIndex = 0;
       }
       else

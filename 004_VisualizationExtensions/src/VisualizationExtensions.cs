@@ -1,4 +1,3 @@
-using EasyLicProtect;
 using System;
 using System.Runtime.InteropServices;
 

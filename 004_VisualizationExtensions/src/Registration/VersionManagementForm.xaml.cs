@@ -85,7 +85,7 @@ namespace VisualizationExtensions.Registration
                     switch (versionManagement.ApLicenseType)
                     {
                         case ApLicenseType.Personal:
-                        case ApLicenseType.PersonalTouch:
+                        case ApLicenseType.PersonalPlus:
                             txtLicenseTitle.Text = "Personal License";
                             break;
                         case ApLicenseType.Commercial:
