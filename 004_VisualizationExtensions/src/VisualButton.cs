@@ -1,0 +1,20 @@
+using System.Runtime.InteropServices;
+
+namespace VisualizationExtensions
+{
+    /// <summary>
+    /// A menu item that shows a button for its action; a click executes the action with Tag.
+    /// </summary>
+    [ComVisible(false)]
+    public class VisualButton : VisualComponent
+    {
+        public VisualButton(PlayerAction action) : base(false)
+        {
+            Action = action;
+        }
+
+        public PlayerAction Action { get; }
+
+        public object Tag { get; set; }
+    }
+}
