@@ -88,11 +88,14 @@ namespace VisualizationExtensions
 #region Constructor
 
         /// <summary>
-        /// The public parameterless constructor is what COM activation requires. An instance
-        /// created this way is separate from Instance, apart from the static members.
+        /// The public parameterless constructor is what COM activation requires. The first
+        /// instance, normally the one the host creates, becomes Instance, so the actions and menus
+        /// it sets up are the ones the views reach.
         /// </summary>
         public PlayerActionManager()
         {
+            if (instance == null)
+                instance = this;
         }
 
 #endregion
