@@ -18,8 +18,9 @@ namespace VisualizationExtensions
             {
                 if (listItem.Selected)
                 {
-                    // The artist is added by SortName, which also becomes the new item's Name.
-                    string artist = listItem.SortName;
+                    // The artist is added by Name, which the pinning and the similar-artist
+                    // lookup match on; it also becomes the new item's SortName.
+                    string artist = listItem.Name;
                     AddItemToAutoDjList(artist);
                 }
             }
@@ -82,7 +83,7 @@ namespace VisualizationExtensions
         public static void AddItemToAutoDjList(string itemTextToAdd)
         {
             // Single visual list group means no duplicates. Text search ...
-            int add = 1; // Assumes 1 = no match, 0 = match, -1 = before insert pos
+            int add = 1; // Assumes > 0 = no match, 0 = match, < 0 = before insert pos
             var collection = PlayerInfo.Instance.AutoDjSelectionsDestination.Components;
             for (int i = 0; i < collection.Count(); i++) // Count() for ObservableCollection is fast ...
             {
@@ -92,7 +93,7 @@ namespace VisualizationExtensions
                 {
                     break;
                 }
-                else if (add == -1)
+                else if (add < 0)
                 {
                     // Insert here:
                     var vliNew = PlayerInfo.Instance.AutoDjSelectionsDestination.InsertListItem(i, false, false);
@@ -105,7 +106,7 @@ namespace VisualizationExtensions
 
             // Also reached for an empty list, where the loop never runs and add keeps its start
             // value.
-            if (add == 1)
+            if (add > 0)
             {
                 // Append at end of list:
                 var vliNew = PlayerInfo.Instance.AutoDjSelectionsDestination.AddListItem(false, false);
@@ -193,7 +194,8 @@ namespace VisualizationExtensions
 
             // Keys are lower-cased so that names from last.fm match regardless of case. Values
             // keep the original spelling for adding.
-            Dictionary<string, string> existingArtists = PlayerInfo.Instance.AutoDjSelectionsSource.Components.ToDictionary(item => ((VisualListItem)item).Name.ToLower(), item => ((VisualListItem)item).Name);
+            // Names that differ only in case keep the first spelling.
+            Dictionary<string, string> existingArtists = PlayerInfo.Instance.AutoDjSelectionsSource.Components.GroupBy(item => item.Name.ToLower()).ToDictionary(group => group.Key, group => group.First().Name);
 
             string[] similarArtistArray = similarArtists.Split(';');
 

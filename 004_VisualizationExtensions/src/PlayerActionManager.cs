@@ -1071,7 +1071,7 @@ namespace VisualizationExtensions
                         imageInfoDelete.IsDeleted = true;
                         if (PlayerInfo.Instance.NowPlayingArtist.ImageInfoList != null)
                         {
-                            for (int i = 0; i < PlayerInfo.Instance.NowPlayingArtist.ImageInfoList.Count; i++)
+                            for (int i = PlayerInfo.Instance.NowPlayingArtist.ImageInfoList.Count - 1; i >= 0; i--)
                             {
                                 if (PlayerInfo.Instance.NowPlayingArtist.ImageInfoList[i].FullFilePath == imageInfoDelete.FileName)
                                 {
@@ -1081,7 +1081,7 @@ namespace VisualizationExtensions
                         }
                         if (PlayerInfo.Instance.ArtistInfo.ImageInfoList != null)
                         {
-                            for (int i = 0; i < PlayerInfo.Instance.ArtistInfo.ImageInfoList.Count; i++)
+                            for (int i = PlayerInfo.Instance.ArtistInfo.ImageInfoList.Count - 1; i >= 0; i--)
                             {
                                 if (PlayerInfo.Instance.ArtistInfo.ImageInfoList[i].FullFilePath == imageInfoDelete.FileName)
                                 {

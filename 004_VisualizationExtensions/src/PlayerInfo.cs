@@ -107,8 +107,8 @@ namespace VisualizationExtensions
             ThumbnailManager.Instance.Stop();
             if (promoInfo != null)
             {
-                promoInfo.StopMediaPresentation();
-                promoInfo.StopTextPresentation();
+                PromoInfo.StopMediaPresentation();
+                PromoInfo.StopTextPresentation();
             }
         }
 
@@ -131,32 +131,32 @@ namespace VisualizationExtensions
 
         #region Services
 
-        private Registration.VersionManagement versionManagement;
-        private Management.MusicLibraryManagement musicLibraryManagement;
-        private PromoInfo promoInfo;
+        // The services and windows are created on first use and kept as object, so that this
+        // class (the state the tests check) loads without the WPF types they hold.
+        private object versionManagement;
+        private object musicLibraryManagement;
+        private object promoInfo;
+        private object currentMediaPlayerContext;
 
         public Preferences Preferences => Preferences.Instance;
 
-        public Registration.VersionManagement VersionManagement => versionManagement ?? (versionManagement = new Registration.VersionManagement());
+        public Registration.VersionManagement VersionManagement => (Registration.VersionManagement)(versionManagement ?? (versionManagement = new Registration.VersionManagement()));
 
-        public Management.MusicLibraryManagement MusicLibraryManagement => musicLibraryManagement ?? (musicLibraryManagement = new Management.MusicLibraryManagement());
+        public Management.MusicLibraryManagement MusicLibraryManagement => (Management.MusicLibraryManagement)(musicLibraryManagement ?? (musicLibraryManagement = new Management.MusicLibraryManagement()));
 
-        public PromoInfo PromoInfo => promoInfo ?? (promoInfo = new PromoInfo());
-
-        private MediaPlayerContext currentMediaPlayerContext;
+        public PromoInfo PromoInfo => (PromoInfo)(promoInfo ?? (promoInfo = new PromoInfo()));
 
         /// <summary>
         /// The main media (video) being played, set when its context is initialised.
         /// </summary>
         public MediaPlayerContext CurrentMediaPlayerContext
         {
-            get => currentMediaPlayerContext;
+            get => (MediaPlayerContext)currentMediaPlayerContext;
             set => Set(ref currentMediaPlayerContext, value, "CurrentMediaPlayerContext");
         }
 
         /// <summary>
-        /// One editor window, hidden rather than closed; kept as object so that this class loads
-        /// without the WPF types.
+        /// One editor window, hidden rather than closed.
         /// </summary>
         private object presentationEditor;
 

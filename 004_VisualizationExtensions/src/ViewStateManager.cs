@@ -7,8 +7,9 @@ namespace VisualizationExtensions
 {
     /// <summary>
     /// The state the layouts' panels show or hide by: the current view, the open overlays, the
-    /// mode and the selection of the focussed list. The host moves it through PlayerActionManager's *Ready/Show/Close calls, the user
-    /// through the navigation actions in HandleAction. Every change raises ViewStateChanged.
+    /// mode and the selection of the focussed list. The host moves it through
+    /// PlayerActionManager's *Ready/Show/Close calls, the user through the navigation actions in
+    /// HandleAction. Every change raises ViewStateChanged.
     /// </summary>
     [System.Runtime.InteropServices.ComVisible(false)]
     public class ViewStateManager
@@ -499,16 +500,16 @@ namespace VisualizationExtensions
                 case PlayerActionType.AlbumInfoPicsOpenClose: ToggleView(ViewType.AlbumPictures); break;
                 case PlayerActionType.AlbumInfoRatingOpen: SetView(ViewType.AlbumRating); break;
                 case PlayerActionType.AlbumInfoRatingOpenClose: ToggleView(ViewType.AlbumRating); break;
-                case PlayerActionType.AlbumInfoPicsNext: StepPicture(p.NowPlayingAlbum, 1); PlayerActionManager.Instance.UpdateAlbumInfoPicsButtonState(); break;
-                case PlayerActionType.AlbumInfoPicsPrevious: StepPicture(p.NowPlayingAlbum, -1); PlayerActionManager.Instance.UpdateAlbumInfoPicsButtonState(); break;
+                case PlayerActionType.AlbumInfoPicsNext: StepAlbumPicture(1); break;
+                case PlayerActionType.AlbumInfoPicsPrevious: StepAlbumPicture(-1); break;
                 case PlayerActionType.AlbumInfoPicsFullscreenToggle: ToggleView(ViewType.AlbumPictures); break;
 
                 case PlayerActionType.ArtistInfoDetailsOpen: SetView(ViewType.ArtistDetails); break;
                 case PlayerActionType.ArtistInfoDetailsOpenClose: ToggleView(ViewType.ArtistDetails); break;
                 case PlayerActionType.ArtistInfoPicsOpen: SetView(ViewType.ArtistPictures); break;
                 case PlayerActionType.ArtistInfoPicsOpenClose: ToggleView(ViewType.ArtistPictures); break;
-                case PlayerActionType.ArtistInfoPicsNext: StepPicture(p.CategoryInfo, 1); PlayerActionManager.Instance.UpdateArtistInfoPicsButtonState(); break;
-                case PlayerActionType.ArtistInfoPicsPrevious: StepPicture(p.CategoryInfo, -1); PlayerActionManager.Instance.UpdateArtistInfoPicsButtonState(); break;
+                case PlayerActionType.ArtistInfoPicsNext: StepArtistPicture(1); break;
+                case PlayerActionType.ArtistInfoPicsPrevious: StepArtistPicture(-1); break;
                 case PlayerActionType.ArtistInfoPicsFullscreenToggle: ToggleView(ViewType.ArtistPictures); break;
                 case PlayerActionType.VideoFullscreenToggle: ToggleOverlay(OverlayType.VideoFullScreen); break;
 
@@ -567,8 +568,21 @@ namespace VisualizationExtensions
         }
 
         /// <summary>
-        /// Moves the pictures view one image on or back, within the item's images.
+        /// Moves the pictures view one image on or back, within the item's images; the buttons
+        /// then show whether there is a further image either way.
         /// </summary>
+        private static void StepAlbumPicture(int step)
+        {
+            StepPicture(PlayerInfo.Instance.NowPlayingAlbum, step);
+            PlayerActionManager.Instance.UpdateAlbumInfoPicsButtonState();
+        }
+
+        private static void StepArtistPicture(int step)
+        {
+            StepPicture(PlayerInfo.Instance.CategoryInfo, step);
+            PlayerActionManager.Instance.UpdateArtistInfoPicsButtonState();
+        }
+
         private static void StepPicture(VisualComponent component, int step)
         {
             if (component == null || component.ImageCount == 0)
