@@ -207,6 +207,31 @@ namespace Tests.Visualization {
         }
 
         [Fact]
+        public void SimilarArtistsFromLastFmAreAddedWhenTheCollectionHasThem() {
+            ComponentList source = PlayerInfo.Instance.AutoDjSelectionsSource;
+            ComponentList destination = PlayerInfo.Instance.AutoDjSelectionsDestination;
+            Fill(source, "Glass Orchard", "MARBLE HARBOUR", "Marble Harbour", "Sonic Drift", "Ada Quill", "The Velvet Static");
+            Fill(destination, "Ada Quill", "The Velvet Static");
+            Preferences preferences = PlayerInfo.Instance.Preferences;
+            using (var server = new LookupServices.LookupServer()) {
+                server.Start();
+                preferences.ProxyIpAddress = "127.0.0.1";
+                preferences.ProxyPort = server.Port;
+                preferences.AutoDjMaxArtistsToFindSimilarArtists = 5;
+                preferences.AutoDjMaxSimilarArtistsToLookup = 3;
+                try {
+                    AutoDj.AddSimilarArtists();
+                } finally {
+                    preferences.ProxyIpAddress = null;
+                    preferences.ProxyPort = 0;
+                }
+            }
+            Assert.Equal(new[] { "Ada Quill", "Glass Orchard", "MARBLE HARBOUR", "Sonic Drift", "The Velvet Static" },
+                destination.Components.Select(c => c.Name));
+            Assert.False(ViewStateManager.Instance.IsOverlayActive(OverlayType.BusyOverlay));
+        }
+
+        [Fact]
         public void SelectAllAndDeselectWorkOnTheirOwnList() {
             ComponentList source = PlayerInfo.Instance.AutoDjSelectionsSource;
             ComponentList destination = PlayerInfo.Instance.AutoDjSelectionsDestination;
