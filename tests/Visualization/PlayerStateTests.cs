@@ -213,7 +213,7 @@ namespace Tests.Visualization {
             Fill(source, "Glass Orchard", "MARBLE HARBOUR", "Marble Harbour", "Sonic Drift", "Ada Quill", "The Velvet Static");
             Fill(destination, "Ada Quill", "The Velvet Static");
             Preferences preferences = PlayerInfo.Instance.Preferences;
-            using (var server = new LookupServices.LookupServer()) {
+            using (var server = new global::LookupServices.LookupServer()) {
                 server.Start();
                 preferences.ProxyIpAddress = "127.0.0.1";
                 preferences.ProxyPort = server.Port;

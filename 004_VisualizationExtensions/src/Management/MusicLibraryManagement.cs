@@ -15,8 +15,8 @@ namespace VisualizationExtensions.Management {
   public class MusicLibraryManagement : IMusicLibraryManagement {
 
     /// <summary>
-    /// This list is static, so errors logged through any instance add up for the whole process.
-    /// Nothing in this class clears it.
+    /// This list is static, so errors logged through any instance add up until the result of the
+    /// conversion is shown.
     /// </summary>
     static private List<string> _conversionLog = new List<string>();
     static private bool _autoShowWebRemoteDialogDisabled = false;
@@ -49,6 +49,7 @@ namespace VisualizationExtensions.Management {
         string filePath = Path.Combine(Log.logDirectory, string.Format("Conversion {0:yyyy-MM-dd}.log", DateTime.Now));
         File.WriteAllLines(filePath, _conversionLog);
         ConversionResultDialog dialog = new ConversionResultDialog(_conversionLog.Count);
+        _conversionLog.Clear();
         dialog.ShowDialog();
         // The log opens with the shell's default handler only after the result dialog has been
         // dismissed.
@@ -57,7 +58,8 @@ namespace VisualizationExtensions.Management {
       return true;
     }
     public void ShowWebRemoteDialog(bool showCheckBox) {
-      WebRemoteDialog dialog = new WebRemoteDialog(CyroTra.GetHostIpAddresses(), showCheckBox);
+      // No interface up gives null, which the dialog shows as "no IP Address".
+      WebRemoteDialog dialog = new WebRemoteDialog(CyroTra.GetHostIpAddresses() ?? Enumerable.Empty<string>(), showCheckBox);
       dialog.ShowDialog();
       // The flag is kept statically, so it outlives both the dialog and this instance.
       _autoShowWebRemoteDialogDisabled = dialog.AutoShowDisabled;

@@ -41,10 +41,9 @@ namespace VisualizationExtensions.Management
       System.Windows.Forms.FolderBrowserDialog dialog = new System.Windows.Forms.FolderBrowserDialog();
       dialog.SelectedPath = Environment.GetFolderPath(Environment.SpecialFolder.MyMusic);
       dialog.ShowNewFolderButton = false;
-      // The dialog result is not checked. After a cancel, the starting Music folder still lands in
-      // the text box.
-      dialog.ShowDialog(); 
-      tbxFilePath.Text = dialog.SelectedPath;
+      // Only a chosen folder lands in the text box.
+      if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+        tbxFilePath.Text = dialog.SelectedPath;
     }
   }
 }
