@@ -247,7 +247,8 @@ namespace VisualizationExtensions
         if (positionRequest.HasValue) {
           SetPos(positionRequest.Value);
         }
-        SetBalance(mediaPlayerContext.Balance);
+        if (mediaPlayerContext != null)
+          SetBalance(mediaPlayerContext.Balance);
         // Might be a postponed play request or stop request
         switch (playStateRequest) {
           case PlayStateRequest.Play:

@@ -546,10 +546,10 @@ namespace VisualizationExtensions
         LookupExtensions.Log.Info(string.Format("PresentationWindow::SetNextLayout. Set Next Layout with BasePath: {0}", basePath));
 
         // The old layout fades out and is disposed before the new one is built in the same grid.
-        // When xmlDoc is null the old layout is still released, but currentLayout keeps the
-        // reference.
+        // When xmlDoc is null the window is left without a layout.
         if (currentLayout != null)
           currentLayout.FadeOutAndDispose();
+        currentLayout = null;
 
         if (xmlDoc != null)
         {
