@@ -88,11 +88,14 @@ namespace VisualizationExtensions
 #region Constructor
 
         /// <summary>
-        /// The public parameterless constructor is what COM activation requires. An instance
-        /// created this way is separate from Instance, apart from the static members.
+        /// The public parameterless constructor is what COM activation requires. The first
+        /// instance, normally the one the host creates, becomes Instance, so the actions and menus
+        /// it sets up are the ones the views reach.
         /// </summary>
         public PlayerActionManager()
         {
+            if (instance == null)
+                instance = this;
         }
 
 #endregion
@@ -1068,7 +1071,7 @@ namespace VisualizationExtensions
                         imageInfoDelete.IsDeleted = true;
                         if (PlayerInfo.Instance.NowPlayingArtist.ImageInfoList != null)
                         {
-                            for (int i = 0; i < PlayerInfo.Instance.NowPlayingArtist.ImageInfoList.Count; i++)
+                            for (int i = PlayerInfo.Instance.NowPlayingArtist.ImageInfoList.Count - 1; i >= 0; i--)
                             {
                                 if (PlayerInfo.Instance.NowPlayingArtist.ImageInfoList[i].FullFilePath == imageInfoDelete.FileName)
                                 {
@@ -1078,7 +1081,7 @@ namespace VisualizationExtensions
                         }
                         if (PlayerInfo.Instance.ArtistInfo.ImageInfoList != null)
                         {
-                            for (int i = 0; i < PlayerInfo.Instance.ArtistInfo.ImageInfoList.Count; i++)
+                            for (int i = PlayerInfo.Instance.ArtistInfo.ImageInfoList.Count - 1; i >= 0; i--)
                             {
                                 if (PlayerInfo.Instance.ArtistInfo.ImageInfoList[i].FullFilePath == imageInfoDelete.FileName)
                                 {
