@@ -7,8 +7,8 @@ namespace VisualizationExtensions
 {
   /// <summary>
   /// One song video or promotion clip played in a visualizer's window. Init (or InitPromoVideo)
-  /// hands it to the window, whose media fader builds the MediaContainer; every later call goes
-  /// to that container. Times are in seconds.
+  /// announces it to the windows; the media fader of this visualizer's window builds the
+  /// MediaContainer, and every later call goes to that container. Times are in seconds.
   /// </summary>
   [ComVisible(true)]
   [Guid("4AE16A92-E122-4BAF-BB35-EA89E1BE8467")]
@@ -78,7 +78,7 @@ namespace VisualizationExtensions
       FileName = fileName;
       Volume = vol;
       PlayerInfo.Instance.CurrentMediaPlayerContext = this;
-      visualizer.PresentationWindow.Update(UpdateReason.MainMediaChanged);
+      PlayerInfo.RaiseUpdated(UpdateReason.MainMediaChanged);
       return true;
     }
 
@@ -92,7 +92,7 @@ namespace VisualizationExtensions
       FileName = fileName;
       Volume = vol;
       PlayerInfo.Instance.PromoInfo.ScheduledMedia = this;
-      visualizer.PresentationWindow.Update(UpdateReason.PromoMediaChanged);
+      PlayerInfo.RaiseUpdated(UpdateReason.PromoMediaChanged);
     }
 
     public void Finish(double fadeTime)
