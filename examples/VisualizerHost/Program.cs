@@ -60,6 +60,7 @@ namespace VisualizerHost
             };
             visualizer.Show(500);
             application.Run();
+            playerInfo.ShutDown();
             return 0;
         }
 
