@@ -63,7 +63,12 @@ namespace VisualizationExtensions
             scrollViewer.PreviewMouseDown += ScrollViewer_PreviewMouseDown;
             scrollViewer.PreviewMouseMove += ScrollViewer_PreviewMouseMove;
             scrollViewer.PreviewMouseUp += ScrollViewer_PreviewMouseUp;
-            scrollViewer.LostMouseCapture += (sender, e) => EndPress();
+            scrollViewer.LostMouseCapture += (sender, e) =>
+            {
+                // Only the scroller's own capture ends a press; item controls capture too.
+                if (e.OriginalSource == scrollViewer)
+                    EndPress();
+            };
             Children.Add(scrollViewer);
         }
 
