@@ -168,7 +168,7 @@ namespace VisualizationExtensions
                 }
             }
 
-            if (updateReason == UpdateReason.BackgroundChange)
+            if (updateReason == UpdateReason.BackgroundChange || updateReason == UpdateReason.Start)
                 ChangeBackgrounds();
 
             if (updateReason == UpdateReason.ViewChanged)
@@ -214,7 +214,8 @@ namespace VisualizationExtensions
         }
 
         /// <summary>
-        /// Background faders get the window's next background, mood faders its next mood image.
+        /// Background faders get the window's next background (stretched as the BackgroundManager
+        /// says), mood faders its next mood image; the first ones come with the layout's start.
         /// </summary>
         private void ChangeBackgrounds()
         {
@@ -230,8 +231,17 @@ namespace VisualizationExtensions
                 else if (mediaFader.ContentSource == ContentSourceType.MoodImage)
                     fileName = presentationWindow.GetNextMoodImage();
 
-                if (!string.IsNullOrEmpty(fileName))
-                    mediaFader.SetMedia(fileName, 0, true, null);
+                if (string.IsNullOrEmpty(fileName))
+                    continue;
+                mediaFader.SetMedia(fileName, 0, true, null);
+
+                // The new container is the fader's last child; its element exists once it runs.
+                MediaContainer mediaContainer = mediaFader.Children[mediaFader.Children.Count - 1] as MediaContainer;
+                if (mediaContainer != null && mediaFader.ContentSource == ContentSourceType.Background)
+                {
+                    Stretch stretch = (Stretch)Enum.Parse(typeof(Stretch), presentationWindow.BackgroundManager.Stretch.ToString());
+                    mediaContainer.Running += (sender, e) => mediaContainer.SetStretch(stretch);
+                }
             }
         }
 
