@@ -39,7 +39,7 @@ namespace VisualizationExtensions
         private bool disposed = false;
 
         /// <summary>
-        /// The masks of the layout set last; the thumbnail manager serves every window with them.
+        /// The masks of the main window's layout; the thumbnail manager serves every window with them.
         /// </summary>
         public static ImageSource CoverOpacityMaskImage { get; private set; }
         public static ImageSource CategoryOpacityMaskImage { get; private set; }
@@ -64,10 +64,13 @@ namespace VisualizationExtensions
             smallCoverScale = ReadDouble(layoutNode, "SmallCoverScale", 0.75);
             normalCoverScale = ReadDouble(layoutNode, "NormalCoverScale", 1.0);
             largeCoverScale = ReadDouble(layoutNode, "LargeCoverScale", 1.25);
-            IsNowPlayingModeSupported = ReadAttribute(layoutNode, "NowPlayingModeSupported") == "true";
-            CoverOpacityMaskImage = ReadImage(layoutNode, "CoverOpacityMaskImage", basePath);
-            CategoryOpacityMaskImage = ReadImage(layoutNode, "CategoryOpacityMaskImage", basePath);
-            ArtistOpacityMaskImage = ReadImage(layoutNode, "ArtistOpacityMaskImage", basePath);
+            IsNowPlayingModeSupported = string.Equals(ReadAttribute(layoutNode, "NowPlayingModeSupported"), "true", StringComparison.OrdinalIgnoreCase);
+            if (presentationWindow.IsMainWindow)
+            {
+                CoverOpacityMaskImage = ReadImage(layoutNode, "CoverOpacityMaskImage", basePath);
+                CategoryOpacityMaskImage = ReadImage(layoutNode, "CategoryOpacityMaskImage", basePath);
+                ArtistOpacityMaskImage = ReadImage(layoutNode, "ArtistOpacityMaskImage", basePath);
+            }
 
             string moodImagesFolder = ReadAttribute(layoutNode, "MoodImagesFolder");
             if (!string.IsNullOrEmpty(moodImagesFolder))
