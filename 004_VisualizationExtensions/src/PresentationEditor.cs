@@ -12,6 +12,7 @@ using Microsoft.Win32;
 using System.Text.RegularExpressions;
 using System.Windows.Forms.Integration;
 using Xceed.Wpf.Toolkit;
+using LookupExtensions;
 namespace VisualizationExtensions
 {
 	/// <summary>
@@ -69,7 +70,9 @@ namespace VisualizationExtensions
 
 		private void ApplyPresentations()
 		{
-			if (readBusy)
+			// An emptied box holds no value; the presentation keeps its time until a number is entered.
+			if (readBusy || !iudTextPresentationInterval.Value.HasValue || !iudTextPresentationShowTime.Value.HasValue
+				|| !iudMediaPresentationInterval.Value.HasValue || !iudMediaPresentationShowTime.Value.HasValue)
 				return;
 			Presentation presentation = PlayerInfo.Instance.PromoInfo.TextPresentation;
 			// Upper and lower controls are written together, so one changed field re-applies all

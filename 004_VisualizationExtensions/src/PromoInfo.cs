@@ -372,6 +372,9 @@ namespace VisualizationExtensions
             launchTimer.Stop();
 
             PresentationElement activePresentationElement = mediaPlayer.ActivePresentationElement;
+            // The player may have ended the element during the delay; then there is nothing to launch.
+            if (activePresentationElement == null)
+                return;
 
             MediaPlayerContext mediaPlayerContext = promoVisualizer.CreateMediaPlayerContext();
             mediaPlayerContext.OnFinished += ScheduledMedia_OnFinished;

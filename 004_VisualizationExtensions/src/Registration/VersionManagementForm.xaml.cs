@@ -27,10 +27,14 @@ namespace VisualizationExtensions.Registration
         {
             try
             {
-                // Only this line and the Buy Now/Close lines reset state before the branches run,
-                // so those branches only ever set the extra text to Visible. The other buttons and
-                // the FAQ link are never switched back in this method.
+                // Everything a branch below may switch is reset first, so a redisplay after a
+                // registration shows no buttons left over from the previous state.
                 txtDescriptionExtraInfo.Visibility = System.Windows.Visibility.Collapsed;
+                btnUpgradeNow.Visibility = System.Windows.Visibility.Collapsed;
+                btnStartTrial.Visibility = System.Windows.Visibility.Collapsed;
+                btnContinueTrial.Visibility = System.Windows.Visibility.Collapsed;
+                txtLinkToSupport.Visibility = System.Windows.Visibility.Collapsed;
+                btnGetRegistrationData.Visibility = System.Windows.Visibility.Visible;
 
                 if (versionManagement.LicenseValidity == Validity.Valid)
                 {
@@ -85,7 +89,7 @@ namespace VisualizationExtensions.Registration
                     switch (versionManagement.ApLicenseType)
                     {
                         case ApLicenseType.Personal:
-                        case ApLicenseType.PersonalTouch:
+                        case ApLicenseType.PersonalPlus:
                             txtLicenseTitle.Text = "Personal License";
                             break;
                         case ApLicenseType.Commercial:
@@ -108,7 +112,7 @@ namespace VisualizationExtensions.Registration
                         txtNote.Text = "Full license is valid.";
                         if (!versionManagement.SoftwareExpiryDate.HasValue)
                         {
-                            // Only Personal gets the TunesRemote demo wording. PersonalTouch falls
+                            // Only Personal gets the TunesRemote demo wording. PersonalPlus falls
                             // to the generic text, even though both show the same title.
                             if (versionManagement.ApLicenseType == ApLicenseType.Personal)
                                 txtDescription.Text = "The ValneVel is installed as Full version (with TunesRemote add-on as demo). You can update future versions for free.";
