@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Threading;
 
@@ -11,8 +12,8 @@ namespace VisualizationExtensions
     /// the next element in list order, after the last the first again. With no Interval the next
     /// element follows directly, and with no elements the player looks again after Interval (at
     /// least a second). OnStateChanged fires whenever ActivePresentationElement changes, on the
-    /// synchronization context of the thread that called Start (the window's), so the handlers may
-    /// touch the window.
+    /// thread that called Start (the window's, through its synchronization context), so the
+    /// handlers may touch the window.
     /// </summary>
     [ComVisible(false)]
     public class PresentationPlayer
@@ -57,7 +58,7 @@ namespace VisualizationExtensions
                     return;
                 running = true;
                 nextIndex = 0;
-                synchronizationContext = SynchronizationContext.Current;
+                synchronizationContext = SynchronizationContext.Current ?? CreateDispatcherContext();
                 ShowNextElement();
                 if (activePresentationElement == null)
                     return;
@@ -146,13 +147,18 @@ namespace VisualizationExtensions
                 return;
             int generation = timerGeneration;
             SynchronizationContext context = synchronizationContext;
-            timer = new Timer(state =>
-            {
-                if (context != null)
-                    context.Post(x => TimerElapsed(generation), null);
-                else
-                    TimerElapsed(generation);
-            }, null, dueTime.Value < TimeSpan.Zero ? TimeSpan.Zero : dueTime.Value, Timeout.InfiniteTimeSpan);
+            timer = new Timer(state => context.Post(x => TimerElapsed(generation), null),
+                null, dueTime.Value < TimeSpan.Zero ? TimeSpan.Zero : dueTime.Value, Timeout.InfiniteTimeSpan);
+        }
+
+        /// <summary>
+        /// A host calling in through COM may leave no context on its thread; the thread's WPF
+        /// dispatcher is used then. Kept apart so WPF is only loaded when it is needed.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static SynchronizationContext CreateDispatcherContext()
+        {
+            return new System.Windows.Threading.DispatcherSynchronizationContext();
         }
 
         private void RaiseStateChanged()
