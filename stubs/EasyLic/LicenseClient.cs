@@ -12,7 +12,6 @@ namespace EasyLic.Client
         NotFound,
         Valid,
         Invalid,
-        Expired,
         SoftwareExpired
     }
 
