@@ -5,10 +5,8 @@ using System.Runtime.InteropServices;
 using System.Windows.Threading;
 using System.Windows;
 using System.Windows.Controls;
-using VisualizationBaseClasses;
 using VisualizationExtensions.Properties;
 using LookupExtensions;
-using TagFormats;
 
 
 
@@ -90,11 +88,14 @@ namespace VisualizationExtensions
 #region Constructor
 
         /// <summary>
-        /// The public parameterless constructor is what COM activation requires. An instance
-        /// created this way is separate from Instance, apart from the static members.
+        /// The public parameterless constructor is what COM activation requires. The first
+        /// instance, normally the one the host creates, becomes Instance, so the actions and menus
+        /// it sets up are the ones the views reach.
         /// </summary>
         public PlayerActionManager()
         {
+            if (instance == null)
+                instance = this;
         }
 
 #endregion
@@ -113,7 +114,7 @@ namespace VisualizationExtensions
 
             // When splash is disabled, splashScreen stays null. The progress text and close calls
             // below then do nothing.
-            if (splashType != SplashType.Disabled)
+            if (splashType != SplashType.None)
             {
                 splashScreen = new SplashScreen();
                 if (splashType == SplashType.FullScreen)
@@ -607,10 +608,10 @@ namespace VisualizationExtensions
 
         public PlayerAction GetAction(PlayerActionType actionType)
         {
-            // Default maps to null. Any other type must already be registered, because the indexer
+            // None maps to null. Any other type must already be registered, because the indexer
             // throws KeyNotFoundException for a missing key. That includes every call made before
             // Init.
-            if (actionType != PlayerActionType.Default)
+            if (actionType != PlayerActionType.None)
                 return playerActions[actionType];
             else
                 return null;
@@ -1070,7 +1071,7 @@ namespace VisualizationExtensions
                         imageInfoDelete.IsDeleted = true;
                         if (PlayerInfo.Instance.NowPlayingArtist.ImageInfoList != null)
                         {
-                            for (int i = 0; i < PlayerInfo.Instance.NowPlayingArtist.ImageInfoList.Count; i++)
+                            for (int i = PlayerInfo.Instance.NowPlayingArtist.ImageInfoList.Count - 1; i >= 0; i--)
                             {
                                 if (PlayerInfo.Instance.NowPlayingArtist.ImageInfoList[i].FullFilePath == imageInfoDelete.FileName)
                                 {
@@ -1080,7 +1081,7 @@ namespace VisualizationExtensions
                         }
                         if (PlayerInfo.Instance.ArtistInfo.ImageInfoList != null)
                         {
-                            for (int i = 0; i < PlayerInfo.Instance.ArtistInfo.ImageInfoList.Count; i++)
+                            for (int i = PlayerInfo.Instance.ArtistInfo.ImageInfoList.Count - 1; i >= 0; i--)
                             {
                                 if (PlayerInfo.Instance.ArtistInfo.ImageInfoList[i].FullFilePath == imageInfoDelete.FileName)
                                 {
