@@ -99,11 +99,15 @@ namespace VisualizationExtensions
             }
 
             ArtistImageCache.Instance.Init(Path.Combine(cacheBasePath, "ArtistImages"));
+
+            if (Preferences.WebRemoteEnabled)
+                WebController.WebInfoProvider.Instance.StartWebServer(wHandle, webRemotePort);
         }
 
         public void ShutDown()
         {
             Log.Info("PlayerInfo::ShutDown");
+            WebController.WebInfoProvider.Instance.StopWebServer();
             ThumbnailManager.Instance.Stop();
             if (promoInfo != null)
             {
