@@ -44,13 +44,21 @@ namespace VisualizationExtensions
             // An empty path comes out as null, so a binding sees no image rather than an empty
             // path.
             get { return string.IsNullOrEmpty(defaultImage) ? null : defaultImage; }
-            set { defaultImage = (string)value; }
+            set
+            {
+                defaultImage = (string)value;
+                NotifyPropertyChanged("Image");
+            }
         }
 
         public object CheckedImage
         {
             get { return string.IsNullOrEmpty(checkedImage) ? null : checkedImage; }
-            set { checkedImage = (string)value; }
+            set
+            {
+                checkedImage = (string)value;
+                NotifyPropertyChanged("CheckedImage");
+            }
         }
 
         public string OverrideText

@@ -707,7 +707,7 @@ namespace VisualizationExtensions
             Panel panel = kineticScrollPanel.ContentPanel;
             if (panel != null)
             {
-                foreach (ContentControl control in panel.Children)
+                foreach (ContentControl control in panel.Children.OfType<ContentControl>())
                 {
                     if (control.Content == component)
                         return control;
@@ -733,7 +733,7 @@ namespace VisualizationExtensions
 
             if (currentComponentList != null && currentComponentList.IsSimpleList)
             {
-                foreach (ContentControl contentControl in kineticScrollPanel.ContentPanel.Children)
+                foreach (ContentControl contentControl in kineticScrollPanel.ContentPanel.Children.OfType<ContentControl>())
                 {
                     if (contentControl.Content == component)
                     {
@@ -1582,15 +1582,13 @@ namespace VisualizationExtensions
             double panelWidth = kineticScrollPanel.ActualWidth;
 
             ScanState scanState = ScanState.PreHiddenRows;
-            int pos = 0;
+            int pos = (int)Padding.Top;
             int rowIndex = 0;
             int firstVisibleRowIndex = -1;
             int lastVisibleRowIndex = -1;
             int firstVisibleRowPos = 0;
 
-            // Row tops are summed from RowHeight starting at 0, and Padding.Top is not added. With
-            // Padding.Top = 10, the first row counts as starting at 0 here while its
-            // GridItem.Position.Y is 10.
+            // Row tops are summed from RowHeight starting at Padding.Top, as the rows are placed.
             foreach (RowDef rowDef in rows)
             {
                 if (scanState == ScanState.PreHiddenRows)
@@ -1693,15 +1691,15 @@ namespace VisualizationExtensions
         }
 
         /// <summary>
-        /// Maps a point in panel coordinates to the component under it. Rows are counted from 0
-        /// without Padding.Top. The upper half of a row means ComponentTop, and the lower half
-        /// means ComponentBottom.
+        /// Maps a point in panel coordinates to the component under it. Rows are counted from
+        /// Padding.Top, where the first row is placed. The upper half of a row means ComponentTop,
+        /// and the lower half means ComponentBottom.
         /// </summary>
         public VisualComponent ComponentAtCursor(Point point, out HitSection hitSection)
         {
             int offset = (int)kineticScrollPanel.ScrollViewerActualOffset;
             int posY = (int)point.Y + offset;
-            int rowY = 0;
+            int rowY = (int)Padding.Top;
             hitSection = HitSection.Unknown;
             foreach (RowDef rowDef in Rows)
             {

@@ -36,7 +36,7 @@ namespace VisualizationExtensions
 			set { SetValue(VisibilityTransistionTimeProperty, value); }
 		}
 
-		public static readonly DependencyProperty VisibilityTransistionTimeProperty = DependencyProperty.RegisterAttached("VisibilityTransistionTimeProperty",
+		public static readonly DependencyProperty VisibilityTransistionTimeProperty = DependencyProperty.RegisterAttached("VisibilityTransistionTime",
 																	   typeof(double),
 																	   typeof(SensePanel), new FrameworkPropertyMetadata(0.3));
 
