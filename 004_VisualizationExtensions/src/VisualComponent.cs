@@ -111,11 +111,12 @@ namespace VisualizationExtensions
         }
 
         /// <summary>
-        /// The thumbnail file was written anew: the loaded image is dropped and the lists that show
-        /// this item queue it again.
+        /// The thumbnail file was written anew: the loaded images of it are dropped and the lists
+        /// that show this item queue it again.
         /// </summary>
         public void ThumbnailUpdated(string fileName)
         {
+            ThumbnailManager.Instance.ClearThumbnail(fileName);
             thumbnailFileName = fileName;
             Thumbnail = null;
             NotifyPropertyChanged("ThumbnailFileName");
