@@ -213,6 +213,7 @@ namespace Tests.Visualization {
             Fill(source, "Glass Orchard", "MARBLE HARBOUR", "Marble Harbour", "Sonic Drift", "Ada Quill", "The Velvet Static");
             Fill(destination, "Ada Quill", "The Velvet Static");
             Preferences preferences = PlayerInfo.Instance.Preferences;
+            Tests.Lookups.LookupTestSupport.EnsureLogging();
             using (var server = new global::LookupServices.LookupServer()) {
                 server.Start();
                 preferences.ProxyIpAddress = "127.0.0.1";
