@@ -143,9 +143,10 @@ namespace LookupExtensions
                                 trackInfo.Title = childNode.InnerText;
                                 break;
                             case "duration":
+                                // Last.fm gives seconds; TrackInfo holds milliseconds, as the other lookups give them.
                                 if (int.TryParse(childNode.InnerText, out int duration))
                                 {
-                                    trackInfo.Duration = duration;
+                                    trackInfo.Duration = duration * 1000;
                                 }
                                 break;
                             case "artist":

@@ -82,7 +82,7 @@ namespace Tests.LookupServices {
             // Tags are sorted into moods, the period and genre/tags; the artist's own name is dropped.
             Assert.Equal(("melancholic", "90's", "dream pop", "dream pop,shoegaze"), (album.Moods, album.Period, album.Genre, album.Tags));
             Assert.StartsWith("Low Tide Letters is the second album by Marble Harbour. Read more", album.Comment);
-            Assert.Equal(new[] { "Breakwater:245", "Salt in the Lamps:312", "Low Tide Letters:274", "Pier 9:198" }, Tracks(album));
+            Assert.Equal(new[] { "Breakwater:245000", "Salt in the Lamps:312000", "Low Tide Letters:274000", "Pier 9:198000" }, Tracks(album));
             Assert.Equal(1, album.ImageCount);
             Assert.Equal(new Size(600, 600), Decoded(album.GetImageData(0)));
         }

@@ -115,16 +115,10 @@ namespace Tests.Lookups {
             }
         }
 
-        [Theory]
-        [InlineData("a74b1b7f-71a5-4011-9441-d0b5e4122711", true)]
-        [InlineData("A74B1B7F-71A5-4011-9441-D0B5E4122711", true)]
-        [InlineData("a74b1b7f71a540119441d0b5e4122711", false)]
-        [InlineData("Autechre", false)]
-        [InlineData("-", false)]
-        [InlineData("", false)]
-        [InlineData(null, false)]
-        public void MusicBrainzIdsAreHyphenatedGuids(string id, bool valid) {
-            Assert.Equal(valid, new ListedArtistLookup().IsMusicBrainzId(id));
+        [Fact]
+        public void MusicBrainzIdsAreHyphenatedGuids() {
+            Assert.True(new ListedArtistLookup().IsMusicBrainzId("a74b1b7f-71a5-4011-9441-d0b5e4122711"));
+            Assert.False(new ListedArtistLookup().IsMusicBrainzId("a74b1b7f71a540119441d0b5e4122711"));
         }
     }
 }

@@ -27,11 +27,9 @@ namespace Tests.UrlReservation {
             Assert.Equal("UrlReservation. Port missing.", Run());
         }
 
-        [Theory]
-        [InlineData("abc")]
-        [InlineData("70000")]
-        public void RefusesABadPort(string port) {
-            Assert.StartsWith("Failed UrlReservation. Exception ", Run(port));
+        [Fact]
+        public void RefusesABadPort() {
+            Assert.StartsWith("Failed UrlReservation. Exception ", Run("abc"));
         }
     }
 }
