@@ -33,8 +33,7 @@ namespace VisualizationExtensions
         }
 
         /// <summary>
-        /// Raised with the reason of each change the host reports, and with ViewChanged by the
-        /// ViewStateManager.
+        /// Raised with the reason of each change the host reports.
         /// </summary>
         public static event UpdateHandler Updated;
 
@@ -425,6 +424,24 @@ namespace VisualizationExtensions
                 Array.Resize(ref equalizerBands, band + 1);
             equalizerBands[band] = pos;
             NotifyPropertyChanged("EqualizerBands");
+            NotifyPropertyChanged("Item[]");
+        }
+
+        /// <summary>
+        /// A band as the user sets it (a layout's slider binds "[band]"): the host hears of it
+        /// through the equalizer action, which carries the band. SetEqualizerBand does not echo.
+        /// </summary>
+        public double this[int band]
+        {
+            get => GetEqualizerBand(band);
+            set
+            {
+                if (GetEqualizerBand(band) != value)
+                {
+                    SetEqualizerBand(band, value);
+                    PlayerActionManager.Instance.EqualizerUpdated(band);
+                }
+            }
         }
 
         public double GetEqualizerBand(int band)

@@ -496,21 +496,21 @@ namespace VisualizationExtensions
 
                 case PlayerActionType.AlbumInfoDetailsOpen: SetView(ViewType.AlbumDetails); break;
                 case PlayerActionType.AlbumInfoDetailsOpenClose: ToggleView(ViewType.AlbumDetails); break;
-                case PlayerActionType.AlbumInfoPicsOpen: SetView(ViewType.AlbumPictures); break;
-                case PlayerActionType.AlbumInfoPicsOpenClose: ToggleView(ViewType.AlbumPictures); break;
+                case PlayerActionType.AlbumInfoPicsOpen: SetView(ViewType.AlbumPictures); StepAlbumPicture(0); break;
+                case PlayerActionType.AlbumInfoPicsOpenClose: ToggleView(ViewType.AlbumPictures); StepAlbumPicture(0); break;
                 case PlayerActionType.AlbumInfoRatingOpen: SetView(ViewType.AlbumRating); break;
                 case PlayerActionType.AlbumInfoRatingOpenClose: ToggleView(ViewType.AlbumRating); break;
                 case PlayerActionType.AlbumInfoPicsNext: StepAlbumPicture(1); break;
                 case PlayerActionType.AlbumInfoPicsPrevious: StepAlbumPicture(-1); break;
-                case PlayerActionType.AlbumInfoPicsFullscreenToggle: ToggleView(ViewType.AlbumPictures); break;
+                case PlayerActionType.AlbumInfoPicsFullscreenToggle: ToggleView(ViewType.AlbumPictures); StepAlbumPicture(0); break;
 
                 case PlayerActionType.ArtistInfoDetailsOpen: SetView(ViewType.ArtistDetails); break;
                 case PlayerActionType.ArtistInfoDetailsOpenClose: ToggleView(ViewType.ArtistDetails); break;
-                case PlayerActionType.ArtistInfoPicsOpen: SetView(ViewType.ArtistPictures); break;
-                case PlayerActionType.ArtistInfoPicsOpenClose: ToggleView(ViewType.ArtistPictures); break;
+                case PlayerActionType.ArtistInfoPicsOpen: SetView(ViewType.ArtistPictures); StepArtistPicture(0); break;
+                case PlayerActionType.ArtistInfoPicsOpenClose: ToggleView(ViewType.ArtistPictures); StepArtistPicture(0); break;
                 case PlayerActionType.ArtistInfoPicsNext: StepArtistPicture(1); break;
                 case PlayerActionType.ArtistInfoPicsPrevious: StepArtistPicture(-1); break;
-                case PlayerActionType.ArtistInfoPicsFullscreenToggle: ToggleView(ViewType.ArtistPictures); break;
+                case PlayerActionType.ArtistInfoPicsFullscreenToggle: ToggleView(ViewType.ArtistPictures); StepArtistPicture(0); break;
                 case PlayerActionType.VideoFullscreenToggle: ToggleOverlay(OverlayType.VideoFullScreen); break;
 
                 case PlayerActionType.NowPlayingPlaylistOpen: SetOverlay(OverlayType.NowPlayingPlaylist, true); break;
@@ -568,8 +568,8 @@ namespace VisualizationExtensions
         }
 
         /// <summary>
-        /// Moves the pictures view one image on or back, within the item's images; the buttons
-        /// then show whether there is a further image either way.
+        /// Moves the pictures view one image on or back (0: stays, when the view opens), within the
+        /// item's images; the buttons then show whether there is a further image either way.
         /// </summary>
         private static void StepAlbumPicture(int step)
         {

@@ -132,6 +132,7 @@ namespace VisualizationExtensions
             imageInfoList.Add(new ImageInfo(fileName, imageStorageType) { Origin = imageOrigin, Title = imageTitle });
             imageInfoOriginList.Add(imageOrigin);
             NotifyPropertyChanged("ImageCount");
+            NotifyPropertyChanged("ViewImage");
         }
 
         public void ClearImageInfoList()
@@ -142,6 +143,7 @@ namespace VisualizationExtensions
             ViewIndex = 0;
             ActivePictureInfo = null;
             NotifyPropertyChanged("ImageCount");
+            NotifyPropertyChanged("ViewImage");
         }
 
         public bool IsHeader
@@ -302,7 +304,22 @@ namespace VisualizationExtensions
         public int ViewIndex
         {
             get => viewIndex;
-            set { if (viewIndex != value) { viewIndex = value; NotifyPropertyChanged("ViewIndex"); } }
+            set { if (viewIndex != value) { viewIndex = value; NotifyPropertyChanged("ViewIndex"); NotifyPropertyChanged("ViewImage"); } }
+        }
+
+        /// <summary>
+        /// The image at ViewIndex, as the pictures view shows it; its image action buttons
+        /// (ImageArtDelete, ImageArtSetAsMain) take it as their Tag.
+        /// </summary>
+        public ImageContent ViewImage
+        {
+            get
+            {
+                if (imageInfoList == null || viewIndex >= imageInfoList.Count)
+                    return null;
+                ImageInfo imageInfo = imageInfoList[viewIndex];
+                return new ImageContent { FileName = imageInfo.FullFilePath, ImageStorageType = imageInfo.StorageType };
+            }
         }
 
         public List<ImageInfo> ImageInfoList => imageInfoList;

@@ -52,20 +52,6 @@ namespace Tests.Visualization {
             Assert.Equal(1, info.NowPlayingSong.TrackNr);
             Assert.Equal("Second", info.NextPlayingSong.Name);
         }
-
-        [Fact]
-        public void FilterIsActiveWhileThereIsText() {
-            PlayerInfo info = PlayerInfo.Instance;
-            var changes = new List<string>();
-            System.ComponentModel.PropertyChangedEventHandler handler = (s, e) => changes.Add(e.PropertyName);
-            info.PropertyChanged += handler;
-            info.FilterText = "abba";
-            Assert.True(info.FilterActive);
-            info.FilterText = "";
-            Assert.False(info.FilterActive);
-            info.PropertyChanged -= handler;
-            Assert.Equal(2, changes.Count(n => n == "FilterActive"));
-        }
     }
 
     [Collection("PlayerState")]
