@@ -133,6 +133,8 @@ namespace Melloware.DACP
                 lock (Services) Services.Remove(service.Name);
                 server.OnClientListChanged();
             };
+            // Remotes already offering pairing are reported at once, and the server reads them here.
+            DACPServer.PairingServer = this;
             browser.SearchForService("_touch-remote._tcp", "local.");
         }
 

@@ -25,6 +25,9 @@ namespace Tests.Remote {
         readonly string folder = Path.Combine(Path.GetTempPath(), "RemoteTests-" + Guid.NewGuid().ToString("N"));
 
         public RemoteServer() {
+            ulong guid = (ulong)new Random().Next() << 16 | 0x7E57;
+            // A remote that already offers pairing when the server starts.
+            Device = new RemoteDevice("Test phone", guid, "4321");
             DACPServer.PORT = RemoteDevice.FreePort();
             Host = new MusicHost(Remote, Path.Combine(folder, "covers"));
             Host.Start();
@@ -38,10 +41,8 @@ namespace Tests.Remote {
                 Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
             }
             Port = DACPServer.PORT;
-            ulong guid = (ulong)new Random().Next() << 16 | 0x7E57;
             // The login waits for the pairing that follows.
             var login = Task.Run(() => Get("/login?pairing-guid=0x" + guid.ToString("X16"), false));
-            Device = new RemoteDevice("Test phone", guid, "4321");
             var pairing = UiThread.Run(() => { Remote.StartPairing(Device.Service.Name); return true; });
             DACPPairingForm dialog = null;
             for (int i = 0; i < 500 && dialog == null; i++, Thread.Sleep(20))
