@@ -142,10 +142,12 @@ namespace VisualizationExtensions
             set
             {
                 // Strings compare by value, so assigning equal text does not refresh the window.
-                // Changes reach the window through Update, not PropertyChanged.
+                // Changes reach the window through Update, and a layout's binding to Text through
+                // PropertyChanged.
                 if (text != value)
                 {
                     text = value;
+                    NotifyPropertyChanged("Text");
                     if (promoVisualizer != null)
                         promoVisualizer.PresentationWindow.Update(UpdateReason.PromoTextChanged);
                 }

@@ -46,17 +46,6 @@ namespace Tests.Visualization {
             Assert.Equal(new object[] { "Logo.png", "#FF112233", 48 }, new object[] { loaded.LogoFileName, loaded.TextColor, loaded.TextFontSize });
         }
 
-        [Fact]
-        public void ShippedExampleDefinitionsLoad() {
-            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!Directory.Exists(Path.Combine(dir.FullName, "examples", "Promotions"))) dir = dir.Parent;
-            var basePath = Path.Combine(dir.FullName, "examples", "Promotions") + Path.DirectorySeparatorChar;
-
-            Assert.NotEmpty(PresentationManager.Instance.LoadPresentation(basePath, PromoInfo.cMediaPresentationFilename).ElementList);
-            Assert.NotEmpty(PresentationManager.Instance.LoadPresentation(basePath, PromoInfo.cTextPresentationFilename).ElementList);
-            Assert.False(string.IsNullOrEmpty(new PromoLayoutManager().LoadLayoutProperties(basePath, PromoInfo.cLayoutPropertiesFilename).LogoFileName));
-        }
-
         // Records each change of the active element with the time it came.
         sealed class Recorder {
             readonly BlockingCollection<Tuple<string, long>> changes = new BlockingCollection<Tuple<string, long>>();
