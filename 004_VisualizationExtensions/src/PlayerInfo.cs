@@ -101,7 +101,7 @@ namespace VisualizationExtensions
             ArtistImageCache.Instance.Init(Path.Combine(cacheBasePath, "ArtistImages"));
 
             if (Preferences.WebRemoteEnabled)
-                WebController.WebInfoProvider.Instance.StartWebServer(wHandle, webRemotePort);
+                WebController.WebInfoProvider.Instance.StartWebServer(wHandle, webRemotePort, new System.Windows.Threading.DispatcherSynchronizationContext());
         }
 
         public void ShutDown()

@@ -97,13 +97,14 @@ namespace VisualizationExtensions.WebController
 
         /// <summary>
         /// Starts the web remote on http://+:port/ (the prefix the URL reservation tool reserves).
-        /// Called on the player's thread with the player's window handle.
+        /// Called on the player's thread with the player's window handle; playerThread runs the
+        /// playback controls (by default the caller's context, if it has one).
         /// </summary>
-        public void StartWebServer(IntPtr playerHandle, int port)
+        public void StartWebServer(IntPtr playerHandle, int port, SynchronizationContext playerThread = null)
         {
             StopWebServer();
             wHandle = playerHandle;
-            playerContext = SynchronizationContext.Current;
+            playerContext = playerThread ?? SynchronizationContext.Current;
             try
             {
                 webServer = WebApp.Start<Startup>($"http://+:{port}/");
