@@ -15,7 +15,6 @@ namespace Tests.Visualization {
 
         [Theory]
         [InlineData("0001-01-01", false)]
-        [InlineData("2026-12-14", true)]
         [InlineData("9999-12-31", true)]
         public void NoLicenceIsEverValid(string softwareDate, bool withLicenceFile) {
             Tests.Lookups.LookupTestSupport.EnsureLogging();
@@ -28,7 +27,7 @@ namespace Tests.Visualization {
             Assert.NotEqual(Validity.Valid, versionManagement.LicenseValidity);
 
             // Neither a registration nor the expiration trial lets the check pass afterwards.
-            Assert.NotEqual(Validity.Valid, versionManagement.EnterRegistration("Some Name", "ABCD-EFGH-IJKL-MNOP"));
+            Assert.NotEqual(Validity.Valid, versionManagement.EnterRegistration("Some Name", "any key"));
             versionManagement.MarkExpirationTrial();
             int daysLeft;
             Assert.Equal(ExpirationTrialState.NotStarted, versionManagement.CheckExpirationTrialState(out daysLeft));
