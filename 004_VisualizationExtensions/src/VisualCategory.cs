@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows;
+using LookupExtensions;
 
 namespace VisualizationExtensions
 {
@@ -19,8 +20,6 @@ namespace VisualizationExtensions
     private string discogsId;
 
     private bool readOnLine = false;
-
-    private static readonly Random shuffleRandom = new Random();
 
     #region Construction
 
@@ -89,7 +88,8 @@ namespace VisualizationExtensions
 
         // Shuffled after any lookup so delivery order starts fresh; deliveryIndex is reset because
         // the list order changed under it.
-        imageInfoList = imageInfoList?.OrderBy(image => shuffleRandom.Next()).ToList();
+        if (imageInfoList != null)
+          CyroTra.Shuffle(imageInfoList);
         deliveryIndex = 0;
       }
       else
