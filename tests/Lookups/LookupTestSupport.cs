@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using LookupExtensions;
@@ -40,11 +39,7 @@ namespace Tests.Lookups {
 
         public LoopbackServer(Dictionary<string, byte[]> bodies) {
             this.bodies = bodies;
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            BaseUrl = $"http://127.0.0.1:{port}/";
+            BaseUrl = $"http://127.0.0.1:{RemoteHost.RemoteDevice.FreePort()}/";
             listener.Prefixes.Add(BaseUrl);
             listener.Start();
             Task.Run(Serve);

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using LookupExtensions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -21,12 +20,8 @@ namespace Tests.Visualization.Web {
         public readonly PlayerStandIn Player;
 
         public WebRemoteFixture() {
-            if (Log.logDirectory == null)
-                new Log().SetupLogging(Path.Combine(Path.GetTempPath(), "WebRemoteTests_" + Guid.NewGuid().ToString("N")), "tests");
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            Tests.Lookups.LookupTestSupport.EnsureLogging();
+            int port = RemoteHost.RemoteDevice.FreePort();
             Player = new PlayerStandIn(WebInfoProvider.Instance);
             WebInfoProvider.Instance.StartWebServer(new IntPtr(1), port);
             BaseUrl = $"http://127.0.0.1:{port}/";
