@@ -1,7 +1,8 @@
 // Stand-in for the player (the closed host program) on the web remote's channel: it reads each
 // new command from IWebInfoProvider.CurrentRemoteCommand, answers it from a small collection of its
 // own through HandleRemoteNotification, and notifies like the player when the now-playing list,
-// the song or the position changes.
+// the song or the position changes. A command it cannot carry out (e.g. a stale index) gets an
+// error reply. Some albums have a cover (FrontCover) in the images folder, Images\Albums\<id>\.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -18,16 +19,16 @@ namespace WebRemoteExample
     private class Album
     {
       public int Id;
-      public string Title, Artist, Genre;
+      public string Title, Artist, Genre, FrontCover;
       public string[] Tracks;
     }
 
     private readonly Album[] albums =
     {
-      new Album { Id = 1, Title = "Abbey Road", Artist = "The Beatles", Genre = "Rock", Tracks = new[] { "Come Together", "Something", "Here Comes the Sun" } },
-      new Album { Id = 2, Title = "Kind of Blue", Artist = "Miles Davis", Genre = "Jazz", Tracks = new[] { "So What", "Freddie Freeloader", "Blue in Green" } },
+      new Album { Id = 1, Title = "Abbey Road", Artist = "The Beatles", Genre = "Rock", FrontCover = "Front.png", Tracks = new[] { "Come Together", "Something", "Here Comes the Sun" } },
+      new Album { Id = 2, Title = "Kind of Blue", Artist = "Miles Davis", Genre = "Jazz", FrontCover = "Front Cover.png", Tracks = new[] { "So What", "Freddie Freeloader", "Blue in Green" } },
       new Album { Id = 3, Title = "Revolver", Artist = "The Beatles", Genre = "Rock", Tracks = new[] { "Taxman", "Eleanor Rigby" } },
-      new Album { Id = 4, Title = "Waltz for Debby", Artist = "Bill Evans", Genre = "Jazz", Tracks = new[] { "My Foolish Heart", "Waltz for Debby" } },
+      new Album { Id = 4, Title = "Waltz for Debby", Artist = "Bill Evans", Genre = "Jazz", FrontCover = "Front.png", Tracks = new[] { "My Foolish Heart", "Waltz for Debby" } },
     };
 
     /// <summary>
@@ -75,7 +76,17 @@ namespace WebRemoteExample
         {
           tLast = tCommand;
           // The reply first: the provider waits for it. Then what changed.
-          foreach (XElement tMessage in Answer(XElement.Parse(tCommand)))
+          List<XElement> tMessages;
+          try
+          {
+            tMessages = Answer(XElement.Parse(tCommand));
+          }
+          catch (Exception e)
+          {
+            Console.Error.WriteLine("Player: cannot answer " + tCommand + ": " + e.Message);
+            tMessages = new List<XElement> { new XElement("ValneVelReply", new XAttribute("id", "Error")) };
+          }
+          foreach (XElement tMessage in tMessages)
             provider.HandleRemoteNotification(tMessage.ToString());
         }
         if (DateTime.UtcNow >= tNextSecond)
@@ -159,7 +170,10 @@ namespace WebRemoteExample
           Start();
           break;
         case "NowPlayingPlay":
-          nowIndex = (int)command.Element("Index");
+          int tPlay = (int)command.Element("Index");
+          if (tPlay >= playlists[0].Value.Count)
+            throw new ArgumentOutOfRangeException("Index");
+          nowIndex = tPlay;
           Start();
           break;
         case "NowPlayingPlayNext":
@@ -214,7 +228,7 @@ namespace WebRemoteExample
     {
       int[] tTrack = playlists[0].Value[nowIndex];
       return new XElement("ValneVelReply", new XAttribute("id", "GetNowPlayingInfo"),
-        new XElement("PlayListIndex", nowIndex), TrackNode(tTrack[0], tTrack[1], true));
+        new XElement("PlayListIndex", nowIndex), CoverNode(AlbumOf(tTrack)), TrackNode(tTrack[0], tTrack[1], true));
     }
 
     private List<int[]> PlaylistOf(XElement command)
@@ -268,7 +282,16 @@ namespace WebRemoteExample
     private static XElement AlbumNode(Album album)
     {
       return new XElement("Album", new XAttribute("albumId", album.Id), new XElement("Title", album.Title),
-        new XElement("ArtistDisplay", album.Artist), new XElement("NumberOfTracks", album.Tracks.Length));
+        new XElement("ArtistDisplay", album.Artist), new XElement("NumberOfTracks", album.Tracks.Length),
+        album.FrontCover == null ? null : new XElement("FrontCover", album.FrontCover));
+    }
+
+    /// <summary>
+    /// The now-playing song's album with its cover, as the player tells it; null without a cover.
+    /// </summary>
+    private static XElement CoverNode(Album album)
+    {
+      return album.FrontCover == null ? null : new XElement("Album", new XAttribute("albumId", album.Id), new XElement("FrontCover", album.FrontCover));
     }
 
     /// <summary>

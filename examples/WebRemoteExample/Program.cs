@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Threading;
 using LookupExtensions;
+using VisualizationExtensions;
 using VisualizationExtensions.WebController;
 
 namespace WebRemoteExample
@@ -18,6 +19,9 @@ namespace WebRemoteExample
       int tPort = args.Length > 0 ? int.Parse(args[0]) : 8080;
       // The player sets up the log before it starts the web remote.
       Log.Instance.SetupLogging(Path.Combine(Path.GetTempPath(), "WebRemoteExample"), "WebRemoteExample");
+      // The player's cache folder, whose Images folder the web remote serves: the program's own.
+      // (The web remote is not enabled in the preferences: it starts below, off a dispatcher.)
+      PlayerInfo.Instance.Init(new IntPtr(1), AppDomain.CurrentDomain.BaseDirectory, null, tPort);
       WebInfoProvider tProvider = WebInfoProvider.Instance;
       using (new PlayerStandIn(tProvider))
       {

@@ -1,11 +1,14 @@
 // Stand-in for Nancy, Nancy.Owin and its Razor view engine. Written from 004's callers: a
 // bootstrapper that configures static-content and view-location conventions, modules whose
-// routes answer with a view, and UseNancy on the OWIN pipeline. Views are served as the files
-// the conventions name (plain HTML, nothing is rendered into them).
+// routes answer with a view, JSON, a stream or a status code and read the request's query, and
+// UseNancy on the OWIN pipeline. Views are served as the files the conventions name (plain HTML,
+// nothing is rendered into them).
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
+using System.Text;
 using Microsoft.Owin;
 using Nancy;
 using Nancy.Bootstrapper;
@@ -14,17 +17,50 @@ using Nancy.Owin;
 using Nancy.TinyIoc;
 using Nancy.ViewEngines;
 using Nancy.ViewEngines.Razor;
+using Newtonsoft.Json;
 
 namespace Nancy
 {
     public class NancyContext
     {
-        public NancyContext(string path)
+        public NancyContext(string path, NameValueCollection query)
         {
             Path = path;
+            Request = new Request { Query = query };
         }
 
         public string Path { get; }
+        public Request Request { get; }
+    }
+
+    public class Request
+    {
+        /// <summary>
+        /// The query's values by name, decoded ("+" is a space); null for a name not given.
+        /// </summary>
+        public NameValueCollection Query { get; internal set; }
+    }
+
+    public enum HttpStatusCode
+    {
+        Forbidden = 403,
+        NotFound = 404
+    }
+
+    public static class MimeTypes
+    {
+        public static string GetMimeType(string fileName)
+        {
+            switch (System.IO.Path.GetExtension(fileName).ToLowerInvariant())
+            {
+                case ".html": case ".htm": return "text/html; charset=utf-8";
+                case ".js": return "application/javascript; charset=utf-8";
+                case ".css": return "text/css; charset=utf-8";
+                case ".png": return "image/png";
+                case ".jpg": case ".jpeg": return "image/jpeg";
+                default: return "application/octet-stream";
+            }
+        }
     }
 
     public class Response
@@ -35,22 +71,44 @@ namespace Nancy
 
         internal static Response FromFile(string file)
         {
-            string type;
-            switch (System.IO.Path.GetExtension(file).ToLowerInvariant())
+            return new Response { ContentType = MimeTypes.GetMimeType(file), Contents = File.ReadAllBytes(file) };
+        }
+
+        public static implicit operator Response(HttpStatusCode statusCode)
+        {
+            return new Response { StatusCode = (int)statusCode, ContentType = "text/plain", Contents = Encoding.UTF8.GetBytes(statusCode.ToString()) };
+        }
+    }
+
+    public class StreamResponse : Response
+    {
+        public StreamResponse(Func<Stream> source, string contentType)
+        {
+            ContentType = contentType;
+            using (var stream = source())
+            using (var copy = new MemoryStream())
             {
-                case ".html": case ".htm": type = "text/html; charset=utf-8"; break;
-                case ".js": type = "application/javascript; charset=utf-8"; break;
-                case ".css": type = "text/css; charset=utf-8"; break;
-                case ".png": type = "image/png"; break;
-                case ".jpg": case ".jpeg": type = "image/jpeg"; break;
-                default: type = "application/octet-stream"; break;
+                stream.CopyTo(copy);
+                Contents = copy.ToArray();
             }
-            return new Response { ContentType = type, Contents = File.ReadAllBytes(file) };
+        }
+    }
+
+    public interface IResponseFormatter
+    {
+    }
+
+    public static class FormatterExtensions
+    {
+        public static Response AsJson<TModel>(this IResponseFormatter formatter, TModel model)
+        {
+            return new Response { ContentType = "application/json; charset=utf-8", Contents = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(model)) };
         }
     }
 
     /// <summary>
-    /// Routes are literal paths; a handler returns a Response or a view from View[name].
+    /// Routes are literal paths (the query aside); a handler returns a Response or a view from
+    /// View[name]. A module is made for each request, which its routes read from Request.
     /// </summary>
     public abstract class NancyModule
     {
@@ -64,6 +122,12 @@ namespace Nancy
 
         public RouteBuilder Get { get; }
         public ViewRenderer View { get; }
+        public Request Request { get; internal set; }
+        public IResponseFormatter Response { get; } = new ResponseFormatter();
+
+        private class ResponseFormatter : IResponseFormatter
+        {
+        }
 
         public class RouteBuilder
         {
@@ -101,7 +165,7 @@ namespace Nancy
 
     public class DefaultNancyBootstrapper
     {
-        private readonly List<NancyModule> modules = new List<NancyModule>();
+        private readonly List<Type> modules = new List<Type>();
 
         protected NancyConventions Conventions { get; } = new NancyConventions();
 
@@ -117,7 +181,7 @@ namespace Nancy
         {
             ConfigureConventions(Conventions);
             ApplicationStartup(new TinyIoCContainer(), new Pipelines());
-            modules.AddRange(LoadedTypes.Deriving(typeof(NancyModule)).Select(t => (NancyModule)Activator.CreateInstance(t)));
+            modules.AddRange(LoadedTypes.Deriving(typeof(NancyModule)));
         }
 
         /// <summary>
@@ -132,8 +196,10 @@ namespace Nancy
                 if (response != null)
                     return response;
             }
-            foreach (var module in modules)
+            foreach (var type in modules)
             {
+                var module = (NancyModule)Activator.CreateInstance(type);
+                module.Request = context.Request;
                 if (!module.GetRoutes.TryGetValue(context.Path, out var route))
                     continue;
                 var result = route(null);
@@ -255,7 +321,7 @@ namespace Owin
             bootstrapper.Initialise();
             return app.Use(context =>
             {
-                var response = bootstrapper.Handle(new NancyContext(context.Path));
+                var response = bootstrapper.Handle(new NancyContext(context.Path, context.Request.QueryString));
                 if (response == null)
                     return false;
                 context.Write(response.StatusCode, response.ContentType, response.Contents);

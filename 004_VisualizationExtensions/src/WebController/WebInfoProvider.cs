@@ -32,6 +32,7 @@ namespace VisualizationExtensions.WebController
         private const int ChunkSize = 100;
 
         private const string RequestsOnlyText = "Only requests are possible.";
+        private const string CommandFailedText = "The player could not do this.";
 
         private static WebInfoProvider instance;
 
@@ -186,7 +187,7 @@ namespace VisualizationExtensions.WebController
             if (albums == null)
             {
                 var cmd = Command(ValneVelCommandType.GetAlbumList);
-                AddChild(cmd.DocumentElement, "AlbumInfoTypes", "ArtistDisplay,Title,NumberOfTracks");
+                AddChild(cmd.DocumentElement, "AlbumInfoTypes", "ArtistDisplay,Title,NumberOfTracks,FrontCover");
                 AddChild(cmd.DocumentElement, "CollectionType", collectionTypeName);
                 AddChild(cmd.DocumentElement, "Page", pageName);
                 albums = ToAlbums(ExecuteCommand(cmd), "ValneVelReply/Album");
@@ -210,7 +211,28 @@ namespace VisualizationExtensions.WebController
 
         public void RequestPlaylistTrackList(IValneVelHub client, int playlistId, string filter)
         {
-            ShowTracks(client, Filter(GetPlaylistTracks(playlistId), filter));
+            var reply = GetPlaylist(playlistId);
+            if (reply == null)
+                client.ShowFeedback(CommandFailedText);
+            else
+                ShowTracks(client, Filter(ToTracks(reply, "ValneVelReply/Track"), filter));
+        }
+
+        /// <summary>
+        /// The player's playlists for the page's playlist list, without the now-playing list and
+        /// the guests' request lists.
+        /// </summary>
+        public PlaylistsViewModel GetPlaylistsView()
+        {
+            return new PlaylistsViewModel
+            {
+                Playlists = GetPlaylists().Where(p => p.PlaylistId != 0 && !p.IsRequestList).Select(p => new PlaylistModel
+                {
+                    Reference = p.PlaylistId.ToString(),
+                    PlaylistName = p.PlaylistName,
+                    TrackCount = p.TrackCount
+                }).ToArray()
+            };
         }
 
         public void ExecuteSearch(IValneVelHub client, string searchText, int count)
@@ -303,8 +325,7 @@ namespace VisualizationExtensions.WebController
             if (RefuseWhenRequestsOnly(client)) return;
             var cmd = Command(ValneVelCommandType.PlayPlaylist);
             AddChild(cmd.DocumentElement, "Playlist").SetAttribute("playlistId", playlistId.ToString());
-            ExecuteCommand(cmd);
-            client.ShowFeedback("Playing the playlist.");
+            client.ShowFeedback(ExecuteCommand(cmd) == null ? CommandFailedText : "Playing the playlist.");
         }
 
         public void NowPlayingPlayTrack(IValneVelHub client, int playlistIndex)
@@ -428,6 +449,8 @@ namespace VisualizationExtensions.WebController
                 nowPlayingIndex = index == null ? -1 : int.Parse(index.InnerText);
                 var track = doc.SelectSingleNode("ValneVelReply/Track");
                 nowPlayingSong = track == null ? null : ToTrack(track);
+                if (nowPlayingSong != null)
+                    nowPlayingSong.ThumbnailFile = IndexModule.CoverThumbnailAddress(nowPlayingSong.AlbumId.ToString(), doc.SelectSingleNode("ValneVelReply/Album/FrontCover")?.InnerText);
                 position = 0;
                 EnqueueTask(new HandleSongInfoUpdatedTask());
             }
@@ -445,7 +468,7 @@ namespace VisualizationExtensions.WebController
 
         /// <summary>
         /// Sends a command to the player and waits up to a minute for its reply; null without a
-        /// player window or reply.
+        /// player window or reply, or when the player answers that it could not (id "Error").
         /// </summary>
         private static XmlDocument ExecuteCommand(XmlDocument command)
         {
@@ -465,6 +488,11 @@ namespace VisualizationExtensions.WebController
             }
             var doc = new XmlDocument();
             doc.LoadXml(resultString);
+            if (doc.DocumentElement.GetAttribute("id") == "Error")
+            {
+                Log.Warning("Web remote: the player could not do " + command.DocumentElement.GetAttribute("id"));
+                return null;
+            }
             return doc;
         }
 
@@ -503,8 +531,7 @@ namespace VisualizationExtensions.WebController
             if (RefuseWhenRequestsOnly(client)) return;
             var cmd = Command(id);
             AddTrack(AddChild(cmd.DocumentElement, "TrackList"), albumId, trackNumber);
-            ExecuteCommand(cmd);
-            client.ShowFeedback(feedback);
+            client.ShowFeedback(ExecuteCommand(cmd) == null ? CommandFailedText : feedback);
         }
 
         private static void AlbumCommand(IValneVelHub client, ValneVelCommandType id, int albumId, string feedback)
@@ -512,8 +539,7 @@ namespace VisualizationExtensions.WebController
             if (RefuseWhenRequestsOnly(client)) return;
             var cmd = Command(id);
             AddChild(cmd.DocumentElement, "Album").SetAttribute("albumId", albumId.ToString());
-            ExecuteCommand(cmd);
-            client.ShowFeedback(feedback);
+            client.ShowFeedback(ExecuteCommand(cmd) == null ? CommandFailedText : feedback);
         }
 
         /// <summary>
@@ -524,8 +550,7 @@ namespace VisualizationExtensions.WebController
             if (RefuseWhenRequestsOnly(client)) return;
             var cmd = Command(id);
             AddChild(cmd.DocumentElement, "Index", playlistIndex.ToString());
-            ExecuteCommand(cmd);
-            client.ShowFeedback(feedback);
+            client.ShowFeedback(ExecuteCommand(cmd) == null ? CommandFailedText : feedback);
         }
 
         private static XmlDocument QueryDatabase(string text, string resultType, int maxItems)
@@ -537,7 +562,7 @@ namespace VisualizationExtensions.WebController
             filter.SetAttribute("resultType", resultType);
             AddChild(cmd.DocumentElement, "MaxItems", maxItems.ToString());
             if (resultType == "Album")
-                AddChild(cmd.DocumentElement, "AlbumInfoTypes", "ArtistDisplay,Title,NumberOfTracks");
+                AddChild(cmd.DocumentElement, "AlbumInfoTypes", "ArtistDisplay,Title,NumberOfTracks,FrontCover");
             else
                 AddChild(cmd.DocumentElement, "TrackInfoTypes", "Name,Title,ArtistDisplay,Length");
             return ExecuteCommand(cmd);
@@ -606,10 +631,15 @@ namespace VisualizationExtensions.WebController
 
         private static TrackModel[] GetPlaylistTracks(int playlistId)
         {
+            return ToTracks(GetPlaylist(playlistId), "ValneVelReply/Track");
+        }
+
+        private static XmlDocument GetPlaylist(int playlistId)
+        {
             var cmd = Command(ValneVelCommandType.GetPlaylist);
             AddChild(cmd.DocumentElement, "Playlist").SetAttribute("playlistId", playlistId.ToString());
             AddChild(cmd.DocumentElement, "TrackInfoTypes", "Name,Title,ArtistDisplay,Length");
-            return ToTracks(ExecuteCommand(cmd), "ValneVelReply/Track");
+            return ExecuteCommand(cmd);
         }
 
         /// <summary>
@@ -664,7 +694,8 @@ namespace VisualizationExtensions.WebController
                 Reference = node.Attributes["albumId"].Value,
                 AlbumTitle = node.SelectSingleNode("Title")?.InnerText,
                 ArtistName = node.SelectSingleNode("ArtistDisplay")?.InnerText,
-                AlbumType = node.SelectSingleNode("MediaType")?.InnerText
+                AlbumType = node.SelectSingleNode("MediaType")?.InnerText,
+                ThumbnailFile = IndexModule.CoverThumbnailAddress(node.Attributes["albumId"].Value, node.SelectSingleNode("FrontCover")?.InnerText)
             }).ToArray();
         }
 

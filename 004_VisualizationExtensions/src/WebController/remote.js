@@ -42,6 +42,12 @@ function el(tag, text, parent) {
 }
 function button(text, parent, onclick) { var b = el('button', text, parent); b.onclick = onclick; return b; }
 function link(text, parent, onclick) { var a = el('a', text, parent); a.onclick = onclick; return a; }
+// A thumbnail; where thumbnails can't be made (WPF imaging, e.g. not under Mono) the full-size image.
+function showCover(img, src) {
+  img.hidden = !src;
+  img.onerror = function () { img.onerror = null; img.src = src.replace('Thumbnail?', '?'); };
+  if (src) img.src = src;
+}
 function songText(t) { return t ? t.Name + ' - ' + t.ArtistName + ' (' + t.AlbumTitle + ')' : '-'; }
 function showList(title, kind) {
   $('listTitle').textContent = title;
@@ -59,6 +65,7 @@ function trackItem(list, t) {
 function albumItem(list, a) {
   if (a.InsertHeader && browsing && browsing.kind === 'albums') el('h3', (a.AlbumTitle || ' ')[0], list).className = 'header';
   var li = el('li', undefined, list);
+  showCover(el('img', undefined, li), a.ThumbnailFile);
   link(a.AlbumTitle + ' - ' + a.ArtistName, li, function () { openAlbum(a); });
   el('span', ' ', li);
   button('Play', li, function () { hub.call('DoAlbumAction', Action.Play, +a.Reference); });
@@ -78,6 +85,29 @@ function browse() {
 function openPage(type, page) {
   browsing = { kind: 'albums', type: type, page: page, list: showList(type + ': ' + page) };
   hub.call('RequestAlbums', encodeURIComponent(type), encodeURIComponent(page), '', 0);
+}
+// The player's playlists (not the guests' request lists), from the module.
+function showPlaylists() {
+  var list = showList('Playlists');
+  browsing = { kind: 'playlists', list: list };
+  fetch('/Playlists').then(function (r) { return r.json(); }).then(function (view) {
+    view.Playlists.forEach(function (p) {
+      var li = el('li', undefined, list);
+      link(p.PlaylistName, li, function () { openPlaylist(p); });
+      el('span', ' ' + p.TrackCount + ' tracks ', li);
+      button('Play', li, function () { hub.call('DoPlaylistAction', Action.Play, +p.Reference); });
+    });
+  });
+}
+function openPlaylist(p) {
+  browsing = { kind: 'tracks', list: showList(p.PlaylistName) };
+  var bar = el('div');
+  $('list').insertBefore(bar, browsing.list);
+  var filter = el('input', undefined, bar);
+  filter.placeholder = 'Filter';
+  filter.onchange = function () { hub.call('RequestPlaylistTracks', +p.Reference, filter.value); };
+  button('Play playlist', bar, function () { hub.call('DoPlaylistAction', Action.Play, +p.Reference); });
+  hub.call('RequestPlaylistTracks', +p.Reference, '');
 }
 function openAlbum(a) {
   browsing = { kind: 'tracks', list: showList(a.AlbumTitle + ' - ' + a.ArtistName) };
@@ -107,6 +137,7 @@ hub.on('ShowSearchResults', function (result) {
 });
 hub.on('SongInfo', function (t) {
   $('song').textContent = songText(t);
+  showCover($('songCover'), t && t.ThumbnailFile);
   var m = t && /^(\d+):(\d+)$/.exec(t.SongDuration);
   if (m) $('position').max = +m[1] * 60 + +m[2];
 });
@@ -148,6 +179,7 @@ $('shuffle').onclick = function () { hub.call('ShuffleToggle'); };
 $('repeat').onclick = function () { hub.call('RepeatToggle'); };
 $('position').onchange = function () { hub.call('Reposition', +$('position').value); };
 $('browse').onclick = browse;
+$('playlists').onclick = showPlaylists;
 $('search').onclick = function () { hub.call('ExecuteSearch', $('searchText').value, 20); };
 hub.onstart = function () {
   hub.call('RequestCurrentStatus');

@@ -22,6 +22,8 @@ namespace Tests.Visualization.Web {
         public WebRemoteFixture() {
             Tests.Lookups.LookupTestSupport.EnsureLogging();
             int port = RemoteHost.RemoteDevice.FreePort();
+            // The example's images (Images\Albums\<id>\) are copied beside the tests.
+            VisualizationExtensions.PlayerInfo.Instance.Init(new IntPtr(1), AppDomain.CurrentDomain.BaseDirectory, "", port);
             Player = new PlayerStandIn(WebInfoProvider.Instance);
             WebInfoProvider.Instance.StartWebServer(new IntPtr(1), port);
             BaseUrl = $"http://127.0.0.1:{port}/";
@@ -153,6 +155,39 @@ namespace Tests.Visualization.Web {
 
             client.Call("DoPlaylistTrackAction", NowPlayingRemove, index);
             client.WaitFor("UpdatePlaylist", a => (int)a[0]["TrackCount"] == tracks.Length - 1);
+        }
+
+        [Fact]
+        public void PlaylistsAreListedOpenedAndPlayed() {
+            client.Call("RequestRequestList", Guid.NewGuid().ToString("N"));
+            client.WaitFor("UpdateRequestList");
+            JToken playlists;
+            using (var web = new WebClient())
+                playlists = JObject.Parse(web.DownloadString(remote.BaseUrl + "Playlists"))["Playlists"];
+            Assert.Equal(new[] { "Party" }, Names(playlists, "PlaylistName"));
+            var party = (int)playlists[0]["Reference"];
+
+            client.Call("RequestPlaylistTracks", party, "sun");
+            Assert.Equal(new[] { "Here Comes the Sun" }, Names(client.WaitFor("ShowTracks")[1], "Name"));
+            client.Call("RequestPlaylistTracks", 99, "");
+            Assert.Equal("The player could not do this.", (string)client.WaitFor("ShowFeedback")[0]);
+
+            client.Call("DoPlaylistAction", Play, party);
+            client.WaitFor("SongInfo", a => Song(a) == "So What");
+        }
+
+        [Fact]
+        public void CoversAreServedFromTheImagesFolderOnly() {
+            client.Call("RequestAlbums", "Genre", "Jazz", "", 0);
+            var thumbnail = (string)client.WaitFor("ShowAlbums")[1][0]["ThumbnailFile"];
+            Assert.Equal("/CoverThumbnail?id=2&file=Front+Cover.png", thumbnail);
+            using (var web = new WebClient()) {
+                // The full-size cover: thumbnails need WPF imaging.
+                Assert.Equal(File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Images", "Albums", "2", "Front Cover.png")),
+                    web.DownloadData(remote.BaseUrl + thumbnail.Replace("Thumbnail?", "?").TrimStart('/')));
+                var refused = Assert.Throws<WebException>(() => web.DownloadData(remote.BaseUrl + "Cover?id=2&file=../../../Tests.dll"));
+                Assert.Equal(HttpStatusCode.Forbidden, ((HttpWebResponse)refused.Response).StatusCode);
+            }
         }
 
         [Fact]
