@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Windows;
 using System.Windows.Interop;
+using LookupExtensions;
 using VisualizationExtensions;
 
 namespace VisualizerHost
@@ -30,6 +31,8 @@ namespace VisualizerHost
 
             string cacheFolder = Path.Combine(Path.GetTempPath(), "VisualizerHost");
             Directory.CreateDirectory(cacheFolder);
+            // The host sets up logging first: PlayerInfo.Init and the windows log.
+            Log.Instance.SetupLogging(cacheFolder, "VisualizerHost");
 
             PlayerInfo playerInfo = PlayerInfo.Instance;
             playerInfo.Init(messageWindow.Handle, cacheFolder, "en-US", 8090);
