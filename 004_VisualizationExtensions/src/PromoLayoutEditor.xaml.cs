@@ -91,7 +91,8 @@ namespace VisualizationExtensions
 		{
 			ApplyValues();
 			PlayerInfo.Instance.PromoInfo.SaveLayoutData();
-			Hide();
+			// Closing reloads what was saved, so a layout's bindings show it.
+			Close();
 		}
 
 		private void btnCancel_Click(object sender, RoutedEventArgs e)
@@ -101,7 +102,8 @@ namespace VisualizationExtensions
 
 		private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
 		{
-			// Reloading drops the unsaved edits; the window is kept for the next opening.
+			// Reloading drops the unsaved edits and replaces PromoLayoutProperties, which tells the
+			// layout's bindings; the window is kept for the next opening.
 			PlayerInfo.Instance.PromoInfo.LoadLayoutData();
 			e.Cancel = true;
 			Hide();

@@ -10,7 +10,7 @@ namespace VisualizerHost
     /// <summary>
     /// Does the host's part for the visualization: a message window receives the events, then
     /// PlayerInfo, PlayerActionManager and a main Visualizer are created and called as the host
-    /// does, with the sample layout and a few albums. Runs on Windows only (WPF).
+    /// does, with the sample layout, the example promotions and a few albums. Runs on Windows only (WPF).
     /// </summary>
     public static class Program
     {
@@ -51,6 +51,11 @@ namespace VisualizerHost
             string layoutFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SampleLayout");
             visualizer.SetLayout(File.ReadAllText(Path.Combine(layoutFolder, "Layout.xml")), layoutFolder);
             Console.WriteLine("Layout active: {0}, minimum size {1} x {2}", visualizer.IsLayoutActive, visualizer.MinWidth, visualizer.MinHeight);
+
+            // The host's promotions: examples/Promotions (copied beside the program), both schedules started.
+            visualizer.SetupPromotions(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Promotions"));
+            visualizer.StartScheduledMediaPromotion();
+            visualizer.StartScheduledTextPromotion();
 
             FillCollection(playerInfo);
             playerActionManager.CollectionReady();

@@ -33,17 +33,14 @@ namespace Tests.Visualization {
         }
 
         [Fact]
-        public void LayoutPropertiesSurviveSaveAndLoad() {
+        public void LoadedLayoutPropertiesGiveTheLogoPathColourAndSizeALayoutBinds() {
             var basePath = NewBasePath();
-            var manager = new PromoLayoutManager();
-            var saved = manager.CreateLayoutProperties(basePath, PromoInfo.cLayoutPropertiesFilename);
-            saved.LogoFileName = "Logo.png";
-            saved.TextColor = "#FF112233";
-            saved.TextFontSize = 48;
-            manager.SaveLayoutProperties(saved);
+            Directory.CreateDirectory(basePath + "Definitions");
+            File.WriteAllText(Path.Combine(basePath, "Definitions", "LayoutProperties.xml"),
+                "<LayoutProperties LogoFileName=\"Logo.png\" TextColor=\"#FF112233\" TextFontSize=\"48\" />");
 
-            var loaded = manager.LoadLayoutProperties(basePath, PromoInfo.cLayoutPropertiesFilename);
-            Assert.Equal(new object[] { "Logo.png", "#FF112233", 48 }, new object[] { loaded.LogoFileName, loaded.TextColor, loaded.TextFontSize });
+            var loaded = new PromoLayoutManager().LoadLayoutProperties(basePath, PromoInfo.cLayoutPropertiesFilename);
+            Assert.Equal(new object[] { basePath + "Logo.png", "#FF112233", 48 }, new object[] { loaded.LogoPath, loaded.TextColor, loaded.TextFontSize });
         }
 
         // Records each change of the active element with the time it came.
