@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Windows;
 using System.Windows.Interop;
+using LookupExtensions;
 using VisualizationExtensions;
 
 namespace VisualizerHost
@@ -9,7 +10,7 @@ namespace VisualizerHost
     /// <summary>
     /// Does the host's part for the visualization: a message window receives the events, then
     /// PlayerInfo, PlayerActionManager and a main Visualizer are created and called as the host
-    /// does, with the sample layout and a few albums. Runs on Windows only (WPF).
+    /// does, with the sample layout, the example promotions and a few albums. Runs on Windows only (WPF).
     /// </summary>
     public static class Program
     {
@@ -30,6 +31,8 @@ namespace VisualizerHost
 
             string cacheFolder = Path.Combine(Path.GetTempPath(), "VisualizerHost");
             Directory.CreateDirectory(cacheFolder);
+            // The host sets up logging first: PlayerInfo.Init and the windows log.
+            Log.Instance.SetupLogging(cacheFolder, "VisualizerHost");
 
             PlayerInfo playerInfo = PlayerInfo.Instance;
             playerInfo.Init(messageWindow.Handle, cacheFolder, "en-US", 8090);
@@ -48,6 +51,11 @@ namespace VisualizerHost
             string layoutFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SampleLayout");
             visualizer.SetLayout(File.ReadAllText(Path.Combine(layoutFolder, "Layout.xml")), layoutFolder);
             Console.WriteLine("Layout active: {0}, minimum size {1} x {2}", visualizer.IsLayoutActive, visualizer.MinWidth, visualizer.MinHeight);
+
+            // The host's promotions: examples/Promotions (copied beside the program), both schedules started.
+            visualizer.SetupPromotions(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Promotions"));
+            visualizer.StartScheduledMediaPromotion();
+            visualizer.StartScheduledTextPromotion();
 
             FillCollection(playerInfo);
             playerActionManager.CollectionReady();
