@@ -120,7 +120,7 @@ namespace VisualizationExtensions
                     int keyColumnIndex = 0;
                     // When every item starts with the same letter, the second character is shown
                     // instead so the bar still varies.
-                    var keyColumnsFirstItems = scrollPanel.CurrentComponentList.Components.Where(component => !String.IsNullOrEmpty(component.SortName)).Select(component => component.SortName.Substring(0,1).ToUpper()).GroupBy(component => component).Count();
+                    var keyColumnsFirstItems = scrollPanel.CurrentComponentList.Components.Select(component => component.SortName.Substring(0,1).ToUpper()).GroupBy(component => component).Count();
                     if (keyColumnsFirstItems == 1)
                         keyColumnIndex = 1;
 

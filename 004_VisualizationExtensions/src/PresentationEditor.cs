@@ -70,9 +70,7 @@ namespace VisualizationExtensions
 
 		private void ApplyPresentations()
 		{
-			// An emptied box holds no value; the presentation keeps its time until a number is entered.
-			if (readBusy || !iudTextPresentationInterval.Value.HasValue || !iudTextPresentationShowTime.Value.HasValue
-				|| !iudMediaPresentationInterval.Value.HasValue || !iudMediaPresentationShowTime.Value.HasValue)
+			if (readBusy)
 				return;
 			Presentation presentation = PlayerInfo.Instance.PromoInfo.TextPresentation;
 			// Upper and lower controls are written together, so one changed field re-applies all
