@@ -80,8 +80,6 @@ namespace VisualizationExtensions
 
         public bool IsNowPlayingModeSupported { get; set; } = true;
 
-        public bool IsAsleep => isAsleep;
-
         public bool IsOverlayActive(OverlayType overlay)
         {
             return overlays.Contains(overlay);

@@ -39,7 +39,6 @@ namespace RemoteHost
         public NetService Service { get; private set; }
         public ulong Guid { get; private set; }
         public string PassCode { get; private set; }
-        public string PairedWith { get; private set; }
 
         /// <summary>A TCP port free on loopback at the moment.</summary>
         public static int FreePort()
@@ -63,7 +62,6 @@ namespace RemoteHost
                         pair + string.Concat(PassCode.Select(digit => digit + "\0"))))).Replace("-", "");
                 if (context.Request.Url.AbsolutePath == "/pair" && context.Request.QueryString["pairingcode"] == expected)
                 {
-                    PairedWith = context.Request.QueryString["servicename"];
                     byte[] body = new DmapWriter().Container("cmpa", w => w.Long("cmpg", Guid)
                         .String("cmnm", Service.Name).String("cmty", "iPhone")).ToArray();
                     context.Response.OutputStream.Write(body, 0, body.Length);

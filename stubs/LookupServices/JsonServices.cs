@@ -1,5 +1,5 @@
 // Stands in for the MusicBrainz web service 2 (release search, release by id, JSON), the Cover Art
-// Archive (release listing) and the Discogs API (database search, masters, artists, artist releases).
+// Archive (release listing) and the Discogs API (database search, masters, artists).
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -25,7 +25,7 @@ namespace LookupServices
         var clauses = (q["query"] ?? "").Split(new[] { " AND " }, StringSplitOptions.RemoveEmptyEntries)
           .Select(c => Regex.Match(c.Trim(), "^(?:(\\w+):)?\"?(.*?)\"?$")).ToList();
         var found = Catalog.Albums.Where(a => clauses.Count > 0 && clauses.All(c =>
-          Catalog.Matches(c.Groups[1].Value == "artist" ? a.Artist.Name : c.Groups[1].Value == "label" ? a.Label : a.Title, c.Groups[2].Value))).ToList();
+          Catalog.Matches(c.Groups[1].Value == "artist" ? a.Artist.Name : a.Title, c.Groups[2].Value))).ToList();
         int offset = Number(q["offset"], 0);
         return Json(200, new JObject
         {
@@ -130,13 +130,13 @@ namespace LookupServices
           ["results"] = new JArray(hits.Skip((page - 1) * perPage).Take(perPage))
         });
       }
-      var match = Regex.Match(path, @"^/(masters|artists)/(\d+)(/releases)?$");
+      var match = Regex.Match(path, @"^/(masters|artists)/(\d+)$");
       if (!match.Success) return Json(404, new JObject { ["message"] = "The requested resource was not found." });
       int id = int.Parse(match.Groups[2].Value);
       if (match.Groups[1].Value == "masters")
       {
         var album = Catalog.Albums.FirstOrDefault(a => a.DiscogsId == id);
-        if (album == null || match.Groups[3].Success) return Json(404, new JObject { ["message"] = "Master Release not found." });
+        if (album == null) return Json(404, new JObject { ["message"] = "Master Release not found." });
         return Json(200, new JObject
         {
           ["id"] = album.DiscogsId,
@@ -151,16 +151,6 @@ namespace LookupServices
       }
       var artist = Catalog.Artists.FirstOrDefault(a => a.DiscogsId == id);
       if (artist == null) return Json(404, new JObject { ["message"] = "Artist not found." });
-      if (match.Groups[3].Success)
-        return Json(200, new JObject
-        {
-          ["pagination"] = new JObject { ["page"] = 1, ["pages"] = 1, ["per_page"] = 50, ["items"] = artist.Albums.Count },
-          ["releases"] = new JArray(artist.Albums.Select(a => new JObject
-          {
-            ["id"] = a.DiscogsId, ["type"] = "master", ["role"] = "Main", ["artist"] = artist.Name, ["title"] = a.Title, ["year"] = a.Released.Year,
-            ["resource_url"] = DiscogsApi + "masters/" + a.DiscogsId
-          }))
-        });
       var artistJson = new JObject
       {
         ["id"] = artist.DiscogsId,
@@ -169,7 +159,6 @@ namespace LookupServices
         ["urls"] = new JArray(artist.Homepage, "http://en.wikipedia.org/wiki/" + artist.Name.Replace(' ', '_')),
         ["images"] = DiscogsImages(artist.Pictures),
         ["resource_url"] = DiscogsApi + "artists/" + artist.DiscogsId,
-        ["releases_url"] = DiscogsApi + "artists/" + artist.DiscogsId + "/releases",
         ["data_quality"] = "Correct"
       };
       if (artist.Person) artistJson["realname"] = artist.Name;

@@ -51,9 +51,9 @@ namespace LookupServices
     public int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
 
     /// <summary>Port 0 takes a free port; read it from Port after Start.</summary>
-    public LookupServer(int port = 0, Catalog catalog = null)
+    public LookupServer(int port = 0)
     {
-      Catalog = catalog ?? Catalog.CreateSample();
+      Catalog = Catalog.CreateSample();
       listener = new TcpListener(IPAddress.Loopback, port);
     }
 

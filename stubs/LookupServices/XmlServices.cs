@@ -1,5 +1,5 @@
 // Stands in for the Last.fm web service 2.0 (album.getinfo, artist.getsimilar, artist.getinfo), the
-// EchoNest API v4 (artist/profile, artist/images, XML) and the AllMusic album pages.
+// EchoNest API v4 (artist/profile, artist/images, XML) and the AllMusic pages.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -20,7 +20,7 @@ namespace LookupServices
     private readonly Queue<DateTime> echoNestCalls = new Queue<DateTime>();
 
     /// <summary>EchoNest calls allowed per minute; the answers' rate-limit headers count down from it.</summary>
-    public int EchoNestRateLimit { get; set; } = 120;
+    private const int EchoNestRateLimit = 120;
 
     private static string LastFmUrl(string artist) => "http://www.last.fm/music/" + HttpUtility.UrlEncode(artist);
 
@@ -92,18 +92,16 @@ namespace LookupServices
         echoNestCalls.Enqueue(DateTime.UtcNow);
         remaining = EchoNestRateLimit - echoNestCalls.Count;
       }
-      var answer = EchoNestAnswer(path, q, remaining);
+      var answer = EchoNestAnswer(path, q);
       answer.Headers["X-RateLimit-Limit"] = EchoNestRateLimit.ToString();
       answer.Headers["X-RateLimit-Remaining"] = Math.Max(0, remaining).ToString();
       return answer;
     }
 
-    private Answer EchoNestAnswer(string path, NameValueCollection q, int remaining)
+    private Answer EchoNestAnswer(string path, NameValueCollection q)
     {
-      if (remaining < 0) return EchoNestReply(429, 3, $"3|You are limited to {EchoNestRateLimit} accesses every minute.");
       var id = q["id"] ?? "";
       var artist = id.StartsWith("musicbrainz:artist:") ? Catalog.ArtistByMbid(id.Substring("musicbrainz:artist:".Length))
-                 : id != "" ? Catalog.Artists.FirstOrDefault(a => a.EchoNestId == id)
                  : Catalog.ArtistByName(q["name"] ?? "");
       if (artist == null) return EchoNestReply(400, 5, "The Identifier specified does not exist: " + (id != "" ? id : q["name"]));
       switch (path)
@@ -153,22 +151,11 @@ namespace LookupServices
     {
       var parts = path.Trim('/').Split('/');
       if (parts.Length == 3 && parts[0] == "search" && parts[1] == "album")
-      {
-        var asked = HttpUtility.UrlDecode(parts[2]);
-        var found = Catalog.Albums.Where(a => Catalog.Matches(a.Title, asked)).Select(a =>
-          $"<li class=\"album\"><div class=\"title\"><a href=\"http://www.allmusic.com/album/{AllMusicSlug(a)}\">{WebUtility.HtmlEncode(a.Title)}</a></div>" +
-          $"<div class=\"artist\">{WebUtility.HtmlEncode(a.Artist.Name)}</div><div class=\"year\">{a.Released.Year}</div></li>");
-        return AllMusicPage(200, "Search: " + asked, $"<ul class=\"search-results\">{string.Concat(found)}</ul>");
-      }
-      var album = parts.Length == 2 && parts[0] == "album" ? Catalog.Albums.FirstOrDefault(a => parts[1] == a.AmgId || parts[1].EndsWith("-" + a.AmgId)) : null;
+        return AllMusicPage(200, "Search: " + HttpUtility.UrlDecode(parts[2]), "");
+      var album = parts.Length == 2 && parts[0] == "album" ? Catalog.Albums.FirstOrDefault(a => parts[1] == a.AmgId) : null;
       if (album == null) return AllMusicPage(404, "Page Not Found", "<p>The page you requested does not exist.</p>");
-      return AllMusicPage(200, album.Title + " - " + album.Artist.Name,
-        $"<h1 class=\"album-title\">{WebUtility.HtmlEncode(album.Title)}</h1><h2 class=\"album-artist\">{WebUtility.HtmlEncode(album.Artist.Name)}</h2>" +
-        $"<div class=\"release-date\">{album.Released:MMMM d, yyyy}</div><table class=\"track-listing\">" +
-        string.Concat(album.Tracks.Select((t, i) => $"<tr><td class=\"tracknum\">{i + 1}</td><td class=\"title\">{WebUtility.HtmlEncode(t.Title)}</td><td class=\"time\">{t.Duration}</td></tr>")) + "</table>");
+      return AllMusicPage(200, album.Title + " - " + album.Artist.Name, "");
     }
-
-    private static string AllMusicSlug(Album album) => Catalog.Normalize(album.Title).Replace(' ', '-') + "-" + album.AmgId;
 
     private static Answer AllMusicPage(int status, string title, string body) =>
       Text(status, $"<!DOCTYPE html>\n<html><head><title>{WebUtility.HtmlEncode(title)} | AllMusic</title></head><body>{body}</body></html>", "text/html");
