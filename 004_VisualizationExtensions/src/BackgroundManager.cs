@@ -10,7 +10,8 @@ namespace VisualizationExtensions
   /// <summary>
   /// Chooses the backgrounds of a window: the user's folder images when there are any, else the
   /// now-playing artist's images when artist backgrounds are enabled. The host picks the folder
-  /// (ImagePath, also the tagged one for the current genre or mood) and calls UpdateFolderImages.
+  /// (ImagePath) and calls UpdateFolderImages; with tagged folder images the manager shows those
+  /// tagged with the now-playing genre or moods.
   /// </summary>
   [ComVisible(true)]
   [Guid("3D518F71-07CC-4F90-B2AB-E7C4A35D55AC")]
@@ -82,7 +83,8 @@ namespace VisualizationExtensions
         {
           foreach (string file in Directory.GetFiles(ImagePath))
           {
-            if (Array.IndexOf(imageExtensions, Path.GetExtension(file).ToLowerInvariant()) >= 0 && FitsSize(file))
+            if (Array.IndexOf(imageExtensions, Path.GetExtension(file).ToLowerInvariant()) >= 0 &&
+              (MinImageWidth <= 0 && MinImageHeight <= 0 && !LandscapeOnly || FitsSize(file)))
               images.Add(file);
           }
           images.Sort(StringComparer.OrdinalIgnoreCase);
@@ -105,11 +107,12 @@ namespace VisualizationExtensions
     {
       if (HasUserImages)
       {
-        if (userImageIndex >= userImages.Count)
+        List<string> images = GetTaggedImages();
+        if (userImageIndex >= images.Count)
           userImageIndex = 0;
         UserBackgroundActive = true;
         ArtistBackgroundActive = false;
-        return userImages[userImageIndex++];
+        return images[userImageIndex++];
       }
 
       UserBackgroundActive = false;
@@ -128,10 +131,45 @@ namespace VisualizationExtensions
       return null;
     }
 
+    /// <summary>
+    /// With tagged folder images, those whose file name begins with a tag of the now-playing album:
+    /// the text of its "Genre" and (or) "Moods" info component, split at commas and semicolons.
+    /// Example: the genre Rock picks "Rock.jpg" and "Rock 2.jpg", not "Rockabilly.jpg". All folder
+    /// images when none matches.
+    /// </summary>
+    private List<string> GetTaggedImages()
+    {
+      List<string> tags = new List<string>();
+      ComponentList infoList = PlayerInfo.Instance.NowPlayingAlbum.InfoComponentList;
+      if (FolderImagesAreTagged && infoList != null)
+      {
+        foreach (VisualComponent component in infoList.Components)
+        {
+          VisualText info = component as VisualText;
+          if (info != null && info.Text != null &&
+            ((UseGenreForTag && string.Equals(info.Name, "Genre", StringComparison.OrdinalIgnoreCase)) ||
+             (UseMoodsForTag && string.Equals(info.Name, "Moods", StringComparison.OrdinalIgnoreCase))))
+          {
+            foreach (string tag in info.Text.Split(new char[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries))
+              tags.Add(tag.Trim());
+          }
+        }
+      }
+      List<string> images = userImages.FindAll(file => tags.Exists(tag => HasTag(Path.GetFileNameWithoutExtension(file), tag)));
+      return images.Count > 0 ? images : userImages;
+    }
+
+    private static bool HasTag(string name, string tag)
+    {
+      return tag.Length > 0 && name.StartsWith(tag, StringComparison.OrdinalIgnoreCase) &&
+        (name.Length == tag.Length || !char.IsLetter(name[tag.Length]));
+    }
+
+    /// <summary>
+    /// Reads the image's size (WPF imaging); called only when a size or landscape rule applies.
+    /// </summary>
     private bool FitsSize(string file)
     {
-      if (MinImageWidth <= 0 && MinImageHeight <= 0 && !LandscapeOnly)
-        return true;
       try
       {
         using (FileStream stream = File.OpenRead(file))
