@@ -189,10 +189,11 @@ namespace VisualizationExtensions
             if (!Hidden)
                 return;
             Hidden = false;
+            // Panels skip updates while hidden, so they catch up now, as on the layout's start: a
+            // media fader loads the clip announced meanwhile, which SetVisibility then plays.
+            Update(UpdateReason.Start);
             SetVisibility(Visibility.Visible);
             BeginAnimation(OpacityProperty, new DoubleAnimation(1.0, VisibilityTransistionTime));
-            // Panels skip updates while hidden, so they catch up now.
-            Update(UpdateReason.UnHidden);
         }
 
         public void Hide()
