@@ -7,7 +7,8 @@ namespace VisualizationExtensions
     /// <summary>
     /// A text box the on-screen keyboard types into. It becomes the keyboard's target when it
     /// appears, is touched or gets the focus; Enter (on either keyboard) executes its Action with
-    /// the text as tag.
+    /// the text as tag. The filter field (Action FilterExecute) executes FilterFieldUpdated with
+    /// the text at each change of its text.
     /// </summary>
     [System.Runtime.InteropServices.ComVisible(false)]
     public class TouchTextBox : TextBox
@@ -62,6 +63,13 @@ namespace VisualizationExtensions
         {
             base.OnGotKeyboardFocus(e);
             Register();
+        }
+
+        protected override void OnTextChanged(TextChangedEventArgs e)
+        {
+            base.OnTextChanged(e);
+            if (Action == PlayerActionType.FilterExecute)
+                PlayerActionManager.Instance.GetAction(PlayerActionType.FilterFieldUpdated).Execute(this, Text);
         }
 
         protected override void OnKeyDown(KeyEventArgs e)
