@@ -144,6 +144,17 @@ namespace VisualizationExtensions
         public void AddImage(CachedImageInfo imageInfo)
         {
             ImageInfoList.Add(imageInfo);
+            // Past MaxArtistBackgroundsInCache (0: no limit) the oldest images leave the cache.
+            int maxImages = PlayerInfo.Instance.Preferences.MaxArtistBackgroundsInCache;
+            try
+            {
+                while (maxImages > 0 && ImageInfoList.Count > maxImages)
+                    DeleteImage(ImageInfoList[0]);
+            }
+            catch (Exception exception)
+            {
+                Log.Error(string.Format("Error deleting an image of the artist cache {0}: {1}", cacheFileDirectory, exception.Message));
+            }
         }
 
         private void DeleteImage(CachedImageInfo imageInfo)

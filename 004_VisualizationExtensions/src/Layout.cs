@@ -37,6 +37,7 @@ namespace VisualizationExtensions
         private double normalCoverScale;
         private double largeCoverScale;
         private bool disposed = false;
+        private DateTime lastImageChange = DateTime.MinValue;
 
         /// <summary>
         /// The masks of the main window's layout; the thumbnail manager serves every window with them.
@@ -171,8 +172,12 @@ namespace VisualizationExtensions
                 }
             }
 
-            if (updateReason == UpdateReason.BackgroundChange || updateReason == UpdateReason.Start)
-                ChangeBackgrounds();
+            // Mood images change with the background, or every ImageDuration seconds when it is set.
+            bool background = updateReason == UpdateReason.BackgroundChange || updateReason == UpdateReason.Start;
+            double imageDuration = PlayerInfo.Instance.Preferences.ImageDuration;
+            bool moodImage = imageDuration > 0 ? updateReason == UpdateReason.Start || DateTime.Now >= lastImageChange.AddSeconds(imageDuration) : background;
+            if (background || moodImage)
+                ChangeBackgrounds(background, moodImage);
 
             if (updateReason == UpdateReason.ViewChanged)
                 UpdateVisibility();
@@ -220,8 +225,10 @@ namespace VisualizationExtensions
         /// Background faders get the window's next background (stretched as the BackgroundManager
         /// says), mood faders its next mood image; the first ones come with the layout's start.
         /// </summary>
-        private void ChangeBackgrounds()
+        private void ChangeBackgrounds(bool background, bool moodImage)
         {
+            if (moodImage)
+                lastImageChange = DateTime.Now;
             foreach (StateGrid stateGrid in stateGrids)
             {
                 MediaFader mediaFader = stateGrid as MediaFader;
@@ -229,9 +236,9 @@ namespace VisualizationExtensions
                     continue;
 
                 string fileName = null;
-                if (mediaFader.ContentSource == ContentSourceType.Background)
+                if (mediaFader.ContentSource == ContentSourceType.Background && background)
                     fileName = presentationWindow.BackgroundManager.GetNextBackground();
-                else if (mediaFader.ContentSource == ContentSourceType.MoodImage)
+                else if (mediaFader.ContentSource == ContentSourceType.MoodImage && moodImage)
                     fileName = presentationWindow.GetNextMoodImage();
 
                 if (string.IsNullOrEmpty(fileName))

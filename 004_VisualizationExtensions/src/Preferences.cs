@@ -25,8 +25,8 @@ namespace VisualizationExtensions {
         private static bool selectedPlaylistEnabled;
         private static string selectedAlbumsTitle;
         private static string selectedPlaylistTitle;
-        private static int minimumArtistImageWidth;
-        private static int minimumArtistImageHeight;
+        private static int minimumArtistImageWidth = 270;
+        private static int minimumArtistImageHeight = 270;
         private static int maxArtistImagesInCache;
         private static int maxArtistBackgroundsInCache;
         private static int maxThumbnailsLoaded;

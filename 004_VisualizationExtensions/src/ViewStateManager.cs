@@ -45,6 +45,7 @@ namespace VisualizationExtensions
         private DateTime lastUIActivity = DateTime.Now;
         private DateTime nowPlayingRatingShown = DateTime.MinValue;
         private DateTime songAnnouncementShown = DateTime.MinValue;
+        private bool songAnnouncementPending;
         private bool backToDefaultViewSent;
         private double lastMouseX = double.NaN;
         private double lastMouseY = double.NaN;
@@ -357,6 +358,12 @@ namespace VisualizationExtensions
                 (now - nowPlayingRatingShown).TotalSeconds > preferences.BackToDefaultViewTimeout)
                 SetOverlay(OverlayType.NowPlayingRating, false);
 
+            if (songAnnouncementPending && now >= songAnnouncementShown)
+            {
+                songAnnouncementPending = false;
+                SetOverlay(OverlayType.SongAnnouncement, true);
+            }
+
             if (IsOverlayActive(OverlayType.SongAnnouncement) &&
                 (now - songAnnouncementShown).TotalSeconds > preferences.SongAnnouncementDuration)
                 SetOverlay(OverlayType.SongAnnouncement, false);
@@ -365,13 +372,25 @@ namespace VisualizationExtensions
                 return;
 
             if (!backToDefaultViewSent && preferences.BackToDefaultViewTimeout > 0 && idleSeconds > preferences.BackToDefaultViewTimeout)
-            {
-                backToDefaultViewSent = true;
-                PlayerActionManager.SendEvent(new InteractionEvent(InteractionEventType.BackToDefaultView));
-            }
+                SendBackToDefaultView();
 
             if (sleepEnabled && preferences.SleepTimeout > 0 && idleSeconds > preferences.SleepTimeout)
-                PlayerActionManager.Instance.GetAction(PlayerActionType.PlayerSleep)?.Execute(this);
+                ExecuteSleepAction();
+        }
+
+        /// <summary>
+        /// The calls to PlayerActionManager (which holds WPF windows) are kept out of
+        /// CheckUIActivity, so the tick's timing also runs where WPF does not (the tests).
+        /// </summary>
+        private void SendBackToDefaultView()
+        {
+            backToDefaultViewSent = true;
+            PlayerActionManager.SendEvent(new InteractionEvent(InteractionEventType.BackToDefaultView));
+        }
+
+        private void ExecuteSleepAction()
+        {
+            PlayerActionManager.Instance.GetAction(PlayerActionType.PlayerSleep)?.Execute(this);
         }
 
         /// <summary>
@@ -383,14 +402,17 @@ namespace VisualizationExtensions
         }
 
         /// <summary>
-        /// A new song is announced for SongAnnouncementDuration seconds.
+        /// A new song is announced SongAnnouncementMargin seconds after it starts (CheckUIActivity
+        /// shows it then), for SongAnnouncementDuration seconds.
         /// </summary>
         public void ShowSongAnnouncement()
         {
-            if (PlayerInfo.Instance.Preferences.SongAnnouncementDuration <= 0)
+            Preferences preferences = PlayerInfo.Instance.Preferences;
+            if (preferences.SongAnnouncementDuration <= 0)
                 return;
-            songAnnouncementShown = DateTime.Now;
-            SetOverlay(OverlayType.SongAnnouncement, true);
+            songAnnouncementShown = DateTime.Now.AddSeconds(Math.Max(0, preferences.SongAnnouncementMargin));
+            songAnnouncementPending = preferences.SongAnnouncementMargin > 0;
+            SetOverlay(OverlayType.SongAnnouncement, !songAnnouncementPending);
         }
 
         #endregion

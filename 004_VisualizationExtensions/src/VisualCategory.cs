@@ -141,7 +141,9 @@ namespace VisualizationExtensions
               imageInfoOriginList = new List<string>();
             }
 
-            ArtistImageCache.Instance.LookupNewArtistImages(artistName, musicBrainzId, discogsId, imageInfoOriginList, 270, 270, false);
+            Preferences preferences = PlayerInfo.Instance.Preferences;
+            ArtistImageCache.Instance.LookupNewArtistImages(artistName, musicBrainzId, discogsId, imageInfoOriginList,
+              preferences.MinimumArtistImageWidth, preferences.MinimumArtistImageHeight, false);
             NotifyPropertyChanged("ActivePictureInfo");
           }
         }

@@ -250,5 +250,23 @@ namespace Tests.Visualization {
                 "ABBA", Path.Combine(directory, "2.jpg"), "", "Auto Image (300x300) ", "" }, lines);
             Assert.Equal("", cache.ExtractArtistImageDataAsString());
         }
+
+        [Fact]
+        public void PastTheMaximumTheOldestImagesLeaveTheCacheAndTheirFolder() {
+            string directory = Path.Combine(Path.GetTempPath(), "ArtistImages_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(directory);
+            ArtistImageInfoCollection cache = ArtistImageInfoCollection.Create(directory);
+            PlayerInfo.Instance.Preferences.MaxArtistBackgroundsInCache = 2;
+            try {
+                foreach (string name in new[] { "1.jpg", "2.jpg", "3.jpg" }) {
+                    File.WriteAllText(Path.Combine(directory, name), "");
+                    cache.AddImage(new CachedImageInfo { FileName = name });
+                }
+            } finally {
+                PlayerInfo.Instance.Preferences.MaxArtistBackgroundsInCache = 0;
+            }
+            Assert.Equal(new[] { "2.jpg", "3.jpg" }, cache.ImageInfoList.Select(i => i.FileName));
+            Assert.Equal(new[] { "2.jpg", "3.jpg" }, Directory.GetFiles(directory).Select(Path.GetFileName).OrderBy(n => n));
+        }
     }
 }

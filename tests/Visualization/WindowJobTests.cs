@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using VisualizationExtensions;
 using Xunit;
 
@@ -29,6 +30,31 @@ namespace Tests.Visualization {
                 Assert.Equal("Rock 1.jpg,Rock 2.png,Rockabilly.jpg,sunny beach.jpg,Jazz.jpg", next(5));
             } finally {
                 album.ClearInfoComponentList();
+            }
+        }
+    }
+
+    [Collection("PlayerState")]
+    public class SongAnnouncementTests {
+        [Fact]
+        public void ANewSongIsAnnouncedAfterTheMarginForTheDuration() {
+            ViewStateManager views = ViewStateManager.Instance;
+            Preferences preferences = PlayerInfo.Instance.Preferences;
+            preferences.SongAnnouncementMargin = 0.3;
+            preferences.SongAnnouncementDuration = 0.3;
+            try {
+                PlayerInfo.Instance.SongChanged();
+                views.CheckUIActivity();
+                Assert.False(views.IsOverlayActive(OverlayType.SongAnnouncement));
+                Thread.Sleep(400);
+                views.CheckUIActivity();
+                Assert.True(views.IsOverlayActive(OverlayType.SongAnnouncement));
+                Thread.Sleep(400);
+                views.CheckUIActivity();
+                Assert.False(views.IsOverlayActive(OverlayType.SongAnnouncement));
+            } finally {
+                preferences.SongAnnouncementMargin = 0;
+                preferences.SongAnnouncementDuration = 0;
             }
         }
     }

@@ -14,6 +14,7 @@ namespace VisualizationExtensions.Management {
     /// </summary>
     public WebRemoteDialog(IEnumerable<string> addresses, bool showCheckbox) {
       InitializeComponent();
+      Title = PlayerInfo.Instance.Preferences.WebIdentificationTitle;
 
       // The checkbox appears only on request. A hidden checkbox also counts as opting out in
       // AutoShowDisabled.
