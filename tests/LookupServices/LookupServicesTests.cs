@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Concurrent;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Net;
 using LookupExample;
 using LookupExtensions;
 using LookupServices;
@@ -65,6 +67,12 @@ namespace Tests.LookupServices {
             Assert.All(info.ImageDataList, image => Assert.True(File.Exists(image.Reference), image.Reference));
             return info.ImageDataList.Select(image => Path.GetFileName(image.Reference)).ToArray();
         }
+
+        // The bytes the replacement services give for the url, fetched apart from the lookups.
+        protected byte[] Served(string url) {
+            using (var web = new WebClient { Proxy = new WebProxy("127.0.0.1", server.Port) })
+                return web.DownloadData(url);
+        }
     }
 
     [Collection("LookupServices")]
@@ -96,10 +104,10 @@ namespace Tests.LookupServices {
             Assert.Equal(("0f6e1d2c-3b4a-4958-8677-a6b5c4d3e2f1", "Low Tide Letters", "1999-04-06", "Quayside Records", "Marble Harbour", HarbourMbid),
                 (album.MusicBrainzId, album.Title, album.ReleaseDate, album.Label, album.ArtistSortName, album.ArtistMusicBrainzId));
             Assert.Equal(new[] { "Breakwater:245000", "Salt in the Lamps:312000", "Low Tide Letters:274000", "Pier 9:198000" }, Tracks(album));
-            // Only the front cover, asked in its 500 pixel size.
+            // Only the front cover, asked in its 500 pixel size; LoadImages gives it exactly its bytes.
             Assert.Equal(1, album.ImageCount);
             Assert.EndsWith("/201-500.jpg", album.GetImageData(0).Reference);
-            Assert.Equal(new Size(500, 500), Decoded(album.GetImageData(0)));
+            Assert.Equal(Served(album.GetImageData(0).Reference), album.GetImageData(0).Image);
         }
 
         [Fact]
@@ -116,11 +124,15 @@ namespace Tests.LookupServices {
 
         [Fact]
         public void AllMusicPagesAreFetched() {
+            var requests = new ConcurrentQueue<string>();
+            server.Trace = requests.Enqueue;
             IAmgLookup amg = new AmgLookup();
             amg.Init("127.0.0.1", server.Port, "", "");
             Assert.True(amg.AutoLookupByArtistAndTitle("Marble Harbour", "Signal Fires"));
             Assert.Equal(0, amg.AlbumInfo.TrackCount);
             Assert.True(amg.AutoLookupByAmgId("mw0000411302"));
+            Assert.Equal(new[] { "GET http://www.allmusic.com/search/album/Signal Fires -> 200", "GET http://www.allmusic.com/album/mw0000411302 -> 200" },
+                requests.Where(r => r.Contains("allmusic")));
         }
 
         [Fact]
@@ -188,7 +200,8 @@ namespace Tests.LookupServices {
         public void EchoNestGivesTheProfileAndSavesImagesQuietly() {
             var folder = LookupTestSupport.NewTempDir();
             var lookup = EchoNest();
-            Assert.True(lookup.AutoLookupArtistInfo("Marble Harbour", "", true, 10, folder, true));
+            // A MusicBrainz id finds the artist by itself, whatever the name; -1 takes all images.
+            Assert.True(lookup.AutoLookupArtistInfo("Marble Harbor", HarbourMbid, true, -1, folder, true));
             IArtistInfo info = lookup.ArtistInfo;
             Assert.Equal(("Marble Harbour", HarbourMbid, "Dream pop", "Netherlands", "1994", "2009"),
                 (info.Artist, info.MusicBrainzId, info.Genre, info.Country, info.Formed, info.Disbanded));
@@ -197,6 +210,9 @@ namespace Tests.LookupServices {
             Assert.InRange(lookup.RequestLimitRemaining, 1, 119);
             // Last.fm's own picture of the artist is left out.
             Assert.Equal(new[] { "marble-harbour-stage.jpg", "marble-harbour-pier.png", "marble-harbour-small.jpg", "marble-harbour-shed.jpg" }, FileNames(lookup.ArtistInfo));
+            // An id without its hyphens is no MusicBrainz id, so the name is asked; at most two images are taken.
+            Assert.True(lookup.AutoLookupArtistInfo("Marble Harbour", HarbourMbid.Replace("-", ""), true, 2, LookupTestSupport.NewTempDir(), true));
+            Assert.Equal(new[] { "marble-harbour-stage.jpg", "marble-harbour-pier.png" }, FileNames(lookup.ArtistInfo));
         }
 
         [Fact]
@@ -206,6 +222,18 @@ namespace Tests.LookupServices {
             IArtistInfo info = lookup.ArtistInfo;
             Assert.Equal(("450033", "The Velvet Static", ArtistGroupType.Group, "Ray Kowalski, Dee Morrow"), (info.DiscogsId, info.Artist, info.ArtistGroupType, info.GroupMembers));
             Assert.Equal(new[] { "velvet-static-club.jpg" }, FileNames(lookup.ArtistInfo));
+        }
+
+        [Fact]
+        public void DiscogsSavesTheFirstFittingArtistImageNotIgnored() {
+            var lookup = InitArtist(new DiscogsArtistLookup());
+            lookup.ImagePath = LookupTestSupport.NewTempDir();
+            lookup.AddToArtistImageIgnoreList("marble-harbour-stage.jpg");
+            // Passes the ignored, the square (not landscape) and the small image.
+            var image = lookup.LookupArtistImage("Marble Harbour", "", "", 400, 400, true);
+            Assert.Equal(new[] { "marble-harbour-shed.jpg" }, Directory.GetFiles(lookup.ImagePath).Select(Path.GetFileName));
+            Assert.Equal(Served("https://api.discogs.com/images/marble-harbour-shed.jpg"), File.ReadAllBytes(image.Reference));
+            Assert.Null(lookup.LookupArtistImage("Marble Harbour", "", "", 2000, 400, false));
         }
 
         [Fact]
@@ -234,13 +262,6 @@ namespace Tests.LookupServices {
             }).Result);
             Assert.Equal(new[] { "marble-harbour-pier.png" }, FileNames(lookup.ArtistInfo));
             Assert.True(lookup.ArtistInfo.GetImageData(0).Use);
-        }
-
-        [Theory]
-        [InlineData(true, "Rock,Pop,Artist's")]
-        [InlineData(false, "Rock")]
-        public void CategoryStringsAreTidied(bool allowMultiple, string expected) {
-            Assert.Equal(expected, new CyroTra().SanitizeCategoryString(" rock; Rock ,pop, artist's", allowMultiple));
         }
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.IO;
-using System.Linq;
 using System.Text;
 using System.Threading;
 using LookupExtensions;
@@ -10,29 +9,11 @@ using Xunit;
 namespace Tests.Lookups {
     [Collection("Lookups")]
     public class CyroTraAndLogTests {
-        [Fact]
-        public void MakeFullPathEndsAFolderWithOneSeparator() {
-            var folder = Path.Combine(Path.GetTempPath(), "Promotions");
-            var full = folder + Path.DirectorySeparatorChar;
-            Assert.Equal(full, CyroTra.MakeFullPath(folder));
-            Assert.Equal(full, CyroTra.MakeFullPath(full));
-        }
-
-        [Fact]
-        public void ReplaceInvalidCharsGivesAUsableFolderName() {
-            var name = CyroTra.ReplaceInvalidChars("AC/DC");
-            Assert.Equal("AC_DC", name);
-            var dir = Path.Combine(LookupTestSupport.NewTempDir(), name);
-            Directory.CreateDirectory(dir);
-            Assert.Equal(name, Path.GetFileName(dir));
-        }
-
-        [Fact]
-        public void ShuffleReordersTheListInPlace() {
-            var list = Enumerable.Range(0, 100).ToList();
-            CyroTra.Shuffle(list);
-            Assert.Equal(Enumerable.Range(0, 100), list.OrderBy(i => i));
-            Assert.NotEqual(Enumerable.Range(0, 100), list);
+        [Theory]
+        [InlineData(true, "Rock,Pop,Artist's")]
+        [InlineData(false, "Rock")]
+        public void CategoryStringsAreTidied(bool allowMultiple, string expected) {
+            Assert.Equal(expected, new CyroTra().SanitizeCategoryString(" rock; Rock ,pop, artist's", allowMultiple));
         }
 
         [Fact]

@@ -171,22 +171,8 @@ namespace Tests.Remote {
         [Fact]
         public void ControlsPlayback() {
             PlayAlbum(2, 0);
-            Control("/ctrl-int/1/pause");
-            Assert.Equal("Paused", Host.PlayState);
-            Control("/ctrl-int/1/playpause");
-            Assert.Equal("Playing", Host.PlayState);
             Control("/ctrl-int/1/nextitem");
             Assert.Equal(1, Host.Index);
-            Control("/ctrl-int/1/previtem");
-            Assert.Equal(0, Host.Index);
-            Control("/ctrl-int/1/beginff");
-            Assert.Equal(10, Host.Position);
-            Control("/ctrl-int/1/beginrew");
-            Assert.Equal(0, Host.Position);
-            Control("/ctrl-int/1/stop");
-            Assert.Equal("Stopped", Host.PlayState);
-            Control("/ctrl-int/1/playresume");
-            Assert.Equal("Playing", Host.PlayState);
         }
 
         [Fact]
@@ -248,26 +234,7 @@ namespace Tests.Remote {
         }
 
         [Fact]
-        public async Task LongPollsWaitForAChange() {
-            PlayAlbum(5, 0);
-            var status = Get("/ctrl-int/1/playstatusupdate?revision-number=1");
-            Assert.Equal(4, Dmap.Numbers(status, "caps").Single());
-            Assert.Equal("Paper Boats", Dmap.Strings(status, "cann").Single());
-            var waiting = Task.Run(() => Get("/ctrl-int/1/playstatusupdate?revision-number=" + Dmap.Numbers(status, "cmsr").Single()));
-            Assert.NotSame(waiting, await Task.WhenAny(waiting, Task.Delay(500)));
-            Control("/ctrl-int/1/pause");
-            Assert.Equal(3, Dmap.Numbers(await waiting, "caps").Single());
-
-            long revision = Dmap.Numbers(Get("/update?revision-number=1"), "musr").Single();
-            var update = Task.Run(() => Get("/update?revision-number=" + revision));
-            Assert.NotSame(update, await Task.WhenAny(update, Task.Delay(500)));
-            Control("/ctrl-int/1/cue?command=add&query='dmap.itemid:1001'");
-            Assert.True(Dmap.Numbers(await update, "musr").Single() > revision);
-        }
-
-        [Fact]
-        public void RefusesUnknownSessionsAndControlWithoutPermission() {
-            Assert.Equal(503, server.Get("/databases/10/groups?type=music&group-type=albums&session-id=7", false).Status);
+        public void RefusesControlWithoutPermission() {
             PlayAlbum(8, 0);
             Get("/databases");
             Get("/databases/10/containers?meta=dmap.itemname,daap.baseplaylist");

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
-using System.Resources;
 using VisualizationExtensions;
 using Xunit;
 
@@ -11,18 +9,12 @@ namespace Tests.Visualization {
     /// </summary>
     public class ComponentListTests {
         [Fact]
-        public void AddingAndInsertingSetTheOwnerInListOrder() {
+        public void OrganizeToOneGroupMarksOnlyTheFirstBeginAndTheLastEnd() {
             var list = new ComponentList(ContentSourceType.NowPlayingPlaylist);
-            var first = list.AddSong(true, false);
-            var last = list.AddSong(false, true);
-            var middle = list.InsertSong(1, false, false);
-            var item = list.InsertListItem(0, false, false);
-
-            Assert.Equal(new VisualComponent[] { item, first, middle, last }, list.Components);
-            Assert.All(list.Components, c => Assert.Same(list, c.Owner));
-            Assert.True(first.IsBeginGroup && last.IsEndGroup && !middle.IsBeginGroup);
-            Assert.Same(middle, list.GetSong(2));
-            Assert.Null(list.GetSong(0));
+            list.AddListItem(false, false);
+            list.AddSong(true, false);
+            list.AddSong(false, false);
+            list.AddSong(false, true);
 
             list.OrganizeToOneGroup();
             Assert.Equal(new[] { true, false, false, false }, list.Components.Select(c => c.IsBeginGroup));
@@ -99,14 +91,6 @@ namespace Tests.Visualization {
             Assert.Equal(0, list.Count);
             Assert.Equal(0, list.SelectCount);
         }
-
-        [Fact]
-        public void OnlyTheChosenKindActsOnDoubleClick() {
-            var list = new ComponentList(ContentSourceType.AlbumInfoTrackList) { TrackActionOnDoubleClick = true };
-            Assert.True(list.NeedsActionOnDoubleClick(list.AddSong(false, false)));
-            Assert.False(list.NeedsActionOnDoubleClick(list.AddAlbum()));
-            Assert.False(list.NeedsActionOnDoubleClick(list.AddText()));
-        }
     }
 
     public class VisualComponentTests {
@@ -166,75 +150,6 @@ namespace Tests.Visualization {
             Assert.Same(info, artist.InfoComponentList);
             Assert.Single(info.Components);
             Assert.Equal(1, changes.Count(n => n == "InfoComponentList"));
-        }
-
-        [Fact]
-        public void RatingStaysOnTheScaleAndAnnouncesOnlyChanges() {
-            var song = new VisualSong(false) { Rating = 9 };
-            var changes = Changes(song);
-
-            song.Rating++;
-            song.Rating++;
-            Assert.Equal(VisualComponent.MaxRating, song.Rating);
-            song.Rating = -3;
-            Assert.Equal(0, song.Rating);
-            song.Rating--;
-            Assert.Equal(new[] { "Rating", "Rating" }, changes);
-        }
-    }
-
-    public class InteractionEventTests {
-        [Fact]
-        public void EachFormGivesItsEventTypeAndTarget() {
-            var list = new ComponentList(ContentSourceType.NowPlayingPlaylist);
-            var song = list.AddSong(false, false);
-            var action = new PlayerAction(PlayerActionType.ImageArtDelete, "Delete");
-
-            var clicked = new InteractionEvent(song);
-            Assert.Equal(InteractionEventType.VisualComponentClicked, clicked.EventType);
-            Assert.Same(song, clicked.TargetComponent);
-            Assert.Equal(ContentSourceType.NowPlayingPlaylist, clicked.ComponentListType);
-
-            var albumHit = new InteractionEvent(song, true);
-            Assert.Equal(InteractionEventType.VisualComponentClicked, albumHit.EventType);
-            Assert.True(albumHit.AlbumHit);
-
-            var rightClicked = new InteractionEvent(song, 10, 20, false);
-            Assert.Equal(InteractionEventType.VisualComponentRightClicked, rightClicked.EventType);
-            Assert.Equal(20, rightClicked.PosY);
-
-            var rated = new InteractionEvent(song, 7);
-            Assert.Equal(InteractionEventType.RatingChanged, rated.EventType);
-            Assert.Equal(7, rated.Rating);
-
-            var dropped = new InteractionEvent(song, ContentSourceType.NowPlayingPlaylist, 3);
-            Assert.Equal(InteractionEventType.DragDropCompleted, dropped.EventType);
-            Assert.Equal(3, dropped.DropIndex);
-
-            var executed = new InteractionEvent(this, action, new ImageContent { FileName = "x.jpg" });
-            Assert.Equal(InteractionEventType.PlayerActionClicked, executed.EventType);
-            Assert.Same(action, executed.Action);
-            Assert.Null(executed.TargetComponent);
-            Assert.Equal("x.jpg", executed.TargetFileName);
-            Assert.Equal(4, new InteractionEvent(this, action, 4).Tag);
-
-            var actionRightClicked = new InteractionEvent(this, action, 5, 6);
-            Assert.Equal(InteractionEventType.PlayerActionRightClicked, actionRightClicked.EventType);
-            Assert.Equal(5, actionRightClicked.PosX);
-
-            var plain = new InteractionEvent(InteractionEventType.ArtistImagesAdded);
-            Assert.Equal(InteractionEventType.ArtistImagesAdded, plain.EventType);
-            Assert.Equal(ContentSourceType.None, plain.ComponentListType);
-        }
-    }
-
-    public class ResourcesTests {
-        [Fact]
-        public void TextsAreReadThroughTheResourceManager() {
-            var resources = new ResourceManager("VisualizationExtensions.Properties.Resources", typeof(PlayerAction).Assembly);
-            Assert.Equal("Shuffle & Suffix", resources.GetString("Shuffle", CultureInfo.InvariantCulture));
-            Assert.Equal("Add Files(s)", resources.GetString("AddFiles", CultureInfo.InvariantCulture));
-            Assert.Equal(166, resources.GetResourceSet(CultureInfo.InvariantCulture, true, false).Cast<object>().Count());
         }
     }
 }

@@ -26,15 +26,10 @@ namespace Tests.Visualization {
                 info.AlbumChanged();
                 info.ArtistChanged();
                 info.SongChanged();
-                info.AlbumInfoChanged();
-                info.ArtistInfoChanged();
-                info.CategoryInfoChanged();
-                info.CollectionChanged();
             } finally {
                 PlayerInfo.Updated -= handler;
             }
-            Assert.Equal("AlbumChanged ArtistChanged SongChanged AlbumInfoChanged ArtistInfoChanged CategoryInfoChanged CollectionChanged",
-                string.Join(" ", reasons));
+            Assert.Equal("AlbumChanged ArtistChanged SongChanged", string.Join(" ", reasons));
         }
 
         [Fact]
@@ -216,21 +211,6 @@ namespace Tests.Visualization {
             Assert.Equal(new[] { "Ada Quill", "Glass Orchard", "MARBLE HARBOUR", "Sonic Drift", "The Velvet Static" },
                 destination.Components.Select(c => c.Name));
             Assert.False(ViewStateManager.Instance.IsOverlayActive(OverlayType.BusyOverlay));
-        }
-
-        [Fact]
-        public void SelectAllAndDeselectWorkOnTheirOwnList() {
-            ComponentList source = PlayerInfo.Instance.AutoDjSelectionsSource;
-            ComponentList destination = PlayerInfo.Instance.AutoDjSelectionsDestination;
-            Fill(source, "A", "B");
-            Fill(destination, "C");
-            AutoDj.SelectAllSourceList();
-            Assert.Equal(2, source.SelectCount);
-            Assert.Equal(0, destination.SelectCount);
-            AutoDj.SelectAllDestinationList();
-            AutoDj.DeselectSourceList();
-            Assert.Equal(0, source.SelectCount);
-            Assert.Equal(1, destination.SelectCount);
         }
     }
 

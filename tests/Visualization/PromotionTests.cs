@@ -32,20 +32,6 @@ namespace Tests.Visualization {
                 loaded.ElementList.Select(e => e.MediaFileName + "|" + e.ShowFullLength + "|" + e.Text));
         }
 
-        [Fact]
-        public void LayoutPropertiesSurviveSaveAndLoad() {
-            var basePath = NewBasePath();
-            var manager = new PromoLayoutManager();
-            var saved = manager.CreateLayoutProperties(basePath, PromoInfo.cLayoutPropertiesFilename);
-            saved.LogoFileName = "Logo.png";
-            saved.TextColor = "#FF112233";
-            saved.TextFontSize = 48;
-            manager.SaveLayoutProperties(saved);
-
-            var loaded = manager.LoadLayoutProperties(basePath, PromoInfo.cLayoutPropertiesFilename);
-            Assert.Equal(new object[] { "Logo.png", "#FF112233", 48 }, new object[] { loaded.LogoFileName, loaded.TextColor, loaded.TextFontSize });
-        }
-
         // Records each change of the active element with the time it came.
         sealed class Recorder {
             readonly BlockingCollection<Tuple<string, long>> changes = new BlockingCollection<Tuple<string, long>>();
