@@ -11,6 +11,7 @@ namespace VisualizationExtensions
     /// NotifyCollectionChanged once, which makes the panels that show it rebuild. Every item added
     /// gets this list as its Owner.
     /// </summary>
+    [Guid("45609E61-4E32-48E7-A244-0862192CFADD")]
     [ClassInterface(ClassInterfaceType.None)]
     [ComVisible(true)]
     public class ComponentList : IComponentList, INotifyPropertyChanged
@@ -49,13 +50,19 @@ namespace VisualizationExtensions
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
-        #endregion
+        #endregion Events
 
         #region Properties
 
-        public ObservableCollection<VisualComponent> Components => components;
+        public ObservableCollection<VisualComponent> Components
+        {
+            get { return components; }
+        }
 
-        public ContentSourceType ComponentListType => componentListType;
+        public ContentSourceType ComponentListType
+        {
+            get { return componentListType; }
+        }
 
         /// <summary>
         /// A simple list stacks its items in one column (the info pages).
@@ -64,14 +71,28 @@ namespace VisualizationExtensions
 
         public string ContentTitle
         {
-            get => contentTitle;
-            set { if (contentTitle != value) { contentTitle = value; NotifyPropertyChanged("ContentTitle"); } }
+            get { return contentTitle; }
+            set
+            {
+                if (contentTitle != value)
+                {
+                    contentTitle = value;
+                    NotifyPropertyChanged("ContentTitle");
+                }
+            }
         }
 
         public string ContentInfo
         {
-            get => contentInfo;
-            set { if (contentInfo != value) { contentInfo = value; NotifyPropertyChanged("ContentInfo"); } }
+            get { return contentInfo; }
+            set
+            {
+                if (contentInfo != value)
+                {
+                    contentInfo = value;
+                    NotifyPropertyChanged("ContentInfo");
+                }
+            }
         }
 
         public bool TrackActionOnDoubleClick { get; set; }
@@ -82,16 +103,22 @@ namespace VisualizationExtensions
 
         public CollectionType CollectionType { get; set; }
 
-        public int Count => components.Count;
+        public int Count
+        {
+            get { return components.Count; }
+        }
 
-        public int SelectCount => selectCount;
+        public int SelectCount
+        {
+            get { return selectCount; }
+        }
 
         /// <summary>
         /// The scroll offset of the panel that shows this list, kept for the host.
         /// </summary>
         public double CurrentScrollPosition { get; set; }
 
-        #endregion
+        #endregion Properties
 
         #region Adding
 
@@ -109,45 +136,99 @@ namespace VisualizationExtensions
             return component;
         }
 
-        public VisualText AddText() => Add(new VisualText(), false, false);
+        public VisualText AddText()
+        {
+            return Add(new VisualText(), false, false);
+        }
 
-        public VisualAlbum AddAlbum() => Add(new VisualAlbum(), false, false);
+        public VisualAlbum AddAlbum()
+        {
+            return Add(new VisualAlbum(), false, false);
+        }
 
-        public VisualCategory AddCategory(bool isHeader) => Add(new VisualCategory(isHeader), false, false);
+        public VisualCategory AddCategory(bool isHeader)
+        {
+            return Add(new VisualCategory(isHeader), false, false);
+        }
 
-        public VisualListItem AddListItem(bool isBeginGroup, bool isEndGroup) => Add(new VisualListItem(), isBeginGroup, isEndGroup);
+        public VisualListItem AddListItem(bool isBeginGroup, bool isEndGroup)
+        {
+            return Add(new VisualListItem(), isBeginGroup, isEndGroup);
+        }
 
-        public VisualListItem InsertListItem(int index, bool isBeginGroup, bool isEndGroup) => Insert(index, new VisualListItem(), isBeginGroup, isEndGroup);
+        public VisualListItem InsertListItem(int index, bool isBeginGroup, bool isEndGroup)
+        {
+            return Insert(index, new VisualListItem(), isBeginGroup, isEndGroup);
+        }
 
-        public VisualSong AddSong(bool isBeginGroup, bool isEndGroup) => Add(new VisualSong(false), isBeginGroup, isEndGroup);
+        public VisualSong AddSong(bool isBeginGroup, bool isEndGroup)
+        {
+            return Add(new VisualSong(false), isBeginGroup, isEndGroup);
+        }
 
-        public VisualSong InsertSong(int index, bool isBeginGroup, bool isEndGroup) => Insert(index, new VisualSong(false), isBeginGroup, isEndGroup);
+        public VisualSong InsertSong(int index, bool isBeginGroup, bool isEndGroup)
+        {
+            return Insert(index, new VisualSong(false), isBeginGroup, isEndGroup);
+        }
 
-        public VisualCheckBox AddCheckBox(PlayerAction action) => Add(new VisualCheckBox(action), false, false);
+        public VisualCheckBox AddCheckBox(PlayerAction action)
+        {
+            return Add(new VisualCheckBox(action), false, false);
+        }
 
-        public VisualButton AddButton(PlayerAction action) => Add(new VisualButton(action), false, false);
+        public VisualButton AddButton(PlayerAction action)
+        {
+            return Add(new VisualButton(action), false, false);
+        }
 
-        public VisualRadioButton AddRadioButton(PlayerAction action) => Add(new VisualRadioButton(action), false, false);
+        public VisualRadioButton AddRadioButton(PlayerAction action)
+        {
+            return Add(new VisualRadioButton(action), false, false);
+        }
 
-        #endregion
+        #endregion Adding
 
         #region Reading
 
-        public VisualComponent GetComponent(int index) => components[index];
+        public VisualComponent GetComponent(int index)
+        {
+            return components[index];
+        }
 
-        public VisualSong GetSong(int index) => components[index] as VisualSong;
+        public VisualSong GetSong(int index)
+        {
+            return components[index] as VisualSong;
+        }
 
-        public VisualAlbum GetAlbum(int index) => components[index] as VisualAlbum;
+        public VisualAlbum GetAlbum(int index)
+        {
+            return components[index] as VisualAlbum;
+        }
 
-        public VisualCategory GetCategory(int index) => components[index] as VisualCategory;
+        public VisualCategory GetCategory(int index)
+        {
+            return components[index] as VisualCategory;
+        }
 
-        public VisualText GetText(int index) => components[index] as VisualText;
+        public VisualText GetText(int index)
+        {
+            return components[index] as VisualText;
+        }
 
-        public VisualSong GetSelectedSong() => components.OfType<VisualSong>().FirstOrDefault(c => c.Selected);
+        public VisualSong GetSelectedSong()
+        {
+            return components.OfType<VisualSong>().FirstOrDefault(c => c.Selected);
+        }
 
-        public VisualAlbum GetSelectedAlbum() => components.OfType<VisualAlbum>().FirstOrDefault(c => c.Selected);
+        public VisualAlbum GetSelectedAlbum()
+        {
+            return components.OfType<VisualAlbum>().FirstOrDefault(c => c.Selected);
+        }
 
-        public VisualCategory GetSelectedCategory() => components.OfType<VisualCategory>().FirstOrDefault(c => c.Selected);
+        public VisualCategory GetSelectedCategory()
+        {
+            return components.OfType<VisualCategory>().FirstOrDefault(c => c.Selected);
+        }
 
         /// <summary>
         /// Songs and albums act on a double click when the host asks for it; a single click then
@@ -162,7 +243,7 @@ namespace VisualizationExtensions
             return false;
         }
 
-        #endregion
+        #endregion Reading
 
         #region Removing
 
@@ -194,7 +275,7 @@ namespace VisualizationExtensions
             UpdateSelectCount();
         }
 
-        #endregion
+        #endregion Removing
 
         #region Selection
 
@@ -229,7 +310,7 @@ namespace VisualizationExtensions
             }
         }
 
-        #endregion
+        #endregion Selection
 
         #region Grouping, thumbnails, notification
 
@@ -260,7 +341,7 @@ namespace VisualizationExtensions
             OnCollectionChanged?.Invoke(this, EventArgs.Empty);
         }
 
-        #endregion
+        #endregion Grouping, thumbnails, notification
 
         #region Scroll requests
 
@@ -291,6 +372,6 @@ namespace VisualizationExtensions
             ScrollComponentIntoView(components.FirstOrDefault(c => c.Selected), center);
         }
 
-        #endregion
+        #endregion Scroll requests
     }
 }

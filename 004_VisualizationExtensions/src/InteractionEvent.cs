@@ -7,6 +7,7 @@ namespace VisualizationExtensions
     /// What the user did, queued for the host, which reads it through GetNextEvent after the
     /// WM_VISUALISATION_EVENT message. Each constructor stands for one kind of event.
     /// </summary>
+    [Guid("6C323B75-CEF1-45BF-B002-A6E9D1A811D9")]
     [ClassInterface(ClassInterfaceType.None)]
     [ComVisible(true)]
     public class InteractionEvent : IInteractionEvent

@@ -10,6 +10,7 @@ namespace VisualizationExtensions
     /// StateIndex. Executing it hands it to PlayerActionManager.Instance, which sends it on to the
     /// host.
     /// </summary>
+    [Guid("CFF26383-3EAA-4A0F-A448-6638ADDE607A")]
     [ClassInterface(ClassInterfaceType.None)]
     [ComVisible(true)]
     public class PlayerAction : IPlayerAction, INotifyPropertyChanged
@@ -35,12 +36,18 @@ namespace VisualizationExtensions
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
-        public PlayerActionType Type => type;
+        public PlayerActionType Type
+        {
+            get { return type; }
+        }
 
         /// <summary>
         /// The host's own action object, passed through unchanged.
         /// </summary>
-        public IntPtr CppBuilderAction => cppBuilderAction;
+        public IntPtr CppBuilderAction
+        {
+            get { return cppBuilderAction; }
+        }
 
         public void BindAction(IntPtr cppBuilderAction)
         {
@@ -55,32 +62,67 @@ namespace VisualizationExtensions
 
         public string Text
         {
-            get => text;
-            set { if (text != value) { text = value; NotifyPropertyChanged("Text"); } }
+            get { return text; }
+            set
+            {
+                if (text != value)
+                {
+                    text = value;
+                    NotifyPropertyChanged("Text");
+                }
+            }
         }
 
         public bool Enabled
         {
-            get => enabled;
-            set { if (enabled != value) { enabled = value; NotifyPropertyChanged("Enabled"); } }
+            get { return enabled; }
+            set
+            {
+                if (enabled != value)
+                {
+                    enabled = value;
+                    NotifyPropertyChanged("Enabled");
+                }
+            }
         }
 
         public bool Visible
         {
-            get => visible;
-            set { if (visible != value) { visible = value; NotifyPropertyChanged("Visible"); } }
+            get { return visible; }
+            set
+            {
+                if (visible != value)
+                {
+                    visible = value;
+                    NotifyPropertyChanged("Visible");
+                }
+            }
         }
 
         public bool Checked
         {
-            get => isChecked;
-            set { if (isChecked != value) { isChecked = value; NotifyPropertyChanged("Checked"); } }
+            get { return isChecked; }
+            set
+            {
+                if (isChecked != value)
+                {
+                    isChecked = value;
+                    NotifyPropertyChanged("Checked");
+                }
+            }
         }
 
         public int StateIndex
         {
-            get => stateIndex;
-            set { if (stateIndex != value) { stateIndex = value; NotifyPropertyChanged("StateIndex"); } }
+            get { return stateIndex; }
+            set
+            {
+                if (stateIndex != value)
+                {
+                    stateIndex = value;
+                    NotifyPropertyChanged("StateIndex");
+                }
+            }
         }
 
         public void Execute(object sender, object tag = null)

@@ -118,19 +118,31 @@ namespace VisualizationExtensions
         /// <summary>
         /// The host's window, which receives the event messages.
         /// </summary>
-        public IntPtr PlayerHandle => playerHandle;
+        public IntPtr PlayerHandle
+        {
+            get { return playerHandle; }
+        }
 
-        public string CacheBasePath => cacheBasePath;
+        public string CacheBasePath
+        {
+            get { return cacheBasePath; }
+        }
 
         /// <summary>
         /// The player's image store (Albums\&lt;id&gt;\..., &lt;collection type&gt;\&lt;id&gt;\...) under the
         /// cache folder, which the web remote serves from.
         /// </summary>
-        public string ImagesBasePath => cacheBasePath == null ? null : Path.Combine(cacheBasePath, "Images");
+        public string ImagesBasePath
+        {
+            get { return cacheBasePath == null ? null : Path.Combine(cacheBasePath, "Images"); }
+        }
 
-        public int WebRemotePort => webRemotePort;
+        public int WebRemotePort
+        {
+            get { return webRemotePort; }
+        }
 
-        #endregion
+        #endregion Init and shut down
 
         #region Services
 
@@ -141,21 +153,33 @@ namespace VisualizationExtensions
         private object promoInfo;
         private object currentMediaPlayerContext;
 
-        public Preferences Preferences => Preferences.Instance;
+        public Preferences Preferences
+        {
+            get { return Preferences.Instance; }
+        }
 
-        public Registration.VersionManagement VersionManagement => (Registration.VersionManagement)(versionManagement ?? (versionManagement = new Registration.VersionManagement()));
+        public Registration.VersionManagement VersionManagement
+        {
+            get { return (Registration.VersionManagement)(versionManagement ?? (versionManagement = new Registration.VersionManagement())); }
+        }
 
-        public Management.MusicLibraryManagement MusicLibraryManagement => (Management.MusicLibraryManagement)(musicLibraryManagement ?? (musicLibraryManagement = new Management.MusicLibraryManagement()));
+        public Management.MusicLibraryManagement MusicLibraryManagement
+        {
+            get { return (Management.MusicLibraryManagement)(musicLibraryManagement ?? (musicLibraryManagement = new Management.MusicLibraryManagement())); }
+        }
 
-        public PromoInfo PromoInfo => (PromoInfo)(promoInfo ?? (promoInfo = new PromoInfo()));
+        public PromoInfo PromoInfo
+        {
+            get { return (PromoInfo)(promoInfo ?? (promoInfo = new PromoInfo())); }
+        }
 
         /// <summary>
         /// The main media (video) being played, set when its context is initialised.
         /// </summary>
         public MediaPlayerContext CurrentMediaPlayerContext
         {
-            get => (MediaPlayerContext)currentMediaPlayerContext;
-            set => Set(ref currentMediaPlayerContext, value, "CurrentMediaPlayerContext");
+            get { return (MediaPlayerContext)currentMediaPlayerContext; }
+            set { Set(ref currentMediaPlayerContext, value, "CurrentMediaPlayerContext"); }
         }
 
         /// <summary>
@@ -163,7 +187,10 @@ namespace VisualizationExtensions
         /// </summary>
         private object presentationEditor;
 
-        private PresentationEditor Editor => (PresentationEditor)(presentationEditor ?? (presentationEditor = new PresentationEditor()));
+        private PresentationEditor Editor
+        {
+            get { return (PresentationEditor)(presentationEditor ?? (presentationEditor = new PresentationEditor())); }
+        }
 
         public void EnableLayoutEditor()
         {
@@ -188,7 +215,7 @@ namespace VisualizationExtensions
             ThumbnailManager.Instance.ClearThumbnail(filename);
         }
 
-        #endregion
+        #endregion Services
 
         #region Now playing and info items
 
@@ -257,7 +284,7 @@ namespace VisualizationExtensions
             }
         }
 
-        #endregion
+        #endregion Now playing and info items
 
         #region Lists
 
@@ -313,7 +340,7 @@ namespace VisualizationExtensions
         /// </summary>
         public ComponentList FocussedComponentList
         {
-            get => focussedComponentList;
+            get { return focussedComponentList; }
             set
             {
                 Set(ref focussedComponentList, value, "FocussedComponentList");
@@ -325,7 +352,7 @@ namespace VisualizationExtensions
 
         public bool IsDraggingActive
         {
-            get => isDraggingActive;
+            get { return isDraggingActive; }
             set
             {
                 Set(ref isDraggingActive, value, "IsDraggingActive");
@@ -333,7 +360,7 @@ namespace VisualizationExtensions
             }
         }
 
-        #endregion
+        #endregion Lists
 
         #region Playback
 
@@ -348,11 +375,35 @@ namespace VisualizationExtensions
         private double[] equalizerBands = new double[0];
         private float[] spectrum;
 
-        public string PositionText { get => positionText; set => Set(ref positionText, value, "PositionText"); }
-        public string PlayListDurationText { get => playListDurationText; set => Set(ref playListDurationText, value, "PlayListDurationText"); }
-        public int PlayListTrackCount { get => playListTrackCount; set => Set(ref playListTrackCount, value, "PlayListTrackCount"); }
-        public double AbsoluteProgress { get => absoluteProgress; set => Set(ref absoluteProgress, value, "AbsoluteProgress"); }
-        public double CrossfadeTime { get => crossfadeTime; set => Set(ref crossfadeTime, value, "CrossfadeTime"); }
+        public string PositionText
+        {
+            get { return positionText; }
+            set { Set(ref positionText, value, "PositionText"); }
+        }
+
+        public string PlayListDurationText
+        {
+            get { return playListDurationText; }
+            set { Set(ref playListDurationText, value, "PlayListDurationText"); }
+        }
+
+        public int PlayListTrackCount
+        {
+            get { return playListTrackCount; }
+            set { Set(ref playListTrackCount, value, "PlayListTrackCount"); }
+        }
+
+        public double AbsoluteProgress
+        {
+            get { return absoluteProgress; }
+            set { Set(ref absoluteProgress, value, "AbsoluteProgress"); }
+        }
+
+        public double CrossfadeTime
+        {
+            get { return crossfadeTime; }
+            set { Set(ref crossfadeTime, value, "CrossfadeTime"); }
+        }
 
         /// <summary>
         /// Set by the user (a slider): the host hears of it through the volume action. The host
@@ -360,7 +411,7 @@ namespace VisualizationExtensions
         /// </summary>
         public double Volume
         {
-            get => volume;
+            get { return volume; }
             set
             {
                 if (volume != value)
@@ -375,7 +426,7 @@ namespace VisualizationExtensions
 
         public double Balance
         {
-            get => balance;
+            get { return balance; }
             set
             {
                 if (balance != value)
@@ -394,7 +445,7 @@ namespace VisualizationExtensions
         /// </summary>
         public double Progress
         {
-            get => progress;
+            get { return progress; }
             set
             {
                 if (progress != value)
@@ -433,7 +484,7 @@ namespace VisualizationExtensions
         /// </summary>
         public double this[int band]
         {
-            get => GetEqualizerBand(band);
+            get { return GetEqualizerBand(band); }
             set
             {
                 if (GetEqualizerBand(band) != value)
@@ -449,12 +500,18 @@ namespace VisualizationExtensions
             return band < equalizerBands.Length ? equalizerBands[band] : 0;
         }
 
-        public double[] EqualizerBands => equalizerBands;
+        public double[] EqualizerBands
+        {
+            get { return equalizerBands; }
+        }
 
         /// <summary>
         /// The current spectrum, one value per band, shown through SpectrumConverter.
         /// </summary>
-        public float[] Spectrum => spectrum;
+        public float[] Spectrum
+        {
+            get { return spectrum; }
+        }
 
         public void SetSpectrum(float[] spectrum)
         {
@@ -462,7 +519,7 @@ namespace VisualizationExtensions
             NotifyPropertyChanged("Spectrum");
         }
 
-        #endregion
+        #endregion Playback
 
         #region Texts, boxes, filter, Auto DJ
 
@@ -483,17 +540,51 @@ namespace VisualizationExtensions
         private bool autoDjActive;
         private string idleInfoText;
 
-        public int Credits { get => credits; set => Set(ref credits, value, "Credits"); }
-        public string MessageBoxTitle { get => messageBoxTitle; set => Set(ref messageBoxTitle, value, "MessageBoxTitle"); }
-        public string MessageBoxText { get => messageBoxText; set => Set(ref messageBoxText, value, "MessageBoxText"); }
-        public MessageBoxButtonType MessageBoxType { get => messageBoxType; set => Set(ref messageBoxType, value, "MessageBoxType"); }
-        public string InputBoxTitle { get => inputBoxTitle; set => Set(ref inputBoxTitle, value, "InputBoxTitle"); }
-        public string InputBoxInput { get => inputBoxInput; set => Set(ref inputBoxInput, value, "InputBoxInput"); }
-        public bool InputBoxIsPassword { get => inputBoxIsPassword; set => Set(ref inputBoxIsPassword, value, "InputBoxIsPassword"); }
+        public int Credits
+        {
+            get { return credits; }
+            set { Set(ref credits, value, "Credits"); }
+        }
+
+        public string MessageBoxTitle
+        {
+            get { return messageBoxTitle; }
+            set { Set(ref messageBoxTitle, value, "MessageBoxTitle"); }
+        }
+
+        public string MessageBoxText
+        {
+            get { return messageBoxText; }
+            set { Set(ref messageBoxText, value, "MessageBoxText"); }
+        }
+
+        public MessageBoxButtonType MessageBoxType
+        {
+            get { return messageBoxType; }
+            set { Set(ref messageBoxType, value, "MessageBoxType"); }
+        }
+
+        public string InputBoxTitle
+        {
+            get { return inputBoxTitle; }
+            set { Set(ref inputBoxTitle, value, "InputBoxTitle"); }
+        }
+
+        public string InputBoxInput
+        {
+            get { return inputBoxInput; }
+            set { Set(ref inputBoxInput, value, "InputBoxInput"); }
+        }
+
+        public bool InputBoxIsPassword
+        {
+            get { return inputBoxIsPassword; }
+            set { Set(ref inputBoxIsPassword, value, "InputBoxIsPassword"); }
+        }
 
         public string FilterText
         {
-            get => filterText;
+            get { return filterText; }
             set
             {
                 Set(ref filterText, value, "FilterText");
@@ -501,21 +592,62 @@ namespace VisualizationExtensions
             }
         }
 
-        public FilterType FilterType { get => filterType; set => Set(ref filterType, value, "FilterType"); }
+        public FilterType FilterType
+        {
+            get { return filterType; }
+            set { Set(ref filterType, value, "FilterType"); }
+        }
 
         /// <summary>
         /// A filter is active while there is filter text.
         /// </summary>
-        public bool FilterActive => !string.IsNullOrEmpty(filterText);
+        public bool FilterActive
+        {
+            get { return !string.IsNullOrEmpty(filterText); }
+        }
 
-        public string AutoDjSelectionsText { get => autoDjSelectionsText; set => Set(ref autoDjSelectionsText, value, "AutoDjSelectionsText"); }
-        public string AutoDjConfirmationText { get => autoDjConfirmationText; set => Set(ref autoDjConfirmationText, value, "AutoDjConfirmationText"); }
-        public int AutoDjSelectionsMinRating { get => autoDjSelectionsMinRating; set => Set(ref autoDjSelectionsMinRating, value, "AutoDjSelectionsMinRating"); }
-        public bool AutoDjArtistSelectionActive { get => autoDjArtistSelectionActive; set => Set(ref autoDjArtistSelectionActive, value, "AutoDjArtistSelectionActive"); }
-        public AutoDjMenuType AutoDjMenuType { get => autoDjMenuType; set => Set(ref autoDjMenuType, value, "AutoDjMenuType"); }
-        public bool AutoDjActive { get => autoDjActive; set => Set(ref autoDjActive, value, "AutoDjActive"); }
-        public string IdleInfoText { get => idleInfoText; set => Set(ref idleInfoText, value, "IdleInfoText"); }
+        public string AutoDjSelectionsText
+        {
+            get { return autoDjSelectionsText; }
+            set { Set(ref autoDjSelectionsText, value, "AutoDjSelectionsText"); }
+        }
 
-        #endregion
+        public string AutoDjConfirmationText
+        {
+            get { return autoDjConfirmationText; }
+            set { Set(ref autoDjConfirmationText, value, "AutoDjConfirmationText"); }
+        }
+
+        public int AutoDjSelectionsMinRating
+        {
+            get { return autoDjSelectionsMinRating; }
+            set { Set(ref autoDjSelectionsMinRating, value, "AutoDjSelectionsMinRating"); }
+        }
+
+        public bool AutoDjArtistSelectionActive
+        {
+            get { return autoDjArtistSelectionActive; }
+            set { Set(ref autoDjArtistSelectionActive, value, "AutoDjArtistSelectionActive"); }
+        }
+
+        public AutoDjMenuType AutoDjMenuType
+        {
+            get { return autoDjMenuType; }
+            set { Set(ref autoDjMenuType, value, "AutoDjMenuType"); }
+        }
+
+        public bool AutoDjActive
+        {
+            get { return autoDjActive; }
+            set { Set(ref autoDjActive, value, "AutoDjActive"); }
+        }
+
+        public string IdleInfoText
+        {
+            get { return idleInfoText; }
+            set { Set(ref idleInfoText, value, "IdleInfoText"); }
+        }
+
+        #endregion Texts, boxes, filter, Auto DJ
     }
 }

@@ -54,11 +54,14 @@ namespace VisualizationExtensions
 
         #region State
 
-        public ViewType View => view;
+        public ViewType View
+        {
+            get { return view; }
+        }
 
         public ModeType Mode
         {
-            get => mode;
+            get { return mode; }
             set
             {
                 // A layout without a now playing part stays in collection mode.
@@ -71,7 +74,10 @@ namespace VisualizationExtensions
             }
         }
 
-        public SelectionType Selection => selection;
+        public SelectionType Selection
+        {
+            get { return selection; }
+        }
 
         /// <summary>
         /// Raised on each change of view, overlays, mode or selection; the layouts then update
@@ -88,26 +94,26 @@ namespace VisualizationExtensions
 
         public bool MessageBoxVisible
         {
-            get => IsOverlayActive(OverlayType.MessageBox);
-            set => SetOverlay(OverlayType.MessageBox, value);
+            get { return IsOverlayActive(OverlayType.MessageBox); }
+            set { SetOverlay(OverlayType.MessageBox, value); }
         }
 
         public bool InputBoxVisible
         {
-            get => IsOverlayActive(OverlayType.InputBox);
-            set => SetOverlay(OverlayType.InputBox, value);
+            get { return IsOverlayActive(OverlayType.InputBox); }
+            set { SetOverlay(OverlayType.InputBox, value); }
         }
 
         public bool NowPlayingCoverAreaVisible
         {
-            get => IsOverlayActive(OverlayType.NowPlayingCoverPanel);
-            set => SetOverlay(OverlayType.NowPlayingCoverPanel, value);
+            get { return IsOverlayActive(OverlayType.NowPlayingCoverPanel); }
+            set { SetOverlay(OverlayType.NowPlayingCoverPanel, value); }
         }
 
         public bool VideoPanelVisible
         {
-            get => IsOverlayActive(OverlayType.VideoPanel);
-            set => SetOverlay(OverlayType.VideoPanel, value);
+            get { return IsOverlayActive(OverlayType.VideoPanel); }
+            set { SetOverlay(OverlayType.VideoPanel, value); }
         }
 
         public void SetOverlay(OverlayType overlay, bool active)
@@ -126,7 +132,7 @@ namespace VisualizationExtensions
             SetOverlay(overlay, !IsOverlayActive(overlay));
         }
 
-        #endregion
+        #endregion State
 
         #region Views
 
@@ -257,7 +263,7 @@ namespace VisualizationExtensions
             ViewStateChanged?.Invoke(this, EventArgs.Empty);
         }
 
-        #endregion
+        #endregion Views
 
         #region Sleep, busy view, activity
 
@@ -413,7 +419,7 @@ namespace VisualizationExtensions
             SetOverlay(OverlayType.SongAnnouncement, !songAnnouncementPending);
         }
 
-        #endregion
+        #endregion Sleep, busy view, activity
 
         #region Focussed list and selection
 
@@ -490,7 +496,7 @@ namespace VisualizationExtensions
             }
         }
 
-        #endregion
+        #endregion Focussed list and selection
 
         #region Navigation actions
 
@@ -610,6 +616,6 @@ namespace VisualizationExtensions
             component.ViewIndex = Math.Max(0, Math.Min(component.ImageCount - 1, component.ViewIndex + step));
         }
 
-        #endregion
+        #endregion Navigation actions
     }
 }

@@ -7,6 +7,7 @@ namespace VisualizationExtensions
     /// <summary>
     /// An album of a collection page, a playlist header or the album info page.
     /// </summary>
+    [Guid("7C79B582-9345-4829-8A67-294099764E63")]
     [ClassInterface(ClassInterfaceType.None)]
     [ComVisible(true)]
     public class VisualAlbum : VisualComponent, IVisualAlbum, INotifyPropertyChanged
@@ -26,50 +27,106 @@ namespace VisualizationExtensions
 
         public int DisplayRating
         {
-            get => displayRating;
-            set { if (displayRating != value) { displayRating = value; NotifyPropertyChanged("DisplayRating"); } }
+            get { return displayRating; }
+            set
+            {
+                if (displayRating != value)
+                {
+                    displayRating = value;
+                    NotifyPropertyChanged("DisplayRating");
+                }
+            }
         }
 
         public string AttributeCombinedWithRating
         {
-            get => attributeCombinedWithRating;
-            set { if (attributeCombinedWithRating != value) { attributeCombinedWithRating = value; NotifyPropertyChanged("AttributeCombinedWithRating"); } }
+            get { return attributeCombinedWithRating; }
+            set
+            {
+                if (attributeCombinedWithRating != value)
+                {
+                    attributeCombinedWithRating = value;
+                    NotifyPropertyChanged("AttributeCombinedWithRating");
+                }
+            }
         }
 
         public string ArtistName
         {
-            get => artistName;
-            set { if (artistName != value) { artistName = value; NotifyPropertyChanged("ArtistName"); } }
+            get { return artistName; }
+            set
+            {
+                if (artistName != value)
+                {
+                    artistName = value;
+                    NotifyPropertyChanged("ArtistName");
+                }
+            }
         }
 
         public string ArtistDisplayName
         {
-            get => artistDisplayName;
-            set { if (artistDisplayName != value) { artistDisplayName = value; NotifyPropertyChanged("ArtistDisplayName"); } }
+            get { return artistDisplayName; }
+            set
+            {
+                if (artistDisplayName != value)
+                {
+                    artistDisplayName = value;
+                    NotifyPropertyChanged("ArtistDisplayName");
+                }
+            }
         }
 
         public MediaType MediaType
         {
-            get => mediaType;
-            set { if (mediaType != value) { mediaType = value; NotifyPropertyChanged("MediaType"); } }
+            get { return mediaType; }
+            set
+            {
+                if (mediaType != value)
+                {
+                    mediaType = value;
+                    NotifyPropertyChanged("MediaType");
+                }
+            }
         }
 
         public bool IsInPlayList
         {
-            get => isInPlayList;
-            set { if (isInPlayList != value) { isInPlayList = value; NotifyPropertyChanged("IsInPlayList"); } }
+            get { return isInPlayList; }
+            set
+            {
+                if (isInPlayList != value)
+                {
+                    isInPlayList = value;
+                    NotifyPropertyChanged("IsInPlayList");
+                }
+            }
         }
 
         public bool IsLookupBusy
         {
-            get => isLookupBusy;
-            set { if (isLookupBusy != value) { isLookupBusy = value; NotifyPropertyChanged("IsLookupBusy"); } }
+            get { return isLookupBusy; }
+            set
+            {
+                if (isLookupBusy != value)
+                {
+                    isLookupBusy = value;
+                    NotifyPropertyChanged("IsLookupBusy");
+                }
+            }
         }
 
         public bool IsLookupPending
         {
-            get => isLookupPending;
-            set { if (isLookupPending != value) { isLookupPending = value; NotifyPropertyChanged("IsLookupPending"); } }
+            get { return isLookupPending; }
+            set
+            {
+                if (isLookupPending != value)
+                {
+                    isLookupPending = value;
+                    NotifyPropertyChanged("IsLookupPending");
+                }
+            }
         }
     }
 }

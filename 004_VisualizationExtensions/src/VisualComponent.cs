@@ -10,6 +10,7 @@ namespace VisualizationExtensions
     /// interfaces share, so the derived classes only add their own. Every change is announced
     /// through PropertyChanged, because the layouts' templates bind to these properties.
     /// </summary>
+    [Guid("6C2FAE70-C85F-41FC-9B78-79A3969D3FB4")]
     [ClassInterface(ClassInterfaceType.None)]
     [ComVisible(true)]
     public class VisualComponent : IVisualComponent, INotifyPropertyChanged
@@ -53,7 +54,7 @@ namespace VisualizationExtensions
             this.isHeader = isHeader;
         }
 
-        #endregion
+        #endregion Construction
 
         #region INotifyPropertyChanged
 
@@ -64,31 +65,65 @@ namespace VisualizationExtensions
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
-        #endregion
+        #endregion INotifyPropertyChanged
 
         #region IVisualComponent
 
-        public VisualComponent AsVisualComponent() => this;
-        public VisualAlbum AsVisualAlbum() => this as VisualAlbum;
-        public VisualCategory AsVisualCategory() => this as VisualCategory;
-        public VisualListItem AsVisualListItem() => this as VisualListItem;
-        public VisualSong AsVisualSong() => this as VisualSong;
-        public VisualText AsVisualText() => this as VisualText;
-        public VisualRating AsVisualRating() => this as VisualRating;
+        public VisualComponent AsVisualComponent()
+        {
+            return this;
+        }
 
-        #endregion
+        public VisualAlbum AsVisualAlbum()
+        {
+            return this as VisualAlbum;
+        }
+
+        public VisualCategory AsVisualCategory()
+        {
+            return this as VisualCategory;
+        }
+
+        public VisualListItem AsVisualListItem()
+        {
+            return this as VisualListItem;
+        }
+
+        public VisualSong AsVisualSong()
+        {
+            return this as VisualSong;
+        }
+
+        public VisualText AsVisualText()
+        {
+            return this as VisualText;
+        }
+
+        public VisualRating AsVisualRating()
+        {
+            return this as VisualRating;
+        }
+
+        #endregion IVisualComponent
 
         #region Shared item members
 
         public int Id
         {
-            get => id;
-            set { if (id != value) { id = value; NotifyPropertyChanged("Id"); } }
+            get { return id; }
+            set
+            {
+                if (id != value)
+                {
+                    id = value;
+                    NotifyPropertyChanged("Id");
+                }
+            }
         }
 
         public string ThumbnailFileName
         {
-            get => thumbnailFileName;
+            get { return thumbnailFileName; }
             set
             {
                 if (thumbnailFileName != value)
@@ -106,8 +141,15 @@ namespace VisualizationExtensions
         /// </summary>
         public object Thumbnail
         {
-            get => thumbnail;
-            set { if (thumbnail != value) { thumbnail = value; NotifyPropertyChanged("Thumbnail"); } }
+            get { return thumbnail; }
+            set
+            {
+                if (thumbnail != value)
+                {
+                    thumbnail = value;
+                    NotifyPropertyChanged("Thumbnail");
+                }
+            }
         }
 
         /// <summary>
@@ -148,38 +190,80 @@ namespace VisualizationExtensions
 
         public bool IsHeader
         {
-            get => isHeader;
-            protected set { if (isHeader != value) { isHeader = value; NotifyPropertyChanged("IsHeader"); } }
+            get { return isHeader; }
+            protected set
+            {
+                if (isHeader != value)
+                {
+                    isHeader = value;
+                    NotifyPropertyChanged("IsHeader");
+                }
+            }
         }
 
         public bool IsBeginGroup
         {
-            get => isBeginGroup;
-            set { if (isBeginGroup != value) { isBeginGroup = value; NotifyPropertyChanged("IsBeginGroup"); } }
+            get { return isBeginGroup; }
+            set
+            {
+                if (isBeginGroup != value)
+                {
+                    isBeginGroup = value;
+                    NotifyPropertyChanged("IsBeginGroup");
+                }
+            }
         }
 
         public bool IsEndGroup
         {
-            get => isEndGroup;
-            set { if (isEndGroup != value) { isEndGroup = value; NotifyPropertyChanged("IsEndGroup"); } }
+            get { return isEndGroup; }
+            set
+            {
+                if (isEndGroup != value)
+                {
+                    isEndGroup = value;
+                    NotifyPropertyChanged("IsEndGroup");
+                }
+            }
         }
 
         public string Name
         {
-            get => name;
-            set { if (name != value) { name = value; NotifyPropertyChanged("Name"); } }
+            get { return name; }
+            set
+            {
+                if (name != value)
+                {
+                    name = value;
+                    NotifyPropertyChanged("Name");
+                }
+            }
         }
 
         public string SortName
         {
-            get => sortName;
-            set { if (sortName != value) { sortName = value; NotifyPropertyChanged("SortName"); } }
+            get { return sortName; }
+            set
+            {
+                if (sortName != value)
+                {
+                    sortName = value;
+                    NotifyPropertyChanged("SortName");
+                }
+            }
         }
 
         public string DisplayName
         {
-            get => displayName;
-            set { if (displayName != value) { displayName = value; NotifyPropertyChanged("DisplayName"); } }
+            get { return displayName; }
+            set
+            {
+                if (displayName != value)
+                {
+                    displayName = value;
+                    NotifyPropertyChanged("DisplayName");
+                }
+            }
         }
 
         /// <summary>
@@ -187,20 +271,41 @@ namespace VisualizationExtensions
         /// </summary>
         public int NoCoverIndex
         {
-            get => noCoverIndex;
-            set { if (noCoverIndex != value) { noCoverIndex = value; NotifyPropertyChanged("NoCoverIndex"); } }
+            get { return noCoverIndex; }
+            set
+            {
+                if (noCoverIndex != value)
+                {
+                    noCoverIndex = value;
+                    NotifyPropertyChanged("NoCoverIndex");
+                }
+            }
         }
 
         public string InfoList
         {
-            get => infoList;
-            set { if (infoList != value) { infoList = value; NotifyPropertyChanged("InfoList"); } }
+            get { return infoList; }
+            set
+            {
+                if (infoList != value)
+                {
+                    infoList = value;
+                    NotifyPropertyChanged("InfoList");
+                }
+            }
         }
 
         public bool IsAutoImageLookupDisabled
         {
-            get => isAutoImageLookupDisabled;
-            set { if (isAutoImageLookupDisabled != value) { isAutoImageLookupDisabled = value; NotifyPropertyChanged("IsAutoImageLookupDisabled"); } }
+            get { return isAutoImageLookupDisabled; }
+            set
+            {
+                if (isAutoImageLookupDisabled != value)
+                {
+                    isAutoImageLookupDisabled = value;
+                    NotifyPropertyChanged("IsAutoImageLookupDisabled");
+                }
+            }
         }
 
         /// <summary>
@@ -208,7 +313,7 @@ namespace VisualizationExtensions
         /// </summary>
         public int Rating
         {
-            get => rating;
+            get { return rating; }
             set
             {
                 int newRating = Math.Max(0, Math.Min(MaxRating, value));
@@ -220,7 +325,7 @@ namespace VisualizationExtensions
             }
         }
 
-        #endregion
+        #endregion Shared item members
 
         #region Info component list
 
@@ -228,7 +333,10 @@ namespace VisualizationExtensions
         /// The texts of the info pages. Created by the first AddInfoComponent, which announces it,
         /// so a panel that waits for it can bind.
         /// </summary>
-        public ComponentList InfoComponentList => infoComponentList;
+        public ComponentList InfoComponentList
+        {
+            get { return infoComponentList; }
+        }
 
         public void AddInfoComponent(string componentName, string componentText, ParagraphStyleType paragraphStyleType, bool isBeginGroup)
         {
@@ -262,14 +370,21 @@ namespace VisualizationExtensions
             infoComponentList?.NotifyCollectionChanged();
         }
 
-        #endregion
+        #endregion Info component list
 
         #region List membership
 
         public bool Selected
         {
-            get => selected;
-            set { if (selected != value) { selected = value; NotifyPropertyChanged("Selected"); } }
+            get { return selected; }
+            set
+            {
+                if (selected != value)
+                {
+                    selected = value;
+                    NotifyPropertyChanged("Selected");
+                }
+            }
         }
 
         /// <summary>
@@ -279,8 +394,15 @@ namespace VisualizationExtensions
 
         public bool DragActive
         {
-            get => dragActive;
-            set { if (dragActive != value) { dragActive = value; NotifyPropertyChanged("DragActive"); } }
+            get { return dragActive; }
+            set
+            {
+                if (dragActive != value)
+                {
+                    dragActive = value;
+                    NotifyPropertyChanged("DragActive");
+                }
+            }
         }
 
         /// <summary>
@@ -292,19 +414,30 @@ namespace VisualizationExtensions
             return IsHeader ? GetType().Name + ".Header" : GetType().Name;
         }
 
-        #endregion
+        #endregion List membership
 
         #region Images
 
-        public int ImageCount => imageInfoList == null ? 0 : imageInfoList.Count;
+        public int ImageCount
+        {
+            get { return imageInfoList == null ? 0 : imageInfoList.Count; }
+        }
 
         /// <summary>
         /// The image shown in the pictures view, moved by the Pics Next/Previous actions.
         /// </summary>
         public int ViewIndex
         {
-            get => viewIndex;
-            set { if (viewIndex != value) { viewIndex = value; NotifyPropertyChanged("ViewIndex"); NotifyPropertyChanged("ViewImage"); } }
+            get { return viewIndex; }
+            set
+            {
+                if (viewIndex != value)
+                {
+                    viewIndex = value;
+                    NotifyPropertyChanged("ViewIndex");
+                    NotifyPropertyChanged("ViewImage");
+                }
+            }
         }
 
         /// <summary>
@@ -322,15 +455,25 @@ namespace VisualizationExtensions
             }
         }
 
-        public List<ImageInfo> ImageInfoList => imageInfoList;
+        public List<ImageInfo> ImageInfoList
+        {
+            get { return imageInfoList; }
+        }
 
         /// <summary>
         /// The image GetNextImageFile delivered last.
         /// </summary>
         public ImageInfo ActivePictureInfo
         {
-            get => activePictureInfo;
-            private set { if (activePictureInfo != value) { activePictureInfo = value; NotifyPropertyChanged("ActivePictureInfo"); } }
+            get { return activePictureInfo; }
+            private set
+            {
+                if (activePictureInfo != value)
+                {
+                    activePictureInfo = value;
+                    NotifyPropertyChanged("ActivePictureInfo");
+                }
+            }
         }
 
         /// <summary>
@@ -362,6 +505,6 @@ namespace VisualizationExtensions
             return imageInfo.FullFilePath;
         }
 
-        #endregion
+        #endregion Images
     }
 }

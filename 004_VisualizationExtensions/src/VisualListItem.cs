@@ -7,6 +7,7 @@ namespace VisualizationExtensions
     /// <summary>
     /// An entry of a menu or a selection list (collections, pages, Auto DJ artists); a pinned one is marked as chosen.
     /// </summary>
+    [Guid("CF0EBB2C-80DC-4485-B99B-CAFA6E5D4C80")]
     [ClassInterface(ClassInterfaceType.None)]
     [ComVisible(true)]
     public class VisualListItem : VisualComponent, IVisualListItem, INotifyPropertyChanged
@@ -23,8 +24,15 @@ namespace VisualizationExtensions
 
         public bool IsPinned
         {
-            get => isPinned;
-            set { if (isPinned != value) { isPinned = value; NotifyPropertyChanged("IsPinned"); } }
+            get { return isPinned; }
+            set
+            {
+                if (isPinned != value)
+                {
+                    isPinned = value;
+                    NotifyPropertyChanged("IsPinned");
+                }
+            }
         }
 
         /// <summary>
@@ -32,26 +40,54 @@ namespace VisualizationExtensions
         /// </summary>
         public IntPtr CellAction
         {
-            get => cellAction;
-            set { if (cellAction != value) { cellAction = value; NotifyPropertyChanged("CellAction"); } }
+            get { return cellAction; }
+            set
+            {
+                if (cellAction != value)
+                {
+                    cellAction = value;
+                    NotifyPropertyChanged("CellAction");
+                }
+            }
         }
 
         public CollectionType CollectionType
         {
-            get => collectionType;
-            set { if (collectionType != value) { collectionType = value; NotifyPropertyChanged("CollectionType"); } }
+            get { return collectionType; }
+            set
+            {
+                if (collectionType != value)
+                {
+                    collectionType = value;
+                    NotifyPropertyChanged("CollectionType");
+                }
+            }
         }
 
         public string CollectionTypeName
         {
-            get => collectionTypeName;
-            set { if (collectionTypeName != value) { collectionTypeName = value; NotifyPropertyChanged("CollectionTypeName"); } }
+            get { return collectionTypeName; }
+            set
+            {
+                if (collectionTypeName != value)
+                {
+                    collectionTypeName = value;
+                    NotifyPropertyChanged("CollectionTypeName");
+                }
+            }
         }
 
         public string PageName
         {
-            get => pageName;
-            set { if (pageName != value) { pageName = value; NotifyPropertyChanged("PageName"); } }
+            get { return pageName; }
+            set
+            {
+                if (pageName != value)
+                {
+                    pageName = value;
+                    NotifyPropertyChanged("PageName");
+                }
+            }
         }
     }
 }

@@ -7,6 +7,7 @@ namespace VisualizationExtensions
     /// <summary>
     /// A track of a track list or the now playing playlist.
     /// </summary>
+    [Guid("861EDA3C-E02A-4CA5-86CB-327CBF434BB9")]
     [ClassInterface(ClassInterfaceType.None)]
     [ComVisible(true)]
     public class VisualSong : VisualComponent, IVisualSong, INotifyPropertyChanged
@@ -33,74 +34,158 @@ namespace VisualizationExtensions
 
         public int TrackNr
         {
-            get => trackNr;
-            set { if (trackNr != value) { trackNr = value; NotifyPropertyChanged("TrackNr"); } }
+            get { return trackNr; }
+            set
+            {
+                if (trackNr != value)
+                {
+                    trackNr = value;
+                    NotifyPropertyChanged("TrackNr");
+                }
+            }
         }
 
         public int AlbumId
         {
-            get => albumId;
-            set { if (albumId != value) { albumId = value; NotifyPropertyChanged("AlbumId"); } }
+            get { return albumId; }
+            set
+            {
+                if (albumId != value)
+                {
+                    albumId = value;
+                    NotifyPropertyChanged("AlbumId");
+                }
+            }
         }
 
         public string ArtistName
         {
-            get => artistName;
-            set { if (artistName != value) { artistName = value; NotifyPropertyChanged("ArtistName"); } }
+            get { return artistName; }
+            set
+            {
+                if (artistName != value)
+                {
+                    artistName = value;
+                    NotifyPropertyChanged("ArtistName");
+                }
+            }
         }
 
         public string ArtistDisplayName
         {
-            get => artistDisplayName;
-            set { if (artistDisplayName != value) { artistDisplayName = value; NotifyPropertyChanged("ArtistDisplayName"); } }
+            get { return artistDisplayName; }
+            set
+            {
+                if (artistDisplayName != value)
+                {
+                    artistDisplayName = value;
+                    NotifyPropertyChanged("ArtistDisplayName");
+                }
+            }
         }
 
         public string HeaderInfoMainText
         {
-            get => headerInfoMainText;
-            set { if (headerInfoMainText != value) { headerInfoMainText = value; NotifyPropertyChanged("HeaderInfoMainText"); } }
+            get { return headerInfoMainText; }
+            set
+            {
+                if (headerInfoMainText != value)
+                {
+                    headerInfoMainText = value;
+                    NotifyPropertyChanged("HeaderInfoMainText");
+                }
+            }
         }
 
         public string HeaderInfoDetailText
         {
-            get => headerInfoDetailText;
-            set { if (headerInfoDetailText != value) { headerInfoDetailText = value; NotifyPropertyChanged("HeaderInfoDetailText"); } }
+            get { return headerInfoDetailText; }
+            set
+            {
+                if (headerInfoDetailText != value)
+                {
+                    headerInfoDetailText = value;
+                    NotifyPropertyChanged("HeaderInfoDetailText");
+                }
+            }
         }
 
         public string TrackText
         {
-            get => trackText;
-            set { if (trackText != value) { trackText = value; NotifyPropertyChanged("TrackText"); } }
+            get { return trackText; }
+            set
+            {
+                if (trackText != value)
+                {
+                    trackText = value;
+                    NotifyPropertyChanged("TrackText");
+                }
+            }
         }
 
         public int DisplayRating
         {
-            get => displayRating;
-            set { if (displayRating != value) { displayRating = value; NotifyPropertyChanged("DisplayRating"); } }
+            get { return displayRating; }
+            set
+            {
+                if (displayRating != value)
+                {
+                    displayRating = value;
+                    NotifyPropertyChanged("DisplayRating");
+                }
+            }
         }
 
         public bool IsGrayedOut
         {
-            get => isGrayedOut;
-            set { if (isGrayedOut != value) { isGrayedOut = value; NotifyPropertyChanged("IsGrayedOut"); } }
+            get { return isGrayedOut; }
+            set
+            {
+                if (isGrayedOut != value)
+                {
+                    isGrayedOut = value;
+                    NotifyPropertyChanged("IsGrayedOut");
+                }
+            }
         }
 
         public bool HeadersIsOn
         {
-            get => headersIsOn;
-            set { if (headersIsOn != value) { headersIsOn = value; NotifyPropertyChanged("HeadersIsOn"); } }
+            get { return headersIsOn; }
+            set
+            {
+                if (headersIsOn != value)
+                {
+                    headersIsOn = value;
+                    NotifyPropertyChanged("HeadersIsOn");
+                }
+            }
         }
 
         public double Duration
         {
-            get => duration;
-            set { if (duration != value) { duration = value; NotifyPropertyChanged("Duration"); } }
+            get { return duration; }
+            set
+            {
+                if (duration != value)
+                {
+                    duration = value;
+                    NotifyPropertyChanged("Duration");
+                }
+            }
         }
 
         public int PlaylistItemNumber
         {
-            get => playlistItemNumber;
-            set { if (playlistItemNumber != value) { playlistItemNumber = value; NotifyPropertyChanged("PlaylistItemNumber"); } }
+            get { return playlistItemNumber; }
+            set
+            {
+                if (playlistItemNumber != value)
+                {
+                    playlistItemNumber = value;
+                    NotifyPropertyChanged("PlaylistItemNumber");
+                }
+            }
         }
 
         /// <summary>
@@ -108,20 +193,41 @@ namespace VisualizationExtensions
         /// </summary>
         public IntPtr PlaylistItem
         {
-            get => playlistItem;
-            set { if (playlistItem != value) { playlistItem = value; NotifyPropertyChanged("PlaylistItem"); } }
+            get { return playlistItem; }
+            set
+            {
+                if (playlistItem != value)
+                {
+                    playlistItem = value;
+                    NotifyPropertyChanged("PlaylistItem");
+                }
+            }
         }
 
         public bool IsPlaying
         {
-            get => isPlaying;
-            set { if (isPlaying != value) { isPlaying = value; NotifyPropertyChanged("IsPlaying"); } }
+            get { return isPlaying; }
+            set
+            {
+                if (isPlaying != value)
+                {
+                    isPlaying = value;
+                    NotifyPropertyChanged("IsPlaying");
+                }
+            }
         }
 
         public bool IsInPlayList
         {
-            get => isInPlayList;
-            set { if (isInPlayList != value) { isInPlayList = value; NotifyPropertyChanged("IsInPlayList"); } }
+            get { return isInPlayList; }
+            set
+            {
+                if (isInPlayList != value)
+                {
+                    isInPlayList = value;
+                    NotifyPropertyChanged("IsInPlayList");
+                }
+            }
         }
     }
 }

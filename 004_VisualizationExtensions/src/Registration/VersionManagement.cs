@@ -12,6 +12,7 @@ namespace VisualizationExtensions.Registration
     /// CheckNewVersion, so CheckLicense runs without it.
     /// </summary>
     [ComVisible(true)]
+    [Guid("257130BB-3978-4C8A-8993-3ED7EE8298CD")]
     [ClassInterface(ClassInterfaceType.None)]
     public class VersionManagement : IVersionManagement
     {

@@ -21,6 +21,7 @@ namespace VisualizationExtensions.WebController
     /// static, so the object the host creates through COM and Instance are one provider.
     /// </summary>
     [ComVisible(true)]
+    [Guid("E926063B-77F1-4BEA-A13B-5C2F2520A958")]
     [ClassInterface(ClassInterfaceType.None)]
     public class WebInfoProvider : IWebInfoProvider
     {
@@ -79,7 +80,7 @@ namespace VisualizationExtensions.WebController
         /// </summary>
         private const int RemoteCommandMessage = 1;
 
-        #endregion
+        #endregion fields & constants
 
         /// <summary>
         /// The object the host creates through COM becomes Instance.
@@ -126,7 +127,7 @@ namespace VisualizationExtensions.WebController
             Log.Info("Web remote stopped");
         }
 
-        #endregion
+        #endregion web server
 
         #region tasks
 
@@ -171,7 +172,7 @@ namespace VisualizationExtensions.WebController
             }
         }
 
-        #endregion
+        #endregion tasks
 
         #region browse and search
 
@@ -245,7 +246,7 @@ namespace VisualizationExtensions.WebController
             });
         }
 
-        #endregion
+        #endregion browse and search
 
         #region now playing and requests
 
@@ -343,7 +344,7 @@ namespace VisualizationExtensions.WebController
             IndexCommand(client, ValneVelCommandType.RemoveFromPlaylist, playlistIndex, "Song removed.");
         }
 
-        #endregion
+        #endregion now playing and requests
 
         #region live updates
 
@@ -381,7 +382,7 @@ namespace VisualizationExtensions.WebController
             ValneVelHub.ValneVelHubClients.All.Position(position, TimeText(position));
         }
 
-        #endregion
+        #endregion live updates
 
         #region IWebInfoProvider (the host)
 
@@ -462,7 +463,7 @@ namespace VisualizationExtensions.WebController
             }
         }
 
-        #endregion
+        #endregion IWebInfoProvider (the host)
 
         #region helpers
 
@@ -754,6 +755,6 @@ namespace VisualizationExtensions.WebController
             return $"{(int)time.TotalMinutes}:{time.Seconds:00}";
         }
 
-        #endregion
+        #endregion helpers
     }
 }
