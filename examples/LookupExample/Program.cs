@@ -163,10 +163,10 @@ namespace LookupExample
     /// <summary>Prints each property of the COM interface that holds a value, then tracks and images.</summary>
     static void Print(object info, Type comInterface)
     {
-      foreach (var property in comInterface.GetProperties())
+      foreach (var property in comInterface.GetProperties().Where(property => property.Name != "Image"))
       {
         var value = property.GetValue(info);
-        if (value != null && value.ToString() != "" && value.ToString() != "0" && property.Name != "Image")
+        if (value != null && value.ToString() != "" && value.ToString() != "0")
           Console.WriteLine($"  {property.Name}: {value}");
       }
       if (info is IAlbumInfo album)
