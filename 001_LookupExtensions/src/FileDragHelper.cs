@@ -35,7 +35,8 @@ namespace LookupExtensions
         count++;
       }
 
-      // Only DataObject objects can be dropped on a target
+      // Only DataObject objects can be dropped on a target; Mono starts no drag from a control without a handle
+      listBox.CreateControl();
       listBox.DoDragDrop(new DataObject(DataFormats.FileDrop, fileNames), DragDropEffects.Copy);
 
       // The list is emptied after each drag, so files must be added again before the next one.

@@ -28,7 +28,8 @@ namespace LookupExample
   image <url>                               one image by URL
   choose-images <echonest|discogs> <artist> <folder> [--auto]
                                             choose artist images in the dialog; --auto plays the user
-  sanitize <categories> [single]            tidy a category string";
+  sanitize <categories> [single]            tidy a category string
+  drag <file> [file...]                     drag the files (FileDragHelper) from one window onto another";
 
     [STAThread]
     public static int Main(string[] args)
@@ -101,6 +102,10 @@ namespace LookupExample
         case "sanitize":
           Console.WriteLine(new CyroTra().SanitizeCategoryString(a[0], a[1] != "single"));
           return 0;
+        case "drag":
+          var dropped = Drag(args.Skip(2).ToArray());
+          Console.WriteLine(dropped == null ? "Nothing dropped" : "Dropped: " + string.Join(", ", dropped));
+          return dropped == null ? 2 : 0;
       }
       Console.WriteLine(Usage);
       return 1;
@@ -119,6 +124,40 @@ namespace LookupExample
     class HttpsAsHttp : IWebRequestCreate
     {
       public WebRequest Create(Uri uri) => WebRequest.CreateHttp("http://" + uri.Host + uri.PathAndQuery);
+    }
+
+    /// <summary>
+    /// The host's window (left): a mouse press in it adds the files and starts the drag. The window
+    /// on its right stands in for the program the user drops them on; it closes once the drag has
+    /// ended with a drop (closed during the drag, it would break Mono's drag loop), and the files that
+    /// arrived are returned (null when it is closed without).
+    /// </summary>
+    public static string[] Drag(string[] files)
+    {
+      var host = new Form { Text = "Drag from here", StartPosition = FormStartPosition.Manual, Bounds = new Rectangle(0, 0, 200, 200) };
+      var target = new Form { Text = "Drop here", StartPosition = FormStartPosition.Manual, Bounds = new Rectangle(300, 0, 200, 200), AllowDrop = true };
+      IFileDragHelper dragHelper = new FileDragHelper();
+      bool dragging = false;
+      string[] dropped = null;
+      host.MouseDown += (sender, e) =>
+      {
+        foreach (var file in files)
+          dragHelper.AddFile(file);
+        dragging = true;
+        dragHelper.Execute();
+        dragging = false;
+        if (dropped != null) target.Close();
+      };
+      target.DragEnter += (sender, e) => e.Effect = e.Data.GetDataPresent(DataFormats.FileDrop) ? DragDropEffects.Copy : DragDropEffects.None;
+      target.DragDrop += (sender, e) =>
+      {
+        dropped = (string[])e.Data.GetData(DataFormats.FileDrop);
+        if (!dragging) target.Close();
+      };
+      host.Show();
+      Application.Run(target);
+      host.Close();
+      return dropped;
     }
 
     static ArtistLookup LookupArtist(bool echoNest, int port, string artist, string folder, bool quiet)
