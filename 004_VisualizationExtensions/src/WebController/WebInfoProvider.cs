@@ -326,7 +326,7 @@ namespace VisualizationExtensions.WebController
             if (RefuseWhenRequestsOnly(client)) return;
             var cmd = Command(ValneVelCommandType.PlayPlaylist);
             AddChild(cmd.DocumentElement, "Playlist").SetAttribute("playlistId", playlistId.ToString());
-            client.ShowFeedback(ExecuteCommand(cmd) == null ? CommandFailedText : "Playing the playlist.");
+            ExecuteAndReport(client, cmd, "Playing the playlist.");
         }
 
         public void NowPlayingPlayTrack(IValneVelHub client, int playlistIndex)
@@ -527,12 +527,20 @@ namespace VisualizationExtensions.WebController
             return requestsOnly;
         }
 
+        /// <summary>
+        /// Sends a command and tells the page its feedback, or that the player could not do it.
+        /// </summary>
+        private static void ExecuteAndReport(IValneVelHub client, XmlDocument command, string feedback)
+        {
+            client.ShowFeedback(ExecuteCommand(command) == null ? CommandFailedText : feedback);
+        }
+
         private static void TrackCommand(IValneVelHub client, ValneVelCommandType id, int albumId, int trackNumber, string feedback)
         {
             if (RefuseWhenRequestsOnly(client)) return;
             var cmd = Command(id);
             AddTrack(AddChild(cmd.DocumentElement, "TrackList"), albumId, trackNumber);
-            client.ShowFeedback(ExecuteCommand(cmd) == null ? CommandFailedText : feedback);
+            ExecuteAndReport(client, cmd, feedback);
         }
 
         private static void AlbumCommand(IValneVelHub client, ValneVelCommandType id, int albumId, string feedback)
@@ -540,7 +548,7 @@ namespace VisualizationExtensions.WebController
             if (RefuseWhenRequestsOnly(client)) return;
             var cmd = Command(id);
             AddChild(cmd.DocumentElement, "Album").SetAttribute("albumId", albumId.ToString());
-            client.ShowFeedback(ExecuteCommand(cmd) == null ? CommandFailedText : feedback);
+            ExecuteAndReport(client, cmd, feedback);
         }
 
         /// <summary>
@@ -551,7 +559,7 @@ namespace VisualizationExtensions.WebController
             if (RefuseWhenRequestsOnly(client)) return;
             var cmd = Command(id);
             AddChild(cmd.DocumentElement, "Index", playlistIndex.ToString());
-            client.ShowFeedback(ExecuteCommand(cmd) == null ? CommandFailedText : feedback);
+            ExecuteAndReport(client, cmd, feedback);
         }
 
         private static XmlDocument QueryDatabase(string text, string resultType, int maxItems)
