@@ -67,7 +67,7 @@ namespace VisualizationExtensions {
       if (Hidden) return;
       switch (ContentSource) {  // See if it applies to this visualizer
         case ContentSourceType.MainMediaElement:
-          if (updateReason == UpdateReason.MainMediaChanged || updateReason == UpdateReason.Start) {
+          if (updateReason == UpdateReason.MainMediaChanged || updateReason == UpdateReason.Start || updateReason == UpdateReason.UnHidden) {
             MediaPlayerContext mediaPlayerContext = PlayerInfo.Instance.CurrentMediaPlayerContext;
             // The same context means nothing restarts. A null context is stored but leaves the
             // current media running.
@@ -81,7 +81,7 @@ namespace VisualizationExtensions {
           }
           break;
         case ContentSourceType.PromoMediaElement:
-          if (updateReason == UpdateReason.PromoMediaChanged || updateReason == UpdateReason.Start) {
+          if (updateReason == UpdateReason.PromoMediaChanged || updateReason == UpdateReason.Start || updateReason == UpdateReason.UnHidden) {
             MediaPlayerContext mediaPlayerContext = PlayerInfo.Instance.PromoInfo.ScheduledMedia;
             if (mediaPlayerContext == this.mediaPlayerContext)
               return; // Continue with what we have

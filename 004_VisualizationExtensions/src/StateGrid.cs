@@ -189,9 +189,9 @@ namespace VisualizationExtensions
             if (!Hidden)
                 return;
             Hidden = false;
-            // Panels skip updates while hidden, so they catch up now, as on the layout's start: a
-            // media fader loads the clip announced meanwhile, which SetVisibility then plays.
-            Update(UpdateReason.Start);
+            // Panels skip updates while hidden, so they catch up now: a media fader loads the clip
+            // announced meanwhile, which SetVisibility then plays.
+            Update(UpdateReason.UnHidden);
             SetVisibility(Visibility.Visible);
             BeginAnimation(OpacityProperty, new DoubleAnimation(1.0, VisibilityTransistionTime));
         }

@@ -92,6 +92,8 @@ namespace VisualizerHost
                 album.DisplayName = albums[i, 0];
                 album.ArtistName = albums[i, 1];
                 album.ArtistDisplayName = albums[i, 1];
+                // Placeholder covers (Covers\<id>.png, copied beside the program).
+                album.ThumbnailFileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Covers", album.Id + ".png");
             }
             collection.NotifyCollectionChanged();
 

@@ -164,8 +164,9 @@ namespace WebRemoteExample
           Insert(TracksOf(command));
           break;
         case "PlayPlaylist":
+          List<int[]> tTracks = playlists[(int)command.Element("Playlist").Attribute("playlistId")].Value;
           playlists[0].Value.Clear();
-          playlists[0].Value.AddRange(playlists[(int)command.Element("Playlist").Attribute("playlistId")].Value);
+          playlists[0].Value.AddRange(tTracks);
           nowIndex = 0;
           Start();
           break;

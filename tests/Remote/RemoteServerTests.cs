@@ -176,6 +176,17 @@ namespace Tests.Remote {
         }
 
         [Fact]
+        public async Task AWaitingStatusPollReturnsWhenPlaybackPauses() {
+            PlayAlbum(5, 0);
+            var status = Get("/ctrl-int/1/playstatusupdate?revision-number=1");
+            Assert.Equal(4, Dmap.Numbers(status, "caps").Single());
+            var waiting = Task.Run(() => Get("/ctrl-int/1/playstatusupdate?revision-number=" + Dmap.Numbers(status, "cmsr").Single()));
+            Assert.NotSame(waiting, await Task.WhenAny(waiting, Task.Delay(500)));
+            Control("/ctrl-int/1/pause");
+            Assert.Equal(3, Dmap.Numbers(await waiting, "caps").Single());
+        }
+
+        [Fact]
         public void SetsAndReadsProperties() {
             PlayAlbum(1, 0);
             Control("/ctrl-int/1/setproperty?dmcp.volume=35.000000");

@@ -33,13 +33,16 @@ namespace Tests.Visualization {
         }
 
         [Fact]
-        public void LoadedLayoutPropertiesGiveTheLogoPathColourAndSizeALayoutBinds() {
+        public void SavedLayoutPropertiesLoadWithTheLogoPathColourAndSizeALayoutBinds() {
             var basePath = NewBasePath();
-            Directory.CreateDirectory(basePath + "Definitions");
-            File.WriteAllText(Path.Combine(basePath, "Definitions", "LayoutProperties.xml"),
-                "<LayoutProperties LogoFileName=\"Logo.png\" TextColor=\"#FF112233\" TextFontSize=\"48\" />");
+            var manager = new PromoLayoutManager();
+            var saved = manager.CreateLayoutProperties(basePath, PromoInfo.cLayoutPropertiesFilename);
+            saved.LogoFileName = "Logo.png";
+            saved.TextColor = "#FF112233";
+            saved.TextFontSize = 48;
+            manager.SaveLayoutProperties(saved);
 
-            var loaded = new PromoLayoutManager().LoadLayoutProperties(basePath, PromoInfo.cLayoutPropertiesFilename);
+            var loaded = manager.LoadLayoutProperties(basePath, PromoInfo.cLayoutPropertiesFilename);
             Assert.Equal(new object[] { basePath + "Logo.png", "#FF112233", 48 }, new object[] { loaded.LogoPath, loaded.TextColor, loaded.TextFontSize });
         }
 
