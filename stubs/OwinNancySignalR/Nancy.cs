@@ -18,6 +18,7 @@ using Nancy.TinyIoc;
 using Nancy.ViewEngines;
 using Nancy.ViewEngines.Razor;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 
 namespace Nancy
 {
@@ -80,20 +81,6 @@ namespace Nancy
         }
     }
 
-    public class StreamResponse : Response
-    {
-        public StreamResponse(Func<Stream> source, string contentType)
-        {
-            ContentType = contentType;
-            using (var stream = source())
-            using (var copy = new MemoryStream())
-            {
-                stream.CopyTo(copy);
-                Contents = copy.ToArray();
-            }
-        }
-    }
-
     public interface IResponseFormatter
     {
     }
@@ -102,7 +89,9 @@ namespace Nancy
     {
         public static Response AsJson<TModel>(this IResponseFormatter formatter, TModel model)
         {
-            return new Response { ContentType = "application/json; charset=utf-8", Contents = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(model)) };
+            // Property names in camel case, as Nancy's default serializer writes them.
+            var settings = new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() };
+            return new Response { ContentType = "application/json; charset=utf-8", Contents = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(model, settings)) };
         }
     }
 
@@ -225,6 +214,23 @@ namespace Nancy
 
         private class Pipelines : IPipelines
         {
+        }
+    }
+}
+
+namespace Nancy.Responses
+{
+    public class StreamResponse : Response
+    {
+        public StreamResponse(Func<Stream> source, string contentType)
+        {
+            ContentType = contentType;
+            using (var stream = source())
+            using (var copy = new MemoryStream())
+            {
+                stream.CopyTo(copy);
+                Contents = copy.ToArray();
+            }
         }
     }
 }

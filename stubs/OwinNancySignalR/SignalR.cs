@@ -1,19 +1,27 @@
 // Stand-in for ASP.NET SignalR 2 (Microsoft.AspNet.SignalR, its hubs and MapSignalR). Written from
 // 004's callers: Hub<T> with Clients.Caller, [HubName], and
-// GlobalHost.ConnectionManager.GetHubContext<THub, T>().Clients.All. Its own plain transport, all
-// JSON over POST under /signalr/:
-//   connect                                    -> {"connectionId": "..."}
-//   send {connectionId, hub, method, args[]}   -> runs the hub method on a new hub instance
-//   poll {connectionId}                        -> waits up to 20 s, then [{hub, method, args[]}, ...]
+// GlobalHost.ConnectionManager.GetHubContext<THub, T>().Clients.All. It answers SignalR 2's
+// long-polling transport as its clients (jquery.signalR and Microsoft.AspNet.SignalR.Client) send
+// it, under /signalr/, with the values in the query and, for POSTs, as a form in the body:
+//   negotiate                -> the connection's id and token, timeouts, long polling only
+//   connect (long polling)   -> {"C": cursor, "S": 1, "M": []} at once
+//   start                    -> {"Response": "started"}
+//   send data={"H","M","A","I"} -> runs the hub method on a new hub instance: {"I"} or {"I","E"}
+//   poll, reconnect          -> waits up to 20 s, then {"C": cursor, "M": [{"H","M","A"}, ...]}
+//   abort                    -> drops the connection
+//   ping                     -> {"Response": "pong"}
 // Calls on a T proxy (Caller, All) become those messages for the caller's or every connection.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
 using System.Text;
+using System.Threading;
+using System.Web;
 using Microsoft.AspNet.SignalR;
 using Microsoft.AspNet.SignalR.Hubs;
 using Microsoft.Owin;
@@ -81,7 +89,7 @@ namespace Microsoft.AspNet.SignalR.Hubs
         public override IMessage Invoke(IMessage msg)
         {
             var call = (IMethodCallMessage)msg;
-            var message = JsonConvert.SerializeObject(new { hub = hubName, method = call.MethodName, args = call.InArgs });
+            var message = JsonConvert.SerializeObject(new { H = hubName, M = call.MethodName, A = call.InArgs });
             foreach (var connection in targets().ToArray())
                 connection.Messages.Add(message);
             return new ReturnMessage(null, null, 0, call.LogicalCallContext, call);
@@ -92,6 +100,9 @@ namespace Microsoft.AspNet.SignalR.Hubs
     {
         public readonly BlockingCollection<string> Messages = new BlockingCollection<string>();
         public DateTime LastSeen = DateTime.UtcNow;
+        public readonly CancellationTokenSource Aborted = new CancellationTokenSource();
+        /// <summary>The number of messages handed out, the "C" of each reply.</summary>
+        public long Cursor;
     }
 
     internal static class Connections
@@ -105,7 +116,7 @@ namespace Microsoft.AspNet.SignalR.Hubs
     }
 
     /// <summary>
-    /// The /signalr/ endpoint: connections, hub method calls and the long-poll.
+    /// The /signalr/ endpoint: negotiation, the long-polling transport and hub method calls.
     /// </summary>
     internal static class HubDispatcher
     {
@@ -115,27 +126,41 @@ namespace Microsoft.AspNet.SignalR.Hubs
 
         public static bool Handle(IOwinContext context)
         {
-            if (!context.Path.StartsWith("/signalr/", StringComparison.OrdinalIgnoreCase) || context.Request.HttpMethod != "POST")
+            if (!context.Path.StartsWith("/signalr/", StringComparison.OrdinalIgnoreCase))
                 return false;
-            var body = ((OwinContext)context).ReadBody();
-            var request = string.IsNullOrEmpty(body) ? new JObject() : JObject.Parse(body);
+            NameValueCollection values = new NameValueCollection(context.Request.QueryString);
+            if (context.Request.HttpMethod == "POST")
+                values.Add(HttpUtility.ParseQueryString(((OwinContext)context).ReadBody()));
+            string token = values["connectionToken"];
             object reply;
             switch (context.Path.Substring("/signalr/".Length).ToLowerInvariant())
             {
-                case "connect":
-                    // A page that stopped polling long ago is gone; its queue is dropped here.
-                    foreach (var old in Connections.All.Where(c => DateTime.UtcNow - c.Value.LastSeen > Forgotten).ToArray())
-                        Connections.All.TryRemove(old.Key, out _);
-                    var id = Guid.NewGuid().ToString("N");
-                    Connections.All[id] = new Connection();
-                    reply = new { connectionId = id };
+                case "negotiate":
+                    reply = Negotiate(values["clientProtocol"]);
                     break;
-                case "send":
-                    Invoke((string)request["connectionId"], (string)request["hub"], (string)request["method"], (JArray)request["args"] ?? new JArray());
-                    reply = new { };
+                case "connect":
+                    reply = new { C = Find(token).Cursor.ToString(), S = 1, M = new object[0] };
+                    break;
+                case "start":
+                    Find(token);
+                    reply = new { Response = "started" };
                     break;
                 case "poll":
-                    reply = Poll((string)request["connectionId"]);
+                case "reconnect":
+                    reply = Poll(Find(token));
+                    break;
+                case "send":
+                    Find(token);
+                    reply = Invoke(token, JObject.Parse(values["data"]));
+                    break;
+                case "abort":
+                    // The abort also ends the connection's waiting poll.
+                    if (Connections.All.TryRemove(token ?? "", out var aborted))
+                        aborted.Aborted.Cancel();
+                    context.Write(200, "text/plain", new byte[0]);
+                    return true;
+                case "ping":
+                    reply = new { Response = "pong" };
                     break;
                 default:
                     return false;
@@ -144,36 +169,85 @@ namespace Microsoft.AspNet.SignalR.Hubs
             return true;
         }
 
-        private static void Invoke(string connectionId, string hubName, string methodName, JArray args)
+        /// <summary>
+        /// A new connection, whose id is also its token; the protocol is the client's own.
+        /// </summary>
+        private static object Negotiate(string clientProtocol)
         {
-            if (!Connections.All.ContainsKey(connectionId ?? ""))
+            // A page that stopped polling long ago is gone; its queue is dropped here.
+            foreach (var old in Connections.All.Where(c => DateTime.UtcNow - c.Value.LastSeen > Forgotten).ToArray())
+                Connections.All.TryRemove(old.Key, out _);
+            var id = Guid.NewGuid().ToString();
+            Connections.All[id] = new Connection();
+            return new
+            {
+                Url = "/signalr",
+                ConnectionToken = id,
+                ConnectionId = id,
+                KeepAliveTimeout = 20.0,
+                DisconnectTimeout = 30.0,
+                ConnectionTimeout = PollWait.TotalSeconds,
+                TryWebSockets = false,
+                ProtocolVersion = clientProtocol,
+                TransportConnectTimeout = 5.0,
+                LongPollDelay = 0.0
+            };
+        }
+
+        private static Connection Find(string token)
+        {
+            if (!Connections.All.TryGetValue(token ?? "", out var connection))
                 throw new InvalidOperationException("Unknown connection.");
+            return connection;
+        }
+
+        /// <summary>
+        /// Runs the hub call {"H": hub, "M": method, "A": args, "I": invocation id}; the reply
+        /// carries its id, and the error where the call failed.
+        /// </summary>
+        private static object Invoke(string connectionId, JObject call)
+        {
+            string hubName = (string)call["H"], methodName = (string)call["M"], invocationId = (string)call["I"];
+            JArray args = (JArray)call["A"] ?? new JArray();
             if (!Hubs().TryGetValue(hubName ?? "", out var hubType))
-                throw new InvalidOperationException("Unknown hub " + hubName + ".");
+                return new { I = invocationId, E = "Unknown hub " + hubName + "." };
             var method = hubType.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)
                 .FirstOrDefault(m => string.Equals(m.Name, methodName, StringComparison.OrdinalIgnoreCase) && m.GetParameters().Length == args.Count);
             if (method == null)
-                throw new InvalidOperationException("Unknown hub method " + methodName + ".");
+                return new { I = invocationId, E = "Unknown hub method " + methodName + "." };
             var hub = Activator.CreateInstance(hubType);
-            ((IHub)hub).Bind(hubName, connectionId);
+            ((IHub)hub).Bind(HubName(hubType), connectionId);
             var parameters = method.GetParameters();
-            method.Invoke(hub, parameters.Select((p, i) => args[i].ToObject(p.ParameterType)).ToArray());
+            try
+            {
+                method.Invoke(hub, parameters.Select((p, i) => args[i].ToObject(p.ParameterType)).ToArray());
+            }
+            catch (TargetInvocationException e)
+            {
+                return new { I = invocationId, E = e.InnerException.Message };
+            }
+            return new { I = invocationId };
         }
 
-        private static JArray Poll(string connectionId)
+        private static object Poll(Connection connection)
         {
-            var result = new JArray();
-            if (!Connections.All.TryGetValue(connectionId ?? "", out var connection))
-                throw new InvalidOperationException("Unknown connection.");
+            var messages = new JArray();
             connection.LastSeen = DateTime.UtcNow;
-            if (connection.Messages.TryTake(out var first, PollWait))
+            try
             {
-                result.Add(JToken.Parse(first));
-                while (connection.Messages.TryTake(out var next))
-                    result.Add(JToken.Parse(next));
+                if (connection.Messages.TryTake(out var first, (int)PollWait.TotalMilliseconds, connection.Aborted.Token))
+                {
+                    messages.Add(JToken.Parse(first));
+                    while (connection.Messages.TryTake(out var next))
+                        messages.Add(JToken.Parse(next));
+                }
+            }
+            catch (OperationCanceledException)
+            {
             }
             connection.LastSeen = DateTime.UtcNow;
-            return result;
+            connection.Cursor += messages.Count;
+            return new { C = connection.Cursor.ToString(), M = messages };
         }
 
         /// <summary>

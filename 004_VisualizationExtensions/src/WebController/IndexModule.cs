@@ -1,4 +1,5 @@
 using Nancy;
+using Nancy.Responses;
 using System;
 using System.IO;
 

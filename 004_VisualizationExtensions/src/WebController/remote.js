@@ -1,26 +1,16 @@
-// The web remote's page: calls ValneVelHub's methods and shows what its callbacks send, over the
-// web host's plain transport (JSON over POST to /signalr/connect, send and poll).
+// The web remote's page: calls ValneVelHub's methods and shows what its callbacks send, through
+// SignalR's JavaScript client (jquery.signalR, long polling). `$` stays the page's own element
+// lookup, so jQuery is reached as `jQuery`.
 var hub = (function () {
-  var connectionId = null, handlers = {};
-  function post(path, body) {
-    return fetch('/signalr/' + path, { method: 'POST', body: JSON.stringify(body || {}) })
-      .then(function (r) { if (!r.ok) throw new Error(r.status); return r.json(); });
-  }
-  function poll() {
-    post('poll', { connectionId: connectionId }).then(function (messages) {
-      messages.forEach(function (m) { if (handlers[m.method]) handlers[m.method].apply(null, m.args); });
-      poll();
-    }, function () { setTimeout(start, 3000); });
-  }
+  var connection = jQuery.hubConnection(), proxy = connection.createHubProxy('ValneVelHub');
   function start() {
-    return post('connect').then(function (r) { connectionId = r.connectionId; poll(); if (hub.onstart) hub.onstart(); },
-      function () { setTimeout(start, 3000); });
+    return connection.start({ transport: 'longPolling' }).done(function () { if (hub.onstart) hub.onstart(); });
   }
+  // A failed start ends disconnected too; the page tries again.
+  connection.disconnected(function () { setTimeout(start, 3000); });
   return {
-    on: function (method, handler) { handlers[method] = handler; },
-    call: function (method) {
-      return post('send', { connectionId: connectionId, hub: 'ValneVelHub', method: method, args: [].slice.call(arguments, 1) });
-    },
+    on: function (method, handler) { proxy.on(method, handler); },
+    call: function () { return proxy.invoke.apply(proxy, arguments); },
     start: start
   };
 })();
@@ -91,23 +81,23 @@ function showPlaylists() {
   var list = showList('Playlists');
   browsing = { kind: 'playlists', list: list };
   fetch('/Playlists').then(function (r) { return r.json(); }).then(function (view) {
-    view.Playlists.forEach(function (p) {
+    view.playlists.forEach(function (p) {
       var li = el('li', undefined, list);
-      link(p.PlaylistName, li, function () { openPlaylist(p); });
-      el('span', ' ' + p.TrackCount + ' tracks ', li);
-      button('Play', li, function () { hub.call('DoPlaylistAction', Action.Play, +p.Reference); });
+      link(p.playlistName, li, function () { openPlaylist(p); });
+      el('span', ' ' + p.trackCount + ' tracks ', li);
+      button('Play', li, function () { hub.call('DoPlaylistAction', Action.Play, +p.reference); });
     });
   });
 }
 function openPlaylist(p) {
-  browsing = { kind: 'tracks', list: showList(p.PlaylistName) };
+  browsing = { kind: 'tracks', list: showList(p.playlistName) };
   var bar = el('div');
   $('list').insertBefore(bar, browsing.list);
   var filter = el('input', undefined, bar);
   filter.placeholder = 'Filter';
-  filter.onchange = function () { hub.call('RequestPlaylistTracks', +p.Reference, filter.value); };
-  button('Play playlist', bar, function () { hub.call('DoPlaylistAction', Action.Play, +p.Reference); });
-  hub.call('RequestPlaylistTracks', +p.Reference, '');
+  filter.onchange = function () { hub.call('RequestPlaylistTracks', +p.reference, filter.value); };
+  button('Play playlist', bar, function () { hub.call('DoPlaylistAction', Action.Play, +p.reference); });
+  hub.call('RequestPlaylistTracks', +p.reference, '');
 }
 function openAlbum(a) {
   browsing = { kind: 'tracks', list: showList(a.AlbumTitle + ' - ' + a.ArtistName) };

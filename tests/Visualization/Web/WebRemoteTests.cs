@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
 using LookupExtensions;
-using Newtonsoft.Json;
+using Microsoft.AspNet.SignalR.Client;
+using Microsoft.AspNet.SignalR.Client.Transports;
 using Newtonsoft.Json.Linq;
 using VisualizationExtensions.WebController;
 using WebRemoteExample;
@@ -36,24 +38,25 @@ namespace Tests.Visualization.Web {
     }
 
     /// <summary>
-    /// A page's side of the hub: calls its methods and collects the callbacks.
+    /// A page's side of the hub through SignalR's .NET client (long polling): calls its methods
+    /// and collects the IValneVelHub callbacks.
     /// </summary>
-    class HubClient {
-        readonly string baseUrl, connectionId;
-        readonly List<JObject> received = new List<JObject>();
+    class HubClient : IDisposable {
+        readonly HubConnection connection;
+        readonly IHubProxy proxy;
+        readonly BlockingCollection<Tuple<string, JArray>> received = new BlockingCollection<Tuple<string, JArray>>();
+        readonly List<Tuple<string, JArray>> taken = new List<Tuple<string, JArray>>();
 
         public HubClient(string baseUrl) {
-            this.baseUrl = baseUrl;
-            connectionId = (string)Post("connect", new { })["connectionId"];
-        }
-
-        JToken Post(string path, object body) {
-            using (var web = new WebClient())
-                return JToken.Parse(web.UploadString(baseUrl + "signalr/" + path, JsonConvert.SerializeObject(body)));
+            connection = new HubConnection(baseUrl);
+            proxy = connection.CreateHubProxy("ValneVelHub");
+            foreach (var method in typeof(IValneVelHub).GetMethods().Select(m => m.Name))
+                proxy.Subscribe(method).Received += args => received.Add(Tuple.Create(method, new JArray(args)));
+            connection.Start(new LongPollingTransport()).Wait();
         }
 
         public void Call(string method, params object[] args) {
-            Post("send", new { connectionId, hub = "ValneVelHub", method, args });
+            proxy.Invoke(method, args).Wait();
         }
 
         /// <summary>
@@ -62,18 +65,22 @@ namespace Tests.Visualization.Web {
         public JArray WaitFor(string method, Func<JArray, bool> match = null) {
             var until = DateTime.UtcNow.AddSeconds(30);
             while (true) {
-                var found = received.FirstOrDefault(m => (string)m["method"] == method && (match == null || match((JArray)m["args"])));
+                var found = taken.FirstOrDefault(m => m.Item1 == method && (match == null || match(m.Item2)));
                 if (found != null) {
-                    received.Remove(found);
-                    return (JArray)found["args"];
+                    taken.Remove(found);
+                    return found.Item2;
                 }
-                Assert.True(DateTime.UtcNow < until, "No " + method + " arrived.");
-                received.AddRange(Post("poll", new { connectionId }).Cast<JObject>());
+                Assert.True(received.TryTake(out var next, until - DateTime.UtcNow > TimeSpan.Zero ? until - DateTime.UtcNow : TimeSpan.Zero), "No " + method + " arrived.");
+                taken.Add(next);
             }
+        }
+
+        public void Dispose() {
+            connection.Stop();
         }
     }
 
-    public class WebRemoteTests : IClassFixture<WebRemoteFixture> {
+    public class WebRemoteTests : IClassFixture<WebRemoteFixture>, IDisposable {
         const int Add = 0, Request = 1, Play = 2, CancelRequest = 4, NowPlayingPlay = 5, NowPlayingRemove = 7;
         readonly WebRemoteFixture remote;
         readonly HubClient client;
@@ -81,6 +88,10 @@ namespace Tests.Visualization.Web {
         public WebRemoteTests(WebRemoteFixture remote) {
             this.remote = remote;
             client = new HubClient(remote.BaseUrl);
+        }
+
+        public void Dispose() {
+            client.Dispose();
         }
 
         static string[] Names(JToken list, string field) => list.Select(t => (string)t[field]).ToArray();
@@ -93,8 +104,12 @@ namespace Tests.Visualization.Web {
         [Fact]
         public void ThePageIsServedAndBrowsesPagesAlbumsAndTracks() {
             using (var web = new WebClient()) {
-                Assert.Contains("/WebController/remote.js", web.DownloadString(remote.BaseUrl));
-                Assert.Contains("RequestPages", web.DownloadString(remote.BaseUrl + "WebController/remote.js"));
+                // The page with SignalR's JavaScript client (and jQuery) beside its own script.
+                var page = web.DownloadString(remote.BaseUrl);
+                foreach (var script in new[] { "Scripts/jquery.min.js", "Scripts/jquery.signalR.min.js", "remote.js" }) {
+                    Assert.Contains("/WebController/" + script, page);
+                    web.DownloadString(remote.BaseUrl + "WebController/" + script);
+                }
             }
             client.Call("RequestPages", "Artist", 0);
             var pages = client.WaitFor("ShowPages")[1];
@@ -133,14 +148,15 @@ namespace Tests.Visualization.Web {
 
         [Fact]
         public void AddedAndPlayedAlbumsReachEveryClient() {
-            var other = new HubClient(remote.BaseUrl);
-            client.Call("DoAlbumAction", Add, 4);
-            Assert.Equal("Album added.", (string)client.WaitFor("ShowFeedback")[0]);
-            other.WaitFor("UpdatePlaylist", a => Names(a[0]["TrackList"], "Name").Contains("My Foolish Heart"));
+            using (var other = new HubClient(remote.BaseUrl)) {
+                client.Call("DoAlbumAction", Add, 4);
+                Assert.Equal("Album added.", (string)client.WaitFor("ShowFeedback")[0]);
+                other.WaitFor("UpdatePlaylist", a => Names(a[0]["TrackList"], "Name").Contains("My Foolish Heart"));
 
-            client.Call("DoAlbumAction", Play, 3);
-            other.WaitFor("SongInfo", a => Song(a) == "Taxman");
-            other.WaitFor("NextSongInfo", a => Song(a) == "Eleanor Rigby");
+                client.Call("DoAlbumAction", Play, 3);
+                other.WaitFor("SongInfo", a => Song(a) == "Taxman");
+                other.WaitFor("NextSongInfo", a => Song(a) == "Eleanor Rigby");
+            }
         }
 
         [Fact]
@@ -163,9 +179,9 @@ namespace Tests.Visualization.Web {
             client.WaitFor("UpdateRequestList");
             JToken playlists;
             using (var web = new WebClient())
-                playlists = JObject.Parse(web.DownloadString(remote.BaseUrl + "Playlists"))["Playlists"];
-            Assert.Equal(new[] { "Party" }, Names(playlists, "PlaylistName"));
-            var party = (int)playlists[0]["Reference"];
+                playlists = JObject.Parse(web.DownloadString(remote.BaseUrl + "Playlists"))["playlists"];
+            Assert.Equal(new[] { "Party" }, Names(playlists, "playlistName"));
+            var party = (int)playlists[0]["reference"];
 
             client.Call("RequestPlaylistTracks", party, "sun");
             Assert.Equal(new[] { "Here Comes the Sun" }, Names(client.WaitFor("ShowTracks")[1], "Name"));
