@@ -45,7 +45,8 @@ namespace Tests.Visualization.Web {
         readonly HubConnection connection;
         readonly IHubProxy proxy;
         readonly BlockingCollection<Tuple<string, JArray>> received = new BlockingCollection<Tuple<string, JArray>>();
-        readonly List<Tuple<string, JArray>> taken = new List<Tuple<string, JArray>>();
+        // Callbacks taken from received that no WaitFor has claimed yet.
+        readonly List<Tuple<string, JArray>> unclaimed = new List<Tuple<string, JArray>>();
 
         public HubClient(string baseUrl) {
             connection = new HubConnection(baseUrl);
@@ -65,13 +66,15 @@ namespace Tests.Visualization.Web {
         public JArray WaitFor(string method, Func<JArray, bool> match = null) {
             var until = DateTime.UtcNow.AddSeconds(30);
             while (true) {
-                var found = taken.FirstOrDefault(m => m.Item1 == method && (match == null || match(m.Item2)));
+                var found = unclaimed.FirstOrDefault(m => m.Item1 == method && (match == null || match(m.Item2)));
                 if (found != null) {
-                    taken.Remove(found);
+                    unclaimed.Remove(found);
                     return found.Item2;
                 }
-                Assert.True(received.TryTake(out var next, until - DateTime.UtcNow > TimeSpan.Zero ? until - DateTime.UtcNow : TimeSpan.Zero), "No " + method + " arrived.");
-                taken.Add(next);
+                var left = until - DateTime.UtcNow;
+                Tuple<string, JArray> next = null;
+                Assert.True(left > TimeSpan.Zero && received.TryTake(out next, left), "No " + method + " arrived.");
+                unclaimed.Add(next);
             }
         }
 
