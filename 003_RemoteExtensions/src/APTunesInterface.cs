@@ -189,6 +189,9 @@ namespace RemoteExtensions
                 // lastReceivedReply are single shared slots.
                 lock (lockObjectCommand)
                 {
+                    // A reply that came after its command timed out, or a message that answered
+                    // no command, must not count as this command's reply.
+                    messageSignal.Reset();
                     // value only used by apTUnes implementation, NOT as parameter with cross-thread
                     currentCommand = command.InnerXml;
 

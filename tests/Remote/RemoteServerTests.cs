@@ -190,6 +190,8 @@ namespace Tests.Remote {
         public void SetsAndReadsProperties() {
             PlayAlbum(1, 0);
             Control("/ctrl-int/1/setproperty?dmcp.volume=35.000000");
+            // A message that answers no command is not taken as the next command's reply.
+            server.Remote.HandleNotification("<ValneVelReply id=\"Error\" />");
             Assert.Equal(35, Dmap.Numbers(Get("/ctrl-int/1/getproperty?properties=dmcp.volume"), "cmvo").Single());
             Control("/ctrl-int/1/setproperty?dacp.shufflestate=1");
             Control("/ctrl-int/1/setproperty?dacp.repeatstate=2");
