@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Net;
 using System.Runtime.InteropServices;
 
 namespace LookupExtensions
@@ -34,7 +35,7 @@ namespace LookupExtensions
       // http://www.allmusic.com/album/albumname-mw0000059492
       // search: http://www.allmusic.com/search/album/is+darkfoto
 
-      string url = "http://www.allmusic.com/search/album/" + title;
+      string url = "http://www.allmusic.com/search/album/" + WebUtility.UrlEncode(title);
       StreamReader reader = httpRequestHelper.GetPage(url);
 
       // A fresh AlbumInfo replaces the previous result on every call, whatever the page contained.

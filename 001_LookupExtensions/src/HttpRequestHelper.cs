@@ -104,7 +104,7 @@ namespace LookupExtensions
     public StreamReader GetGooglePage(string artist)
     {
       //Specify The URL From Which You Need The HTML
-      string mod = artist.Replace(' ', '+');
+      string mod = WebUtility.UrlEncode(artist);
       string url = "http://www.google.nl/search?q=" + mod + "&tbm=isch&tbo=u" + "&source=univ&sa=X";
       Log.Info("HttpRequestHelper.GetGooglePage(). Url: " + url);
 
@@ -133,7 +133,9 @@ namespace LookupExtensions
       catch (WebException ex)
       {
         // Error responses such as 404 are still read and returned as text; a WebException with no
-        // response, like a timeout, leaves ex.Response null and throws here.
+        // response, like a timeout, is passed on to the caller.
+        if (ex.Response == null)
+          throw;
         responseStream = ex.Response.GetResponseStream();
         headers = ex.Response.Headers;
       }
@@ -147,8 +149,14 @@ namespace LookupExtensions
         // the response closed, since callers never close the reader and Mono keeps the connection
         // (two per host) until then.
         var body = new MemoryStream();
-        responseStream.CopyTo(body);
-        responseStream.Close();
+        try
+        {
+          responseStream.CopyTo(body);
+        }
+        finally
+        {
+          responseStream.Close();
+        }
         body.Position = 0;
         Encoding enc = Encoding.GetEncoding("utf-8");
         var tr = new StreamReader(body, enc);
@@ -163,6 +171,7 @@ namespace LookupExtensions
     public Image DownloadImage(string _URL)
     {
       Image _tmpImage = null;
+      WebResponse _WebResponse = null;
 
       try
       {
@@ -178,13 +187,16 @@ namespace LookupExtensions
         _HttpWebRequest.Timeout = 20000;
 
         // Request response:
-        var _WebResponse = _HttpWebRequest.GetResponse();
+        _WebResponse = _HttpWebRequest.GetResponse();
 
         // Open data stream:
         var _WebStream = _WebResponse.GetResponseStream();
 
-        // convert webstream to image
-        _tmpImage = Image.FromStream(_WebStream);
+        // convert webstream to image; the image reads from its stream for as long as it lives, so
+        // it is decoded from a copy that stays open
+        var _MemoryStream = new MemoryStream();
+        _WebStream.CopyTo(_MemoryStream);
+        _tmpImage = Image.FromStream(_MemoryStream);
 
         // Cleanup
         _WebResponse.Close();
@@ -192,6 +204,7 @@ namespace LookupExtensions
       catch (Exception)
       {
         // Error
+        _WebResponse?.Close();
         return null;
       }
 
@@ -209,9 +222,14 @@ namespace LookupExtensions
       WebResponse webResponse = httpWebRequest.GetResponse();
       Stream responseStream = webResponse.GetResponseStream();
 
-      SaveStreamToFile(responseStream, fileName);
-
-      webResponse.Close();
+      try
+      {
+        SaveStreamToFile(responseStream, fileName);
+      }
+      finally
+      {
+        webResponse.Close();
+      }
     }
 
     public void SaveStreamToFile(Stream stream, string fileName)
@@ -239,6 +257,7 @@ namespace LookupExtensions
     public MemoryStream SaveWebImage(string url)
     {
       var ms = new MemoryStream();
+      WebResponse webResponse = null;
       try
       {
         var httpWebRequest = (HttpWebRequest)WebRequest.Create(url);
@@ -247,7 +266,7 @@ namespace LookupExtensions
         httpWebRequest.Timeout = 2000;
         httpWebRequest.UserAgent = cUserAgent;
 
-        WebResponse webResponse = httpWebRequest.GetResponse();
+        webResponse = httpWebRequest.GetResponse();
         Stream stream = webResponse.GetResponseStream();
         byte[] buffer = new byte[8096];
         int bytesRead = -1;
@@ -264,6 +283,7 @@ namespace LookupExtensions
       catch (Exception ex)
       {
         Log.Error(string.Format("Exception in HttpRequestHelper.SaveWebImage (to MemoryStream). Url: {0}, Exception: {1}", url, ex));
+        webResponse?.Close();
       }
 
       return null;

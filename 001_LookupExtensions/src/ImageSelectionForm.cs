@@ -111,9 +111,12 @@ namespace LookupExtensions
           }
         }
         // If no image is marked, the user is asked to confirm. Choosing Cancel keeps the dialog
-        // open.
+        // open and forgets the OK, so a later Cancel or close is not taken as OK.
         if (!flag && MessageBox.Show("Not any image is marked, no images will be added.", "Artist Images", MessageBoxButtons.OKCancel) != DialogResult.OK)
+        {
           e.Cancel = true;
+          okPressed = false;
+        }
       }
     }
 

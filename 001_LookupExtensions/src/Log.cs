@@ -152,7 +152,8 @@ namespace LookupExtensions
             Log.currentLogFileDate = System.DateTime.Today;
             // Named baseName_yyyy-MM-dd.log inside logDirectory.
             logFileName = Path.Combine(logDirectory, String.Format("{0}_{1}.log", baseName, DateTime.Now.ToString("yyyy-MM-dd")));
-            // Removing by name first keeps a single file listener across day changes.
+            // Closing and removing by name first keeps a single open file listener across day changes.
+            Trace.Listeners[Log.cFileListenerName]?.Close();
             Trace.Listeners.Remove(Log.cFileListenerName);
             Trace.Listeners.Add(new TextWriterTraceListener(logFileName, Log.cFileListenerName));
         }

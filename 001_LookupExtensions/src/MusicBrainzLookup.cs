@@ -44,7 +44,7 @@ namespace LookupExtensions
         }
 
         // Now do the real lookups that we can only do if we have a musicbrainz id
-        if (!string.IsNullOrEmpty(_albumInfo.MusicBrainzId))
+        if (!string.IsNullOrEmpty(_albumInfo.MusicBrainzId) && _albumInfo.MusicBrainzId != "-")
         {
           // Runs only when an id exists, either passed in or found by the search; if the search
           // found nothing the call still returns true with just the stored fields.

@@ -103,6 +103,11 @@ namespace Tests.Database {
             ICategoryDto readCategory = db.GetCategory(0);
             Assert.Equal((1, category.CategoryId, 3, "Jazz", 7), (db.CategoryCount, readCategory.CategoryId, readCategory.CategoryType, readCategory.Name, readCategory.Order));
             Assert.Equal("jazz.jpg", Assert.Single(readCategory.Images).FileRef);
+
+            // An image row that cannot be inserted (its id is the artist's) fails the write.
+            var blues = new CategoryDto { CategoryType = 3, Name = "Blues", Order = 8 };
+            blues.AddImage(new ImageDto { ImageId = artist.Images[0].ImageId, FileRef = "blues.jpg", Origin = "test", Description = "blues.jpg" });
+            Assert.False(db.WriteCategory(blues, true));
         }
 
         /// <summary>

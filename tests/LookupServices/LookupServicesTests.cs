@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Windows.Forms;
 using LookupExample;
 using LookupExtensions;
 using LookupServices;
@@ -131,7 +133,7 @@ namespace Tests.LookupServices {
             Assert.True(amg.AutoLookupByArtistAndTitle("Marble Harbour", "Signal Fires"));
             Assert.Equal(0, amg.AlbumInfo.TrackCount);
             Assert.True(amg.AutoLookupByAmgId("mw0000411302"));
-            Assert.Equal(new[] { "GET http://www.allmusic.com/search/album/Signal Fires -> 200", "GET http://www.allmusic.com/album/mw0000411302 -> 200" },
+            Assert.Equal(new[] { "GET http://www.allmusic.com/search/album/Signal+Fires -> 200", "GET http://www.allmusic.com/album/mw0000411302 -> 200" },
                 requests.Where(r => r.Contains("allmusic")));
         }
 
@@ -248,6 +250,18 @@ namespace Tests.LookupServices {
         }
 
         [Fact]
+        public void AServiceThatCannotBeReachedIsReportedWithItsNetworkError() {
+            var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int closedPort = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            var discogs = new DiscogsArtistLookup();
+            discogs.Init("127.0.0.1", closedPort, "", "");
+            Assert.False(discogs.AutoLookupArtistInfo("Ada Quill", "", true, 1, LookupTestSupport.NewTempDir(), true));
+            Assert.StartsWith("Error: ConnectFailure", discogs.LastLookupFailure);
+        }
+
+        [Fact]
         public void TheDialogKeepsTheImagesTheUserChose() {
             var preferences = LookupPreferences.Instance;
             preferences.FormSettingFilter = 2;
@@ -262,6 +276,38 @@ namespace Tests.LookupServices {
             }).Result);
             Assert.Equal(new[] { "marble-harbour-pier.png" }, FileNames(lookup.ArtistInfo));
             Assert.True(lookup.ArtistInfo.GetImageData(0).Use);
+
+            // OK with nothing checked asks to confirm; the user declines, checks an image, then
+            // cancels the dialog: no image is added.
+            int step = 0;
+            var timer = new Timer { Interval = 200 };
+            timer.Tick += (sender, e) => {
+                var forms = Application.OpenForms.Cast<Form>().ToList();
+                var dialog = forms.OfType<ImageSelectionForm>().FirstOrDefault();
+                var controls = forms.SelectMany(form => All(form)).ToList();
+                Button Button(Form form, string text) =>
+                    All(form).OfType<Button>().First(button => button.Text == text);
+                if (step == 0 && controls.OfType<Label>().Any(label => label.Text.EndsWith("images loaded"))) {
+                    step = 1;
+                    dialog.BeginInvoke((Action)Button(dialog, "OK").PerformClick);
+                } else if (step == 1 && forms.Count == 2) {
+                    step = 2;
+                    dialog.BeginInvoke((Action)Button(forms.First(form => form != dialog), "Cancel").PerformClick);
+                } else if (step == 2 && forms.Count == 1) {
+                    timer.Stop();
+                    All(dialog).OfType<ListView>().First().Items[0].Checked = true;
+                    dialog.BeginInvoke((Action)Button(dialog, "Cancel").PerformClick);
+                }
+            };
+            lookup = EchoNest();
+            Assert.True(UiThread.Run(() => {
+                timer.Start();
+                return lookup.AutoLookupArtistInfo("Marble Harbour", HarbourMbid, false, 10, LookupTestSupport.NewTempDir(), false);
+            }).Result);
+            Assert.Equal(0, lookup.ArtistInfo.ImageCount);
         }
+
+        static IEnumerable<Control> All(Control parent) =>
+            parent.Controls.Cast<Control>().SelectMany(child => new[] { child }.Concat(All(child)));
     }
 }

@@ -495,7 +495,7 @@ namespace LookupExtensions.DbAccess
             }
             catch (Exception e)
             {
-                    Log.Error(
+                    throw new Exception(
                         $"Exception in InsertImage. ImageId: {imageData.ImageId}, ItemType: {imageData.ItemType}, ItemId: {imageData.ItemId}, Message: {e.Message}");
             }
         }
