@@ -209,8 +209,11 @@ namespace VisualizationExtensions
                 // The position is relative to the presentation window, not the button, and is
                 // truncated to whole pixels.
                 Point mousePos = e.GetPosition(PresentationWindow.GetPresentationWindow(this));
-                PlayerAction action = ((ButtonContent)Content).Action;
-                action.ExecuteRightClick(this, (int)mousePos.X, (int)mousePos.Y);
+                if (Content != null && Content is ButtonContent)
+                {
+                    PlayerAction action = ((ButtonContent)Content).Action;
+                    action.ExecuteRightClick(this, (int)mousePos.X, (int)mousePos.Y);
+                }
                 ReleaseMouseCapture();
             }
         }

@@ -236,6 +236,8 @@ namespace VisualizationExtensions
             }
             catch (Exception exception)
             {
+                // No worker runs, so no AddImageToCache clears the flag.
+                lookupBusy = false;
                 Log.Error(exception.StackTrace);
             }
         }

@@ -36,7 +36,13 @@ namespace VisualizationExtensions
         public PlayerAction Action
         {
             get { return buttonAction; }
-            set { buttonAction = value; }
+            set
+            {
+                buttonAction = value;
+                NotifyPropertyChanged("Action");
+                // Text falls back to the action's text.
+                NotifyPropertyChanged("Text");
+            }
         }
 
         public object Image

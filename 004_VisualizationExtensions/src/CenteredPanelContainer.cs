@@ -27,6 +27,9 @@ namespace VisualizationExtensions
 
             if (container != null)
             {
+                Panel oldPanel = (Panel)e.OldValue;
+                if (oldPanel != null)
+                    oldPanel.SizeChanged -= new SizeChangedEventHandler(ChildPanel_SizeChanged);
                 Panel panel = (Panel)e.NewValue;
                 // The centred panel is the only child, so a new panel replaces the old one.
                 container.Children.Clear();

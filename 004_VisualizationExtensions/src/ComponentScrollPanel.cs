@@ -153,7 +153,7 @@ namespace VisualizationExtensions
                 "Padding",
                 typeof(Thickness),
                 typeof(ComponentScrollPanel),
-                new UIPropertyMetadata(null));
+                new UIPropertyMetadata(new Thickness()));
 
         public static DependencyProperty ThisProperty =
             DependencyProperty.RegisterAttached(
@@ -671,8 +671,9 @@ namespace VisualizationExtensions
             foreach (VisualComponent visualComponent in currentComponentList.Components.Take(50))
             {
                 ThumbnailManager.Instance.AddLowPrioComponent(uniqueId, visualComponent);
-                // The handler is attached on every rebuild, so a component seen in several
-                // rebuilds gets the handler more than once.
+                // The handler is removed before it is attached, so a component seen in several
+                // rebuilds holds it only once.
+                visualComponent.PropertyChanged -= Component_PropertyChanged;
                 visualComponent.PropertyChanged += Component_PropertyChanged;
             }
 
@@ -1010,7 +1011,7 @@ namespace VisualizationExtensions
                                 // Reverse selection state of the whole range if JoinSelections is enabled
                                 // i.e if some selected in range:   unselect all
                                 //     if not, i.e all are unselected:   select all
-                                bool newState = !e.VisualComponent.Selected;
+                                bool newState = !rangeIsSelected;
                                 selectedRange.ForEach(component => component.Selected = newState);
 
                             }
@@ -1071,6 +1072,8 @@ namespace VisualizationExtensions
                                     (visualComponent == selectedRange.Last() && lastSelected) ||    // swap components if
                                     (visualComponent == selectedRange.First() && !lastSelected))    // interval is long enough (more than one)
                                 {
+                                    if (visualComponent == lastSelectedComponent)
+                                        lastSelected = true;
                                     pattern = !pattern;
                                     visualComponent.Selected = true;
                                 }

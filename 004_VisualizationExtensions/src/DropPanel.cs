@@ -135,11 +135,11 @@ namespace VisualizationExtensions
 
         public void ExecuteDropAction()
         {
+            // Stopping the timer first keeps a pending drag-over action from running after the
+            // drop.
+            dragOverActionTimer.Stop();
             if (DropAction != PlayerActionType.None)
             {
-                // Stopping the timer first keeps a pending drag-over action from running after the
-                // drop.
-                dragOverActionTimer.Stop();
                 PlayerAction action = PlayerActionManager.Instance.GetAction(DropAction);
                 action.Execute(this);
             }

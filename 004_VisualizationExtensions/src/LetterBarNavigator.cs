@@ -49,11 +49,13 @@ namespace VisualizationExtensions
             LetterBarNavigator lbn = target as LetterBarNavigator;
             if (lbn != null)
             {
+                ComponentScrollPanel oldCsp = (ComponentScrollPanel)e.OldValue;
+                if (oldCsp != null)
+                    oldCsp.CollectionChanged -= new EventHandler(lbn.ComponentScrollPanel_CollectionChanged);
                 ComponentScrollPanel csp = (ComponentScrollPanel)e.NewValue;
                 if (csp != null)
                 {
-                    // Handlers are only added, so each panel assigned keeps calling back into this
-                    // navigator.
+                    // Only the panel assigned now calls back into this navigator.
                     csp.CollectionChanged += new EventHandler(lbn.ComponentScrollPanel_CollectionChanged);
                 }
             }
@@ -119,8 +121,9 @@ namespace VisualizationExtensions
                  
                     int keyColumnIndex = 0;
                     // When every item starts with the same letter, the second character is shown
-                    // instead so the bar still varies.
-                    var keyColumnsFirstItems = scrollPanel.CurrentComponentList.Components.Select(component => component.SortName.Substring(0,1).ToUpper()).GroupBy(component => component).Count();
+                    // instead so the bar still varies. Like the bar, this skips headers and items
+                    // without a sort name.
+                    var keyColumnsFirstItems = scrollPanel.CurrentComponentList.Components.Where(component => !component.IsHeader && !String.IsNullOrEmpty(component.SortName)).Select(component => component.SortName.Substring(0,1).ToUpper()).GroupBy(component => component).Count();
                     if (keyColumnsFirstItems == 1)
                         keyColumnIndex = 1;
 

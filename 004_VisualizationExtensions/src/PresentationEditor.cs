@@ -74,12 +74,12 @@ namespace VisualizationExtensions
 				return;
 			Presentation presentation = PlayerInfo.Instance.PromoInfo.TextPresentation;
 			// Upper and lower controls are written together, so one changed field re-applies all
-			// four values.
-			presentation.Interval = TimeSpan.FromSeconds(iudTextPresentationInterval.Value.Value);
-			presentation.ShowTime = TimeSpan.FromSeconds(iudTextPresentationShowTime.Value.Value);
+			// four values. A cleared field keeps its stored value.
+			presentation.Interval = TimeSpan.FromSeconds(iudTextPresentationInterval.Value ?? presentation.Interval.TotalSeconds);
+			presentation.ShowTime = TimeSpan.FromSeconds(iudTextPresentationShowTime.Value ?? presentation.ShowTime.TotalSeconds);
 			presentation = PlayerInfo.Instance.PromoInfo.MediaPresentation;
-			presentation.Interval = TimeSpan.FromSeconds(iudMediaPresentationInterval.Value.Value);
-			presentation.ShowTime = TimeSpan.FromSeconds(iudMediaPresentationShowTime.Value.Value);
+			presentation.Interval = TimeSpan.FromSeconds(iudMediaPresentationInterval.Value ?? presentation.Interval.TotalSeconds);
+			presentation.ShowTime = TimeSpan.FromSeconds(iudMediaPresentationShowTime.Value ?? presentation.ShowTime.TotalSeconds);
 		}
 
 		private void btnOk_Click(object sender, RoutedEventArgs e)

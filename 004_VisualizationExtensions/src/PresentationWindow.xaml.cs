@@ -779,7 +779,7 @@ namespace VisualizationExtensions
         var animation = new DoubleAnimation(0.0, new Duration(TimeSpan.FromMilliseconds(400)));
         dragControl.BeginAnimation(UIElement.OpacityProperty, animation);
 
-        if (dragSource.Component != null)
+        if (dragSource.Component != null && dragSource.Component.Owner != null)
         {
           // Every component of the dragged item's owner has its drag flag cleared, which covers
           // multiselect drags.

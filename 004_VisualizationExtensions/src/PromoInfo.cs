@@ -269,6 +269,7 @@ namespace VisualizationExtensions
             else
             { 
                 ScheduledMediaVisible = false;
+                launchTimer.Stop();
             }
         }
 

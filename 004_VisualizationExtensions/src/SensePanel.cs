@@ -275,6 +275,7 @@ namespace VisualizationExtensions
         {
 			base.OnMouseUp(e);
             mouseDown = false;
+            CheckAppearance();
             ReleaseMouseCapture();
             // Resetting forces the next drag to publish even if it lands on the same position.
             lastDesiredPosition = -1.0;

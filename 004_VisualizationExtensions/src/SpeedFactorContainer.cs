@@ -6,8 +6,17 @@ namespace VisualizationExtensions
   public class SpeedFactorContainer
   {
     int currentIndex = 0;
+    double[] speedFactorList;
 
-    public double[] SpeedFactorList { get; set; }
+    public double[] SpeedFactorList
+    {
+      get { return speedFactorList; }
+      set
+      {
+        speedFactorList = value;
+        currentIndex = 0;
+      }
+    }
 
     /// <summary>
     /// Cycles through the list in order and wraps to the first entry after the last.

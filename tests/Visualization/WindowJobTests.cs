@@ -58,4 +58,15 @@ namespace Tests.Visualization {
             }
         }
     }
+
+    public class SpeedFactorContainerTests {
+        [Fact]
+        public void ANewListIsCycledFromItsFirstFactor() {
+            var speeds = new SpeedFactorContainer { SpeedFactorList = new[] { 0.5, 1.0, 2.0 } };
+            speeds.GetNextSpeedFactor();
+            speeds.GetNextSpeedFactor();
+            speeds.SpeedFactorList = new[] { 0.8, 1.2 };
+            Assert.Equal(new[] { 0.8, 1.2, 0.8 }, new[] { speeds.GetNextSpeedFactor(), speeds.GetNextSpeedFactor(), speeds.GetNextSpeedFactor() });
+        }
+    }
 }
