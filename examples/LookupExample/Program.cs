@@ -246,7 +246,7 @@ namespace LookupExample
       timer.Start();
     }
 
-    static IEnumerable<Control> All(Control parent) =>
+    public static IEnumerable<Control> All(Control parent) =>
       parent.Controls.Cast<Control>().SelectMany(child => new[] { child }.Concat(All(child)));
   }
 }

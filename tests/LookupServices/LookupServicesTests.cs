@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Concurrent;
-using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -251,12 +250,8 @@ namespace Tests.LookupServices {
 
         [Fact]
         public void AServiceThatCannotBeReachedIsReportedWithItsNetworkError() {
-            var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int closedPort = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
             var discogs = new DiscogsArtistLookup();
-            discogs.Init("127.0.0.1", closedPort, "", "");
+            discogs.Init("127.0.0.1", RemoteHost.RemoteDevice.FreePort(), "", "");
             Assert.False(discogs.AutoLookupArtistInfo("Ada Quill", "", true, 1, LookupTestSupport.NewTempDir(), true));
             Assert.StartsWith("Error: ConnectFailure", discogs.LastLookupFailure);
         }
@@ -284,9 +279,9 @@ namespace Tests.LookupServices {
             timer.Tick += (sender, e) => {
                 var forms = Application.OpenForms.Cast<Form>().ToList();
                 var dialog = forms.OfType<ImageSelectionForm>().FirstOrDefault();
-                var controls = forms.SelectMany(form => All(form)).ToList();
+                var controls = forms.SelectMany(form => ImageSelectionUser.All(form)).ToList();
                 Button Button(Form form, string text) =>
-                    All(form).OfType<Button>().First(button => button.Text == text);
+                    ImageSelectionUser.All(form).OfType<Button>().First(button => button.Text == text);
                 if (step == 0 && controls.OfType<Label>().Any(label => label.Text.EndsWith("images loaded"))) {
                     step = 1;
                     dialog.BeginInvoke((Action)Button(dialog, "OK").PerformClick);
@@ -295,7 +290,7 @@ namespace Tests.LookupServices {
                     dialog.BeginInvoke((Action)Button(forms.First(form => form != dialog), "Cancel").PerformClick);
                 } else if (step == 2 && forms.Count == 1) {
                     timer.Stop();
-                    All(dialog).OfType<ListView>().First().Items[0].Checked = true;
+                    ImageSelectionUser.All(dialog).OfType<ListView>().First().Items[0].Checked = true;
                     dialog.BeginInvoke((Action)Button(dialog, "Cancel").PerformClick);
                 }
             };
@@ -306,8 +301,5 @@ namespace Tests.LookupServices {
             }).Result);
             Assert.Equal(0, lookup.ArtistInfo.ImageCount);
         }
-
-        static IEnumerable<Control> All(Control parent) =>
-            parent.Controls.Cast<Control>().SelectMany(child => new[] { child }.Concat(All(child)));
     }
 }
