@@ -9,12 +9,10 @@ namespace UrlReservationModifier {
                     // Only the first argument is read; non-numeric or out-of-range text throws and
                     // ends in the failure message.
                     var port = int.Parse(args[0]);
-						         
-                        UrlReservation(port);
-                    
+                    UrlReservation(port);
                     Console.Write($"UrlReservation on port {port} done.");
                 } else {
-                    Console.Write($"UrlReservation. Port missing.");
+                    Console.Write("UrlReservation. Port missing.");
                 }
             } catch (Exception ex) {
                 Console.Write("Failed UrlReservation. Exception " + ex.Message + ".");
