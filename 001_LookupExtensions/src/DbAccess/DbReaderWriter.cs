@@ -40,7 +40,7 @@ namespace LookupExtensions.DbAccess
     /// It is not stored anywhere, so if the process ends before ImportingFinished, the next run
     /// finds the file present and reports no import needed.
     /// </summary>
-    private static bool _a_needsImporting = false;
+    private static bool _needsImporting = false;
 
     #endregion
 
@@ -145,7 +145,7 @@ namespace LookupExtensions.DbAccess
           // CreateDirectory does nothing when the folder already exists.
           Directory.CreateDirectory(Path.GetDirectoryName(tMdbLocation));
           File.Copy(Path.Combine(sourcePathName, cDbFileName), tMdbLocation);
-          _a_needsImporting = true;
+          _needsImporting = true;
         }
       }
       catch (Exception ex)
@@ -879,10 +879,10 @@ namespace LookupExtensions.DbAccess
     /// <summary>
     /// True after a Setup that copied the template, until ImportingFinished is called.
     /// </summary>
-    public bool NeedsImporting => _a_needsImporting;
+    public bool NeedsImporting => _needsImporting;
     public void ImportingFinished()
     {
-      _a_needsImporting = false;
+      _needsImporting = false;
     }
   }
 }
