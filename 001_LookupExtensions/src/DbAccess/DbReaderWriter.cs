@@ -400,21 +400,21 @@ namespace LookupExtensions.DbAccess
           };
 
           switch (tImageData.ItemType) {
-            case 0: {
+            case (int) ImageDto.ImageItemType.Album: {
               AlbumDto tAlbum;
               if (tAlbumDict.TryGetValue(tImageData.ItemId, out tAlbum)) {
                 tAlbum.Images.Add(tImageData);
               }
               break;
             }
-            case 1: {
+            case (int) ImageDto.ImageItemType.Artist: {
               ArtistDto tArtist;
               if (tArtistDict.TryGetValue(tImageData.ItemId, out tArtist)) {
                 tArtist.Images.Add(tImageData);
               }
               break;
             }
-            case 2: {
+            case (int) ImageDto.ImageItemType.Category: {
               CategoryDto tCategory;
               if (tCategoryDict.TryGetValue(tImageData.ItemId, out tCategory)) {
                 tCategory.Images.Add(tImageData);
@@ -544,7 +544,7 @@ namespace LookupExtensions.DbAccess
           }
           if (includeImages) {
             // 0 is the album item type that ReadImageData maps back to albums.
-            WriteImages(0, albumData.AlbumId, albumData.Images, tConnection);
+            WriteImages((int) ImageDto.ImageItemType.Album, albumData.AlbumId, albumData.Images, tConnection);
           }
         }
         retVal = true;
@@ -644,7 +644,7 @@ namespace LookupExtensions.DbAccess
             }
           }
           if (includeImages) {
-            WriteImages(1, artistData.ArtistId, artistData.Images, tConnection);
+            WriteImages((int) ImageDto.ImageItemType.Artist, artistData.ArtistId, artistData.Images, tConnection);
           }
         }
         retVal = true;
@@ -704,7 +704,7 @@ namespace LookupExtensions.DbAccess
             }
           }
           if (includeImages) {
-            WriteImages(2, categoryData.CategoryId, categoryData.Images, tConnection);
+            WriteImages((int) ImageDto.ImageItemType.Category, categoryData.CategoryId, categoryData.Images, tConnection);
           }
         }
         retVal = true;
