@@ -108,8 +108,7 @@ namespace LookupExtensions
       string url = "http://www.google.nl/search?q=" + mod + "&tbm=isch&tbo=u" + "&source=univ&sa=X";
       Log.Info("HttpRequestHelper.GetGooglePage(). Url: " + url);
 
-      var sr = GetPage(url);
-      return sr;
+      return GetPage(url);
     }
 
     public StreamReader GetPage(String url)
@@ -159,8 +158,7 @@ namespace LookupExtensions
         }
         body.Position = 0;
         Encoding enc = Encoding.GetEncoding("utf-8");
-        var tr = new StreamReader(body, enc);
-        return tr;
+        return new StreamReader(body, enc);
       }
       else
       {

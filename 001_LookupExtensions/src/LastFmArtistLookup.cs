@@ -155,9 +155,7 @@ namespace LookupExtensions
 
             if (_httpRequestHelper == null) return LastFmArtistLookupResult.Error;
 
-            var result = GetArtistInfo();
-
-            return result;
+            return GetArtistInfo();
         }
 
 

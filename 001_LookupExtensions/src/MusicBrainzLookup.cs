@@ -201,8 +201,7 @@ namespace LookupExtensions
       // The trailing "&" is needed because the request helper appends "fmt=json" straight after
       // the given text.
       var sr = _httpRequestHelper.GetMusicBrainzPage($"release{subUrl}&");
-      TextReader tr = sr;
-      return tr.ReadToEnd();
+      return sr.ReadToEnd();
     }
 
     private string GetMusicBrainzAlbumPage()
@@ -210,8 +209,7 @@ namespace LookupExtensions
       var subUrl = new StringBuilder();
       HttpHelper.AddToQueryString(subUrl, "inc", "artist-credits+labels+recordings");
       var sr = _httpRequestHelper.GetMusicBrainzPage($"release/{_albumInfo.MusicBrainzId}{subUrl}&");
-      TextReader tr = sr;
-      return tr.ReadToEnd();
+      return sr.ReadToEnd();
     }
 
     private string GetCoverArtPage()
@@ -219,8 +217,7 @@ namespace LookupExtensions
       // A null id becomes an empty string so the URL still builds; the archive then answers for no
       // specific release.
       var sr = _httpRequestHelper.GetCoverArtArchivePage(_albumInfo.MusicBrainzId ?? "");
-      TextReader tr = sr;
-      return tr.ReadToEnd();
+      return sr.ReadToEnd();
     }
     #endregion
   }
