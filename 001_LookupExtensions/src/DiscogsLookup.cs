@@ -111,25 +111,25 @@ namespace LookupExtensions
 
                 if(jObject["tracklist"] != null)
                 {
-                    var tracklist = jObject["tracklist"].Select(img => new
+                    var tracklist = jObject["tracklist"].Select(track => new
                     {
-                        Title = img["title"]?.Value<string>(),
-                        Duration = img["duration"]?.Value<string>()
+                        Title = track["title"]?.Value<string>(),
+                        Duration = track["duration"]?.Value<string>()
 
                     }).ToArray();
 
                     foreach(var track in tracklist)
                     {
-                        int myMilliseconds = 0;
+                        int milliseconds = 0;
                         // A duration like "4:35" becomes "0:4:35", which is read as
                         // hours:minutes:seconds, so 4 min 35 s gives 275000 ms. An empty or
                         // missing duration gives 0.
                         if (TimeSpan.TryParse("0:" + track.Duration, out TimeSpan duration))
                         {
-                            myMilliseconds = (int)duration.TotalMilliseconds;
+                            milliseconds = (int)duration.TotalMilliseconds;
                         }
 
-                        _albumInfo.TrackInfoList.Add(new TrackInfo() { Title=track.Title,Duration=myMilliseconds});
+                        _albumInfo.TrackInfoList.Add(new TrackInfo() { Title=track.Title,Duration=milliseconds});
                     }
                 }
                 

@@ -37,7 +37,7 @@ namespace LookupExtensions
             _lastLookupFailure = string.Empty;
             similarArtists = new StringBuilder();
 
-            var architsAll = new SortedList<string, string>();
+            var allArtists = new SortedList<string, string>();
 
             // Checked after the reset, so a missing helper still leaves SimilarArtists empty and
             // the failure text blank.
@@ -110,9 +110,9 @@ namespace LookupExtensions
                         }
                         // The ContainsValue check keeps names unique across all requested artists;
                         // without it Add would throw on a repeated key.
-                        if (name != string.Empty && !architsAll.ContainsValue(name))
+                        if (name != string.Empty && !allArtists.ContainsValue(name))
                         {
-                            architsAll.Add(name, name);
+                            allArtists.Add(name, name);
                         }
                     }
                 }
@@ -125,7 +125,7 @@ namespace LookupExtensions
 
             // SortedList yields names in key order, so the result is alphabetical rather than in
             // the order the service returned them.
-            foreach (var similarArtist in architsAll.Values)
+            foreach (var similarArtist in allArtists.Values)
             {
                 if (similarArtists.Length != 0) similarArtists.Append(';');
                 similarArtists.Append(similarArtist);

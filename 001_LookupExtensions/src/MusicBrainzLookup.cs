@@ -161,10 +161,10 @@ namespace LookupExtensions
           if (tracks != null)
           {
             var trackData = tracks.Select(
-                img => new
+                track => new
                 {
-                  Title = img["title"]?.Value<string>(),
-                  Duration = img["length"]?.Value<string>(),
+                  Title = track["title"]?.Value<string>(),
+                  Duration = track["length"]?.Value<string>(),
                 }).ToArray();
 
             foreach (var item in trackData)
