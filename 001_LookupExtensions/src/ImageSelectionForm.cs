@@ -101,18 +101,18 @@ namespace LookupExtensions
       {
         DialogResult = DialogResult.OK;
         ApplyCheckedImages();
-        bool flag = false;
+        bool anyMarked = false;
         foreach (ImageData imageData in artistLookup.ArtistInfo.ImageDataList)
         {
           if (imageData.Use)
           {
-            flag = true;
+            anyMarked = true;
             break;
           }
         }
         // If no image is marked, the user is asked to confirm. Choosing Cancel keeps the dialog
         // open and forgets the OK, so a later Cancel or close is not taken as OK.
-        if (!flag && MessageBox.Show("Not any image is marked, no images will be added.", "Artist Images", MessageBoxButtons.OKCancel) != DialogResult.OK)
+        if (!anyMarked && MessageBox.Show("Not any image is marked, no images will be added.", "Artist Images", MessageBoxButtons.OKCancel) != DialogResult.OK)
         {
           e.Cancel = true;
           okPressed = false;
@@ -175,14 +175,14 @@ namespace LookupExtensions
     private void pageLoader_DoWork(object sender, DoWorkEventArgs e)
     {
       pageLoader.ReportProgress(0, "Contacting ...");
-      int nextIndex = 0;
+      int total = 0;
       // A return of -1 means the request failed. Any other value is the number of images on this
       // page.
-      int num = artistLookup.GetArtistImagesList(currentPage, maxImageCount, out imagesReadFromPage, false, ref nextIndex);
-      if (num != -1)
+      int count = artistLookup.GetArtistImagesList(currentPage, maxImageCount, out imagesReadFromPage, false, ref total);
+      if (count != -1)
       {
         // For example, 37 images when 50 were asked for means there are no further pages.
-        if (num < maxImageCount)
+        if (count < maxImageCount)
           allImagesRead = true;
       }
       else
@@ -219,11 +219,11 @@ namespace LookupExtensions
       thumbnailLoader.ReportProgress(0, string.Format("Loading image {0} of {1}...", thumbnailsLoaded + 1, totalImagesExpected));
       if (imagesReadFromPage.Count > 0)
       {
-        ImageData imagesReadFromPage = this.imagesReadFromPage[imagesReadIndex];
-        string reference = imagesReadFromPage.ReferenceThumbnail;
+        ImageData imageData = imagesReadFromPage[imagesReadIndex];
+        string reference = imageData.ReferenceThumbnail;
         if (string.IsNullOrEmpty(reference))
-          reference = imagesReadFromPage.Reference;
-        imagesReadFromPage.ImageStream = artistLookup.HttpRequestHelper.SaveWebImage(reference);
+          reference = imageData.Reference;
+        imageData.ImageStream = artistLookup.HttpRequestHelper.SaveWebImage(reference);
       }
       if (!thumbnailLoader.CancellationPending)
         return;
@@ -240,9 +240,9 @@ namespace LookupExtensions
       {
         if (imagesReadFromPage.Count > 0)
         {
-          ImageData imagesReadFromPage = this.imagesReadFromPage[imagesReadIndex];
-          artistLookup.ArtistInfo.ImageDataList.Add(imagesReadFromPage);
-          AddImageToViewer(imagesReadFromPage);
+          ImageData imageData = imagesReadFromPage[imagesReadIndex];
+          artistLookup.ArtistInfo.ImageDataList.Add(imageData);
+          AddImageToViewer(imageData);
           ++thumbnailsLoaded;
           ++imagesReadIndex;
         }
@@ -276,33 +276,33 @@ namespace LookupExtensions
         imageData.OrgWidth = original.Width;
         imageData.OrgHeight = original.Height;
       }
-      bool flag = false;
+      bool show = false;
       switch (cbxFilter.SelectedIndex)
       {
         case 0:
-          flag = true;
+          show = true;
           break;
         // With a minimum of 400x400, an image of 500x300 passes OR (case 1) but fails AND (case
         // 2).
         case 1:
           if (imageData.OrgWidth >= minImageWidth || imageData.OrgHeight >= minImageHeight)
           {
-            flag = true;
+            show = true;
             break;
           }
           break;
         case 2:
           if (imageData.OrgWidth >= minImageWidth && imageData.OrgHeight >= minImageHeight)
           {
-            flag = true;
+            show = true;
             break;
           }
           break;
       }
       // The hide-owned option overrides any filter result.
       if (chkHideWhenInCollection.Checked && imageData.KnownPic)
-        flag = false;
-      if (flag)
+        show = false;
+      if (show)
       {
         if (original == null)
           original = Image.FromStream(imageData.ImageStream);
@@ -310,10 +310,10 @@ namespace LookupExtensions
         // ImageList then scales to 126x126.
         int length = Math.Min(original.Width, original.Height);
         Rectangle srcRect = new Rectangle(0, 0, length, length);
-        Bitmap bitmap1 = original as Bitmap;
+        Bitmap originalBitmap = original as Bitmap;
         Bitmap image = new Bitmap(srcRect.Width, srcRect.Height);
         using (Graphics graphics = Graphics.FromImage(image))
-          graphics.DrawImage(bitmap1, new Rectangle(0, 0, image.Width, image.Height), srcRect, GraphicsUnit.Pixel);
+          graphics.DrawImage(originalBitmap, new Rectangle(0, 0, image.Width, image.Height), srcRect, GraphicsUnit.Pixel);
         imageListPics.Images.Add(image);
         // The image index is the bitmap just added. This only holds while imageListPics and the
         // items are always cleared together.
