@@ -121,13 +121,13 @@ namespace LookupExtensions
     {
       var textInfo = CultureInfo.InvariantCulture.TextInfo;
 
-      var x = textInfo.ToTitleCase(s.Trim());
+      var titleCase = textInfo.ToTitleCase(s.Trim());
       // Title casing turns "artist's" into "Artist'S", so the final S is lowered back, giving
       // "Artist's".
-      if (x.EndsWith("'S"))
-        x = x.Substring(0, x.Length - 1) + "s";
+      if (titleCase.EndsWith("'S"))
+        titleCase = titleCase.Substring(0, titleCase.Length - 1) + "s";
 
-      return x;
+      return titleCase;
     }
 
     public string SanitizeCategoryString(string src, bool allowMultipleItems)
@@ -138,13 +138,13 @@ namespace LookupExtensions
       {
         // Items split on commas or semicolons are title cased before Distinct, so "rock, Rock"
         // collapses to one "Rock"; whitespace-only items become empty strings and are kept.
-        string[] x = src.Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries)
+        string[] items = src.Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries)
             .Select(s => ToTitleCase(s)).Distinct().ToArray();
 
         if (allowMultipleItems)
-          res = string.Join(",", x);
+          res = string.Join(",", items);
         else
-          res = x.FirstOrDefault();
+          res = items.FirstOrDefault();
       }
 
       return res;
