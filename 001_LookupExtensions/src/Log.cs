@@ -119,7 +119,6 @@ namespace LookupExtensions
             // without symbol files.
             const int cFrameOffset = 3;
             string callerInformation = "-";
-            string fileInformation = string.Empty;
 
             StackTrace trace = new StackTrace(true);
             if (trace.FrameCount >= cFrameOffset)

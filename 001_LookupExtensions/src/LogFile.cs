@@ -22,10 +22,10 @@ namespace LookupExtensions
         /// </summary>
         public void WriteLog(string text)
         {
-            string s = DateTime.Now.ToString("yyyy-MM-dd");
-            TextWriter logfile = new StreamWriter(path + s + ".txt", true);
-            string str = DateTime.Now.ToLongTimeString() + ": ";
-            logfile.WriteLine(str + text);
+            string date = DateTime.Now.ToString("yyyy-MM-dd");
+            TextWriter logfile = new StreamWriter(path + date + ".txt", true);
+            string time = DateTime.Now.ToLongTimeString() + ": ";
+            logfile.WriteLine(time + text);
             logfile.Close();
         }
     }

@@ -70,13 +70,13 @@ namespace LookupExtensions
 
                     XmlDocument doc = new XmlDocument();
                     doc.LoadXml(cfg);
-                    XmlNodeList node = doc.GetElementsByTagName("file");
-                    if (node.Count > 0)
+                    XmlNodeList fileNodes = doc.GetElementsByTagName("file");
+                    if (fileNodes.Count > 0)
                     {
                         // Setting the path as attribute text, instead of splicing it into the XML
                         // string, means quotes or ampersands in the path are escaped and cannot
                         // break the document.
-                        node[0].Attributes["value"].InnerText = logFile;
+                        fileNodes[0].Attributes["value"].InnerText = logFile;
                     }
 
                     // Set up new logger
