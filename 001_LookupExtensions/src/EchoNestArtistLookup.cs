@@ -293,7 +293,6 @@ namespace LookupExtensions
           XmlNodeList nodes = doc.GetElementsByTagName("image");
           foreach (XmlNode node in nodes)
           {
-            string imageUrl = string.Empty;
             string thumbUrl = string.Empty;
             string orgUrl = string.Empty;
             string origin = string.Empty;
