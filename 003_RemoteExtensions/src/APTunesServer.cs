@@ -509,8 +509,7 @@ namespace RemoteExtensions
                                 double msPosition =
                                     (double.Parse(node.InnerText,
                                         provider) * 1000);
-                                int newPosition = (int)msPosition;
-                                currentPosition = newPosition;
+                                currentPosition = (int)msPosition;
                                 break;
                             default:
                                 break;
@@ -895,7 +894,7 @@ namespace RemoteExtensions
             response.AddSpeakers(
                 "Computer",
                 (UInt64)0,
-                Convert.ToInt32(currentVolume),
+                currentVolume,
                 (byte)1);
             return response;
         }
@@ -936,7 +935,7 @@ namespace RemoteExtensions
                     // Milliseconds from the client are sent as seconds formatted "N" with en-US:
                     // 12500 gives "12.50".
                     XmlHelper.AddChildNode(cmdDoc.FirstChild, "Position",
-                        ((double)(newPositionMs / 1000.0)).ToString("N", provider));
+                        (newPositionMs / 1000.0).ToString("N", provider));
                     apTunesInterface.ExecuteCommand(cmdDoc);
                 }
                 else
@@ -1545,7 +1544,7 @@ namespace RemoteExtensions
                     // queue and rating requests can split it again with / and %. The player's 0-10
                     // rating is scaled to the 0-100 range the client uses.
                     TrackNode track = new TrackNode(
-                        (Int32)(albumId * 1000 + trackNumber),
+                        albumId * 1000 + trackNumber,
                         trackArtist,
                         trackAlbum,
                         trackName,
@@ -2225,7 +2224,7 @@ namespace RemoteExtensions
                     // Same id packing and rating scaling as GetTracks; the two must stay in step
                     // or items from this list cannot be queued or rated.
                     tracksResponse.AddTrackNode(new TrackNode(
-                        (Int32)(albumId * 1000 + trackNumber),
+                        albumId * 1000 + trackNumber,
                         trackArtist,
                         trackAlbum,
                         trackName,
