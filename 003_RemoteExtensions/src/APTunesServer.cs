@@ -281,8 +281,8 @@ namespace RemoteExtensions
         {
             string myDocs = Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData);
 
-            Assembly aesAssembly = Assembly.GetAssembly(typeof(APTunesServer));
-            AssemblyName assemblyName = aesAssembly.GetName();
+            Assembly assembly = Assembly.GetAssembly(typeof(APTunesServer));
+            AssemblyName assemblyName = assembly.GetName();
             Version version = assemblyName.Version;
             LOG.InfoFormat("Initializing APTunesServer {0} ...", version);
 
@@ -633,10 +633,10 @@ namespace RemoteExtensions
                 RefreshCache();
                 stopWatch.Reset();
             }
-            DatabaseResponse server = new DatabaseResponse(request);
-            server.Minm = GetApplicationName();
-            server.Miid = DATABASE_ID;
-            server.Mper = (ulong)DATABASE_ID;
+            DatabaseResponse database = new DatabaseResponse(request);
+            database.Minm = GetApplicationName();
+            database.Miid = DATABASE_ID;
+            database.Mper = (ulong)DATABASE_ID;
 
             int playlists = 0;
             XmlDocument cmdDoc = new XmlDocument();
@@ -654,9 +654,9 @@ namespace RemoteExtensions
             {
                 playlists = 1;
             }
-            server.Mctc = playlists;
+            database.Mctc = playlists;
 
-            return server;
+            return database;
         }
 
         protected override DACPResponse GetUpdate(HttpListenerRequest request)
@@ -664,11 +664,11 @@ namespace RemoteExtensions
             return new UpdateResponse(request);
         }
 
-        private void ControlValneVel(string s)
+        private void ControlValneVel(string control)
         {
             XmlDocument cmdDoc = new XmlDocument();
             cmdDoc.LoadXml("<ValneVelCommand id=\"SetPlayState\" />");
-            XmlHelper.AddChildNode(cmdDoc.FirstChild, "Control", s);
+            XmlHelper.AddChildNode(cmdDoc.FirstChild, "Control", control);
             apTunesInterface.ExecuteCommand(cmdDoc);
         }
 
