@@ -967,7 +967,7 @@ namespace RemoteExtensions
                                 // 7. This only works while track numbers stay below 1000.
                                 int trackId = itemId % 1000;
 
-                            XmlDocument cmdDoc = new XmlDocument();
+                                XmlDocument cmdDoc = new XmlDocument();
                                 cmdDoc.LoadXml("<ValneVelCommand id=\"SetTrackInfo\" />");
                                 NumberFormatInfo provider =
                                     new CultureInfo("en-US", false).NumberFormat;
@@ -2605,4 +2605,4 @@ namespace RemoteExtensions
         #endregion
     }
     #endregion
-    }
+}
