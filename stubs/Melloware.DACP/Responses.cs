@@ -214,10 +214,7 @@ namespace Melloware.DACP
             return new DmapWriter().Container("casp", w => w.Int("mstt", 200).Items(speakers)).ToArray();
         }
     }
-}
 
-namespace Melloware.DACP
-{
     /// <summary>Album (group) or item artwork, or the now playing artwork, sent as PNG sized to the mw/mh parameters.</summary>
     public class ArtworkResponse : SessionBoundResponse
     {
