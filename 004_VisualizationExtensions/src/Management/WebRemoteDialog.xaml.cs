@@ -53,9 +53,7 @@ namespace VisualizationExtensions.Management {
       QRCoder.XamlQRCode qrCode = new QRCoder.XamlQRCode(qrCodeData);
       // The argument 20 is pixels per module. The Image element scales the drawing into its 250 by
       // 250 box.
-      var dImage = qrCode.GetGraphic(20);
-
-      qrCodeImage.Source = dImage;
+      qrCodeImage.Source = qrCode.GetGraphic(20);
       appUrl.Text = uri;
     }
     private void BtnOk_Click(object sender, RoutedEventArgs e) {

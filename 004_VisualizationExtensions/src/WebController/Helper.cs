@@ -10,8 +10,7 @@ namespace VisualizationExtensions.WebController
         /// </summary>
         public static string JsStringEncode(string s)
         {
-            var e = HttpUtility.UrlEncode(s);
-            return e;
+            return HttpUtility.UrlEncode(s);
         }
     }
 }

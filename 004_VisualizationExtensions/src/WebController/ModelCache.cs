@@ -23,9 +23,8 @@ namespace VisualizationExtensions.WebController
         {
             // Expired entries are dropped only on reads. A missing or expired id yields null.
             RemoveAgedModels();
-            var r = cache.Where(e => EqualityComparer<TId>.Default.Equals(e.Id, id))
+            return cache.Where(e => EqualityComparer<TId>.Default.Equals(e.Id, id))
                 .Select(e => e.ModelList).FirstOrDefault();
-            return r;
         }
 
         public void AddModelList(TId id, TModel[] modelList)
