@@ -8,13 +8,13 @@ namespace VisualizationExtensions.WebController.Tasks
         /// </summary>
         private IValneVelHub client;
         private PlaylistAction playlistAction;
-        private int albumId;
+        private int playlistId;
 
-        public PlaylistActionTask(IValneVelHub client, PlaylistAction albumAction, int albumId)
+        public PlaylistActionTask(IValneVelHub client, PlaylistAction playlistAction, int playlistId)
         {
             this.client = client;
-            this.playlistAction = albumAction;
-            this.albumId = albumId;
+            this.playlistAction = playlistAction;
+            this.playlistId = playlistId;
         }
 
         public void ExecuteTask()
@@ -22,7 +22,7 @@ namespace VisualizationExtensions.WebController.Tasks
             switch(playlistAction)
             {
                 case PlaylistAction.Play:
-                    WebInfoProvider.Instance.PlayPlaylist(client, albumId);
+                    WebInfoProvider.Instance.PlayPlaylist(client, playlistId);
                     break;
             }
         }
