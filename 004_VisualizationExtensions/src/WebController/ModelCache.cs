@@ -31,8 +31,8 @@ namespace VisualizationExtensions.WebController
         {
             // Storing an id replaces its earlier list, keeping at most one entry per id and
             // restarting its age.
-            var ignore = cache.Where(e => EqualityComparer<TId>.Default.Equals(e.Id, id)).ToArray();
-            foreach (var i in ignore)
+            var earlier = cache.Where(e => EqualityComparer<TId>.Default.Equals(e.Id, id)).ToArray();
+            foreach (var i in earlier)
             {
                 cache.Remove(i);
             }

@@ -19,10 +19,10 @@ namespace VisualizationExtensions.WebController.Tasks
             _action = action;
         }
 
-        public ControlActionTask(ControlAction action, double newPostion)
+        public ControlActionTask(ControlAction action, double newPosition)
         {
             _action = action;
-            _newPosition = newPostion;
+            _newPosition = newPosition;
         }
 
         public void ExecuteTask()
