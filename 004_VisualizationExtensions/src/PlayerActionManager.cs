@@ -1109,7 +1109,7 @@ namespace VisualizationExtensions
                         // (33 values) is treated as an on-screen keyboard key. This depends on the
                         // enum's numbering, so inserting, removing or reordering PlayerActionType
                         // members can move keys out of this range or pull other actions into it.
-                        if (actionInt >= 212 && actionInt <= 244)
+                        if (actionInt >= (int)PlayerActionType.Key_Clear && actionInt <= (int)PlayerActionType.Key_C27)
                         {
                             OnScreenKeyboard.Instance.KeyPressed(iEvent.Action);
                         }
