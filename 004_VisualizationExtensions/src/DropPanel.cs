@@ -30,7 +30,7 @@ namespace VisualizationExtensions
                 typeof(double),
                 typeof(DropPanel),
                 new UIPropertyMetadata(
-                    (double)0.7,
+                    0.7,
                     new PropertyChangedCallback(OnDragOverActionDelayChanged)));
 
         public static readonly DependencyProperty DropActionProperty =
