@@ -64,7 +64,7 @@ namespace VisualizationExtensions
 
         public LetterBarNavigator()
         {
-            SizeChanged += new SizeChangedEventHandler(ScrollNavigator_SizeChanged);
+            SizeChanged += new SizeChangedEventHandler(LetterBarNavigator_SizeChanged);
         }
 
         protected override void OnInitialized(EventArgs e)
@@ -86,7 +86,7 @@ namespace VisualizationExtensions
             FillLetterBar();
         }
 
-        private void ScrollNavigator_SizeChanged(object sender, SizeChangedEventArgs e)
+        private void LetterBarNavigator_SizeChanged(object sender, SizeChangedEventArgs e)
         {
 			FillLetterBar();
         }
