@@ -1343,7 +1343,7 @@ namespace VisualizationExtensions
         /// forcing layout. The content panel must already exist. Each call costs a full layout
         /// pass.
         /// </summary>
-        private Size GetMeasuredControl(VisualComponent component)
+        private Size MeasureComponent(VisualComponent component)
         {
             ContentControl templateControl = new ContentControl();
             templateControl.Content = component;
@@ -1369,7 +1369,7 @@ namespace VisualizationExtensions
             // component of that type.
             if (!typeInfoList.ContainsKey(component.GetTypeId()))
             {
-                componentSize = GetMeasuredControl(component);
+                componentSize = MeasureComponent(component);
                 typeInfo = new VisualTypeInfo(GetTemplate(component));
                 typeInfo.CellWidth = componentSize.Width;
                 typeInfo.CellHeight = componentSize.Height;
@@ -1379,7 +1379,7 @@ namespace VisualizationExtensions
             {
                 typeInfo = typeInfoList[component.GetTypeId()];
                 if (variableHeightList)
-                    componentSize = GetMeasuredControl(component);
+                    componentSize = MeasureComponent(component);
                 else
                     componentSize = new Size(typeInfo.CellWidth, typeInfo.CellHeight);
             }
