@@ -568,8 +568,7 @@ namespace VisualizationExtensions
             ThumbnailManager.Instance.SetArtistDefaultThumbnailSize(currentLayout.DefaultArtistImageWidth, currentLayout.DefaultArtistImageHeight);
             ThumbnailManager.Instance.SetCategoryDefaultThumbnailSize(currentLayout.DefaultCategoryImageWidth, currentLayout.DefaultCategoryImageHeight);
 
-            double coverScale = currentLayout.GetCoverScaleFactor(coverScaleType);
-            DesiredCoverScale = coverScale;
+            DesiredCoverScale = currentLayout.GetCoverScaleFactor(coverScaleType);
 
             UpdateLayoutScaling();
             UpdateThumbnailSize();
