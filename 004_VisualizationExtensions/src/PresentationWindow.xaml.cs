@@ -922,7 +922,7 @@ namespace VisualizationExtensions
       var uiElement = o as UIElement;
       // Elements that are not hit-test visible, and StateGrids that are not visible, are skipped
       // with their whole subtree.
-      if (uiElement != null && (uiElement.IsHitTestVisible == false || (uiElement is StateGrid && ((StateGrid)uiElement).Visibility != System.Windows.Visibility.Visible)))
+      if (uiElement != null && (uiElement.IsHitTestVisible == false || (uiElement is StateGrid && uiElement.Visibility != System.Windows.Visibility.Visible)))
       {
         return HitTestFilterBehavior.ContinueSkipSelfAndChildren;
       }
