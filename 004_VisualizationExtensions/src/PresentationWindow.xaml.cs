@@ -668,9 +668,9 @@ namespace VisualizationExtensions
 
       if (hitPanel != null && hitPanel is ComponentScrollPanel)
       {
-        ComponentScrollPanel scrollxPanel = (ComponentScrollPanel)hitPanel;
+        ComponentScrollPanel scrollPanel = (ComponentScrollPanel)hitPanel;
 
-        scrollxPanel.ScrollUpDown(delta);
+        scrollPanel.ScrollUpDown(delta);
       }
     }
 
@@ -702,9 +702,9 @@ namespace VisualizationExtensions
 
         if (hitPanel != null && hitPanel is ComponentScrollPanel)
         {
-          ComponentScrollPanel scrollxPanel = (ComponentScrollPanel)hitPanel;
+          ComponentScrollPanel scrollPanel = (ComponentScrollPanel)hitPanel;
 
-          PlayerInfo.Instance.FocussedComponentList = scrollxPanel.CurrentComponentList;
+          PlayerInfo.Instance.FocussedComponentList = scrollPanel.CurrentComponentList;
         }
       }
     }
@@ -813,9 +813,9 @@ namespace VisualizationExtensions
 
         if (dragOverPanel != null && dragOverPanel is ComponentScrollPanel)
         {
-          ComponentScrollPanel scrollxPanel = (ComponentScrollPanel)dragOverPanel;
+          ComponentScrollPanel scrollPanel = (ComponentScrollPanel)dragOverPanel;
 
-          scrollxPanel.HideInsertRuler();
+          scrollPanel.HideInsertRuler();
         }
       }
     }
