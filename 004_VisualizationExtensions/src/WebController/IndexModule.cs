@@ -30,7 +30,7 @@ namespace VisualizationExtensions.WebController
         /// </summary>
         public static string CoverThumbnailAddress(string albumId, string fileName)
         {
-            return string.IsNullOrEmpty(fileName) ? null : $"/CoverThumbnail?id={albumId}&file={Helper.JsStringEncode(fileName)}";
+            return string.IsNullOrEmpty(fileName) ? null : $"/CoverThumbnail?id={albumId}&file={Helper.UrlEncode(fileName)}";
         }
 
         /// <summary>
